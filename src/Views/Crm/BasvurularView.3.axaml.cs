@@ -1,0 +1,7 @@
+using Avalonia.Controls;
+
+namespace ObsaRel.Desktop.Views.Crm;
+
+public partial class BasvurularView : UserControl
+{
+}

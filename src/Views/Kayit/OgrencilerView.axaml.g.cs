@@ -1,0 +1,131 @@
+using System;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Data;
+using Avalonia.Data.Converters;
+using Avalonia.Layout;
+using Avalonia.Markup.Xaml;
+using Avalonia.Markup.Xaml.MarkupExtensions;
+using Avalonia.Media;
+using Avalonia.Media.Immutable;
+
+namespace ObsaRel.Desktop.Views.Kayit
+{
+    public partial class OgrencilerView : UserControl
+    {
+        private partial class XamlClosure_12
+        {
+            public static object Build_1(IServiceProvider serviceProvider)
+            {
+                OgrencilerView kok = KokNesneyiBul(serviceProvider);
+
+                var satir = new Grid();
+                var sutunlar = new ColumnDefinitions();
+                sutunlar.Add(new ColumnDefinition(GridLength.Auto));
+                sutunlar.Add(new ColumnDefinition(new GridLength(1, GridUnitType.Star)));
+                sutunlar.Add(new ColumnDefinition(GridLength.Auto));
+                satir.ColumnDefinitions = sutunlar;
+                satir.Margin = new Thickness(2, 3, 2, 3);
+
+                // Round badge with the initials
+                var rozet = new Border();
+                satir.Children.Add(rozet);
+                Grid.SetColumn(rozet, 0);
+                rozet.Width = 38;
+                rozet.Height = 38;
+                rozet.CornerRadius = new CornerRadius(19, 19, 19, 19);
+                rozet[!Border.BackgroundProperty] = new DynamicResourceExtension("VurguFirca");
+                rozet.VerticalAlignment = VerticalAlignment.Center;
+
+                var basHarf = new TextBlock();
+                rozet.Child = basHarf;
+                basHarf[!TextBlock.TextProperty] = new Binding("Ad")
+                {
+                    Converter = (IValueConverter)BasHarfDonusturucu.Ornek
+                };
+                basHarf.FontWeight = FontWeight.Bold;
+                basHarf.FontSize = 15;
+                basHarf.Foreground = new ImmutableSolidColorBrush(uint.MaxValue);
+                basHarf.HorizontalAlignment = HorizontalAlignment.Center;
+                basHarf.VerticalAlignment = VerticalAlignment.Center;
+
+                // Name and guardian
+                var bilgi = new StackPanel();
+                satir.Children.Add(bilgi);
+                Grid.SetColumn(bilgi, 1);
+                bilgi.Margin = new Thickness(10, 0, 6, 0);
+                bilgi.VerticalAlignment = VerticalAlignment.Center;
+                bilgi.Spacing = 1;
+
+                var ad = new TextBlock();
+                bilgi.Children.Add(ad);
+                ad[!TextBlock.TextProperty] = new Binding("Ad");
+                ad.FontWeight = FontWeight.SemiBold;
+                ad.FontSize = 13.5;
+                ad.TextTrimming = TextTrimming.CharacterEllipsis;
+
+                var veli = new TextBlock();
+                bilgi.Children.Add(veli);
+                veli[!TextBlock.TextProperty] = new Binding("VeliGoster");
+                veli.FontSize = 11;
+                veli[!TextBlock.ForegroundProperty] = new DynamicResourceExtension("SolukMetinFirca");
+
+                // Record count and debt badge
+                var sag = new StackPanel();
+                satir.Children.Add(sag);
+                Grid.SetColumn(sag, 2);
+                sag.Spacing = 4;
+                sag.HorizontalAlignment = HorizontalAlignment.Right;
+                sag.VerticalAlignment = VerticalAlignment.Center;
+
+                var kayitSayisi = new TextBlock();
+                sag.Children.Add(kayitSayisi);
+                var kayitBaglama = new Binding("ListelenenSayisiYazi")
+                {
+                    StringFormat = "{0} kayıt"
+                };
+                if (kok != null)
+                {
+                    kayitBaglama.Source = kok;
+                }
+                kayitSayisi[!TextBlock.TextProperty] = kayitBaglama;
+                kayitSayisi.FontSize = 10;
+                kayitSayisi.HorizontalAlignment = HorizontalAlignment.Right;
+                kayitSayisi[!TextBlock.ForegroundProperty] = new DynamicResourceExtension("SolukMetinFirca");
+
+                var borcRozeti = new Border();
+                sag.Children.Add(borcRozeti);
+                borcRozeti.Background = new ImmutableSolidColorBrush(4292441862u);
+                borcRozeti.CornerRadius = new CornerRadius(8, 8, 8, 8);
+                borcRozeti.Padding = new Thickness(7, 1, 7, 1);
+                borcRozeti.HorizontalAlignment = HorizontalAlignment.Right;
+                borcRozeti[!Visual.IsVisibleProperty] = new Binding("BakiyeBorc")
+                {
+                    Converter = (IValueConverter)PozitifDonusturucu.Ornek
+                };
+
+                var borc = new TextBlock();
+                borcRozeti.Child = borc;
+                borc[!TextBlock.TextProperty] = new Binding("BakiyeBorc")
+                {
+                    StringFormat = "{0:N0} ₺"
+                };
+                borc.FontSize = 9.5;
+                borc.Foreground = new ImmutableSolidColorBrush(uint.MaxValue);
+
+                return satir;
+            }
+
+            private static OgrencilerView KokNesneyiBul(IServiceProvider serviceProvider)
+            {
+                if (serviceProvider == null)
+                {
+                    return null;
+                }
+
+                var saglayici = serviceProvider.GetService(typeof(IRootObjectProvider)) as IRootObjectProvider;
+                return saglayici?.RootObject as OgrencilerView;
+            }
+        }
+    }
+}

@@ -1,0 +1,124 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
+using Avalonia.Input;
+using Avalonia.Layout;
+using Avalonia.Media;
+using Avalonia.Styling;
+using ObsaRel.Desktop.ViewModels.Rapor;
+using ObsaRel.Shared.Models.Rapor;
+
+namespace ObsaRel.Desktop.Views.Rapor;
+
+public partial class RaporlarView : UserControl
+{
+    public RaporlarView()
+    {
+        InitializeComponent();
+    }
+
+    // Vade satırı: ad, açıklama, iki satırlık durum, vade tarihi ve kalan gün rozeti
+    public static FuncDataTemplate<object> VadeSatiriSablonu { get; } =
+        new FuncDataTemplate<object>((_, _) => VadeSatiriOlustur());
+
+    /// <summary>
+    /// Each call builds a fresh control tree, because a control can have only one parent and every
+    /// row needs its own. The string-path bindings below resolve by reflection against the row
+    /// item, so renaming an item property breaks them silently.
+    /// </summary>
+    private static Control VadeSatiriOlustur()
+    {
+        var satir = new Border
+        {
+            BorderThickness = new Thickness(0, 0, 0, 1),
+            Padding = new Thickness(4, 7)
+        };
+        // The border is not in a visual tree yet, so the brush is bound to the resource
+        // observable; it resolves once attached and follows later resource changes.
+        satir.Bind(Border.BorderBrushProperty, satir.GetResourceObservable("KenarFirca"));
+
+        // Fixed widths keep date and badge aligned across rows. At a grid width of 812, the two
+        // star columns each get (812 − 420) / 2 = 196.
+        var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,150,*,140,130") };
+        satir.Child = grid;
+
+        var adSoyad = new TextBlock
+        {
+            FontSize = 13,
+            FontWeight = FontWeight.SemiBold,
+            VerticalAlignment = VerticalAlignment.Center,
+            TextTrimming = TextTrimming.CharacterEllipsis
+        };
+        adSoyad[!TextBlock.TextProperty] = new Binding("AdSoyad");
+        Grid.SetColumn(adSoyad, 0);
+        grid.Children.Add(adSoyad);
+
+        var paket = new TextBlock
+        {
+            FontSize = 12.5,
+            VerticalAlignment = VerticalAlignment.Center
+        };
+        paket[!TextBlock.TextProperty] = new Binding("PaketAdi");
+        Grid.SetColumn(paket, 1);
+        grid.Children.Add(paket);
+
+        var durumPaneli = new StackPanel
+        {
+            Spacing = 1,
+            VerticalAlignment = VerticalAlignment.Center
+        };
+        Grid.SetColumn(durumPaneli, 2);
+        grid.Children.Add(durumPaneli);
+
+        var tutar = new TextBlock
+        {
+            FontSize = 12.5,
+            TextTrimming = TextTrimming.CharacterEllipsis
+        };
+        tutar[!TextBlock.TextProperty] = new Binding("TutarMetni");
+        durumPaneli.Children.Add(tutar);
+
+        var durum = new TextBlock
+        {
+            FontSize = 10.5,
+            Opacity = 0.6
+        };
+        durum[!TextBlock.TextProperty] = new Binding("DurumMetni");
+        durumPaneli.Children.Add(durum);
+
+        var vadeTarihi = new TextBlock
+        {
+            FontSize = 12.5,
+            VerticalAlignment = VerticalAlignment.Center,
+            HorizontalAlignment = HorizontalAlignment.Right
+        };
+        // '.' is a literal separator in custom formats, so dates always read day.month.year.
+        vadeTarihi[!TextBlock.TextProperty] = new Binding("VadeTarihi") { StringFormat = "{0:dd.MM.yyyy}" };
+        Grid.SetColumn(vadeTarihi, 3);
+        grid.Children.Add(vadeTarihi);
+
+        var rozet = new Border
+        {
+            CornerRadius = new CornerRadius(7),
+            Padding = new Thickness(8, 2),
+            HorizontalAlignment = HorizontalAlignment.Right,
+            VerticalAlignment = VerticalAlignment.Center
+        };
+        // Badge colour and its text both derive from KalanGun, so they stay in step.
+        rozet[!Border.BackgroundProperty] = new Binding("KalanGun") { Converter = VadeRenkDonusturucu.Ornek };
+        Grid.SetColumn(rozet, 4);
+        grid.Children.Add(rozet);
+
+        var kalanGun = new TextBlock
+        {
+            FontSize = 9.5,
+            Foreground = Brushes.White,
+            FontWeight = FontWeight.SemiBold
+        };
+        kalanGun[!TextBlock.TextProperty] = new Binding("KalanGun") { Converter = KalanGunDonusturucu.Ornek };
+        rozet.Child = kalanGun;
+
+        return satir;
+    }
+}

@@ -1,0 +1,137 @@
+namespace ObsaRel.Desktop.Views.Rapor {
+    using global::Avalonia;
+    using global::Avalonia.Controls;
+    using global::Avalonia.Markup.Xaml;
+    using global::Avalonia.Markup.Xaml.MarkupExtensions;
+    using global::Avalonia.Media;
+    using global::Avalonia.Media.Immutable;
+    using global::Avalonia.Data;
+    using global::Avalonia.Layout;
+    using Avalonia.Controls.Primitives;
+    using Avalonia.Data.Converters;
+    using ObsaRel.Shared.Helpers;
+    using ObsaRel.Desktop.ViewModels;
+    
+    
+    /// <summary>
+    /// RaporlarView
+    /// </summary>
+    public partial class RaporlarView : global::Avalonia.Controls.UserControl {
+        
+        private partial class XamlClosure_18 {
+            
+            public static object Build_3(global::System.IServiceProvider p) {
+                var grid = new Grid {
+                    ColumnDefinitions = new ColumnDefinitions {
+                        new ColumnDefinition(new GridLength(90, GridUnitType.Pixel)),
+                        new ColumnDefinition(new GridLength(1, GridUnitType.Star)),
+                        new ColumnDefinition(new GridLength(36, GridUnitType.Pixel)),
+                        new ColumnDefinition(new GridLength(44, GridUnitType.Pixel)),
+                    },
+                    Margin = new Thickness(0, 5, 0, 5),
+                };
+
+                var adText = new TextBlock {
+                    [Grid.ColumnProperty] = 0,
+                    [!TextBlock.TextProperty] = new Binding(nameof(RaporSatiriVM.AdSoyad)),
+                    FontSize = 12.5,
+                    VerticalAlignment = VerticalAlignment.Center,
+                };
+                grid.Children.Add(adText);
+
+                var bar = new ProgressBar {
+                    [Grid.ColumnProperty] = 1,
+                    Minimum = 0,
+                    [!RangeBase.MaximumProperty] = new Binding(nameof(RaporSatiriVM.MaksimumSayi)),
+                    [!RangeBase.ValueProperty] = new Binding(nameof(RaporSatiriVM.GenelSayi)),
+                    Height = 9,
+                    CornerRadius = new CornerRadius(4),
+                    [!TemplatedControl.ForegroundProperty] = new Binding(nameof(RaporSatiriVM.RenkFirca)),
+                };
+                grid.Children.Add(bar);
+
+                var sayiText = new TextBlock {
+                    [Grid.ColumnProperty] = 2,
+                    [!TextBlock.TextProperty] = new Binding(nameof(RaporSatiriVM.GenelSayi)),
+                    FontSize = 12.5,
+                    FontWeight = FontWeight.Bold,
+                    HorizontalAlignment = HorizontalAlignment.Right,
+                    VerticalAlignment = VerticalAlignment.Center,
+                };
+                grid.Children.Add(sayiText);
+
+                var oranText = new TextBlock {
+                    [Grid.ColumnProperty] = 3,
+                    [!TextBlock.TextProperty] = new Binding(nameof(RaporSatiriVM.BarOrani)),
+                    FontSize = 11,
+                    HorizontalAlignment = HorizontalAlignment.Right,
+                    VerticalAlignment = VerticalAlignment.Center,
+                    [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("SolukMetinFirca"),
+                };
+                grid.Children.Add(oranText);
+
+                return grid;
+            }
+            
+            public static object Build_4(global::System.IServiceProvider p) {
+                var border = new Border {
+                    [!Border.BorderBrushProperty] = new DynamicResourceExtension("KenarFirca"),
+                    BorderThickness = new Thickness(0, 0, 0, 1),
+                    Padding = new Thickness(2, 7),
+                };
+
+                var grid = new Grid {
+                    ColumnDefinitions = new ColumnDefinitions {
+                        new ColumnDefinition(new GridLength(1, GridUnitType.Star)),
+                        new ColumnDefinition(new GridLength(0, GridUnitType.Auto)),
+                    },
+                };
+                border.Child = grid;
+
+                var adText = new TextBlock {
+                    [Grid.ColumnProperty] = 0,
+                    [!TextBlock.TextProperty] = new Binding(nameof(BranslaraGoreRaporSatiriVM.BranslaraGoreAdi)),
+                    FontSize = 12.5,
+                    VerticalAlignment = VerticalAlignment.Center,
+                    TextTrimming = TextTrimming.CharacterEllipsis,
+                };
+                grid.Children.Add(adText);
+
+                var stack = new StackPanel {
+                    [Grid.ColumnProperty] = 1,
+                    Orientation = Orientation.Horizontal,
+                    Spacing = 6,
+                };
+                grid.Children.Add(stack);
+
+                var basvuruBorder = new Border {
+                    [!Border.BorderBrushProperty] = new DynamicResourceExtension("KenarFirca"),
+                    BorderThickness = new Thickness(1, 1, 1, 1),
+                    CornerRadius = new CornerRadius(7),
+                    Padding = new Thickness(7, 1),
+                };
+                basvuruBorder.Child = new TextBlock {
+                    [!TextBlock.TextProperty] = new Binding(nameof(BranslaraGoreRaporSatiriVM.SatirSayisi)) { StringFormat = "{0} başvuru" },
+                    FontSize = 10.5,
+                    [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("SolukMetinFirca"),
+                };
+                stack.Children.Add(basvuruBorder);
+
+                var kayitBorder = new Border {
+                    Background = new ImmutableSolidColorBrush(4280264789),
+                    CornerRadius = new CornerRadius(7),
+                    Padding = new Thickness(7, 1),
+                };
+                kayitBorder.Child = new TextBlock {
+                    [!TextBlock.TextProperty] = new Binding(nameof(BranslaraGoreRaporSatiriVM.GenelSayi)) { StringFormat = "{0} kayıt" },
+                    FontSize = 10.5,
+                    Foreground = new ImmutableSolidColorBrush(4294967295),
+                    FontWeight = FontWeight.DemiBold,
+                };
+                stack.Children.Add(kayitBorder);
+
+                return border;
+            }
+        }
+    }
+}
