@@ -1,0 +1,3 @@
+namespace ObsaRel.Shared.Crm;
+
+public record BasvuruDto(Guid Id, string? Ad, string Telefon);

@@ -1,0 +1,96 @@
+using System.Collections.ObjectModel;
+using Avalonia.Media.Imaging;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using ObsaRel.Desktop.Services;
+using ObsaRel.Shared.Dtos;
+
+namespace ObsaRel.Desktop.ViewModels;
+
+/// <summary>Oturum açıkken ana ekran: yetki ve modüle göre süzülen yan menü, seçilen sayfa, çıkış.</summary>
+public partial class ShellViewModel : ObservableObject
+{
+    private readonly ApiClient _api;
+    private readonly BildirimServisi _bildirim;
+    private readonly GirisYanit _oturum;
+    private readonly Action _cikis;
+    private readonly Dictionary<MenuOge, Func<ObservableObject>> _sayfalar = [];
+
+    /// <summary>Başlıklar (MenuGrubu) ve altlarındaki girişler (MenuOge), sırasıyla.</summary>
+    public ObservableCollection<object> Menu { get; } = [];
+
+    [ObservableProperty]
+    private MenuOge? _seciliOge;
+
+    [ObservableProperty]
+    private ObservableObject? _aktifSayfa;
+
+    [ObservableProperty]
+    private Bitmap? _logo;
+
+    public string KullaniciAdi => _oturum.AdSoyad;
+    public string Rol => _oturum.Rol;
+
+    public ShellViewModel(ApiClient api, BildirimServisi bildirim, GuncellemeServisi guncelleme, GirisYanit oturum, Action cikis)
+    {
+        _api = api;
+        _bildirim = bildirim;
+        _oturum = oturum;
+        _cikis = cikis;
+
+        foreach (var (grup, ogeler) in MenuTanimi())
+        {
+            var gorunen = ogeler.Where(o => Gorunur(o.Oge)).ToList();
+            if (gorunen.Count == 0) continue;
+            Menu.Add(grup);
+            foreach (var (oge, sayfa) in gorunen)
+            {
+                Menu.Add(oge);
+                _sayfalar[oge] = sayfa;
+            }
+        }
+        SeciliOge = Menu.OfType<MenuOge>().FirstOrDefault();
+        _ = LogoYukleAsync();
+    }
+
+    /// <summary>Menü: her girişin izin ön eki, modülü ve sayfasını kuran işlev.</summary>
+    private IEnumerable<(MenuGrubu, List<(MenuOge Oge, Func<ObservableObject> Sayfa)>)> MenuTanimi()
+    {
+        var izinler = _oturum.Izinler;
+        yield return (new MenuGrubu("İNSAN KAYNAKLARI"),
+        [
+            (new MenuOge("Personel ve İzinler", "Ik", Ikon.Ik, "Ik"),
+                () => new PlaceholderViewModel("Personel ve İzinler", "İnsan kaynakları sayfası henüz hazır değil."))
+        ]);
+    }
+
+    /// <summary>Bir izin anahtarı ön ekle başlıyorsa ve modül lisanslıysa (boş liste: tümü) görünür.</summary>
+    private bool Gorunur(MenuOge oge) =>
+        _oturum.Izinler.Any(i => i.StartsWith(oge.IzinOnEki))
+        && (oge.Modul is null || _oturum.Moduller.Count == 0 || _oturum.Moduller.Contains(oge.Modul));
+
+    partial void OnSeciliOgeChanged(MenuOge? value)
+    {
+        if (value is not null && _sayfalar.TryGetValue(value, out var sayfa)) AktifSayfa = sayfa();
+    }
+
+    [RelayCommand]
+    private void Sec(MenuOge oge) => SeciliOge = oge;
+
+    [RelayCommand]
+    private void Cikis() => _cikis();
+
+    private async Task LogoYukleAsync()
+    {
+        var sonuc = await _api.DownloadAsync("/api/ayarlar/kurum/logo");
+        if (!sonuc.Ok || sonuc.Veri!.Length == 0) return;
+        try { Logo = new Bitmap(new MemoryStream(sonuc.Veri)); }
+        catch { /* bozuk resim: logosuz devam */ }
+    }
+
+    /// <summary>Menü simgeleri (SVG yolları, GeometriDonusturucu ile çizilir).</summary>
+    private static class Ikon
+    {
+        public const string Ik = "M16 11c1.66 0 2.99-1.34 2.99-3S17.66 5 16 5c-1.66 0-3 1.34-3 3s1.34 3 3 3zm-8 0c1.66 0 2.99-1.34 2.99-3S9.66 5 8 5C6.34 5 5 6.34 5 8s1.34 3 3 3zm0 2c-2.33 0-7 1.17-7 3.5V19h14v-2.5c0-2.33-4.67-3.5-7-3.5zm8 0c-.29 0-.62.02-.97.05 1.16.84 1.97 1.97 1.97 3.45V19h6v-2.5c0-2.33-4.67-3.5-7-3.5z";
+    }
+}
