@@ -1,0 +1,3 @@
+namespace ObsaRel.Shared.Dtos;
+
+public record SubeDto(Guid Id, string Ad, string? Adres, string? Telefon);
