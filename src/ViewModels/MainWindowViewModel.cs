@@ -101,10 +101,12 @@ public partial class MainWindowViewModel : ObservableObject
         // Runs before the API logout, so the stored session and notification link are dropped even
         // if the logout step throws.
         TepsiServisi.SayaciSifirla();            // üstte asılı yeni-görüşme sayacını sil
+        var oturum = _api.Oturum;
         _api.CikisYap();
         KullaniciBilgisi = null;
-        // A fresh login view model re-reads the store, which was just cleared, so the fields start
-        // empty.
-        Current = new LoginViewModel(_api, GirisBasarili);
+        // The store was just cleared, so the fresh login view model takes the institution code and
+        // e-mail from the session that ended.
+        Current = new LoginViewModel(_api, GirisBasarili)
+            { KurumKodu = oturum?.KurumKodu ?? "", Eposta = oturum?.Eposta ?? "" };
     }
 }
