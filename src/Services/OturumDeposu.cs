@@ -6,7 +6,7 @@ namespace ObsaRel.Desktop.Services;
 public static class OturumDeposu
 {
     private static string Dosya => Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ObsaRel", "oturum.json");
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "ObsaRel", "oturum.json");
 
     public static bool Var => File.Exists(Dosya);
 

@@ -9,7 +9,7 @@ public static class TemaServisi
 {
     private const string VarsayilanRenk = "#3B82F6";
     private static string Dosya => Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ObsaRel", "tema.txt");
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "ObsaRel", "tema.txt");
 
     public static bool KaranlikMi => Application.Current?.ActualThemeVariant == ThemeVariant.Dark;
 
