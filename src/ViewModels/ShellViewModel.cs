@@ -3,6 +3,7 @@ using Avalonia.Media.Imaging;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObsaRel.Desktop.Services;
+using ObsaRel.Desktop.ViewModels.Mesaj;
 using ObsaRel.Shared.Dtos;
 
 namespace ObsaRel.Desktop.ViewModels;
@@ -15,6 +16,8 @@ public partial class ShellViewModel : ObservableObject
     private readonly GirisYanit _oturum;
     private readonly Action _cikis;
     private readonly Dictionary<MenuOge, Func<ObservableObject>> _sayfalar = [];
+    // Canlı olaylara abone olduğu için tek örnek: her ziyarette yenisi kurulsa eskiler de okundu bildirirdi.
+    private MesajlarViewModel? _mesajlar;
 
     /// <summary>Başlıklar (MenuGrubu) ve altlarındaki girişler (MenuOge), sırasıyla.</summary>
     public ObservableCollection<object> Menu { get; } = [];
@@ -62,6 +65,11 @@ public partial class ShellViewModel : ObservableObject
             (new MenuOge("Personel ve İzinler", "Ik", Ikon.Ik, "Ik"),
                 () => new PlaceholderViewModel("Personel ve İzinler", "İnsan kaynakları sayfası henüz hazır değil."))
         ]);
+        yield return (new MenuGrubu("İLETİŞİM"),
+        [
+            (new MenuOge("Mesajlar", "Mesajlar", Ikon.Mesaj, "Mesaj"),
+                () => _mesajlar ??= new MesajlarViewModel(_api, _bildirim, _oturum.KullaniciId))
+        ]);
     }
 
     /// <summary>Bir izin anahtarı ön ekle başlıyorsa ve modül lisanslıysa (boş liste: tümü) görünür.</summary>
@@ -91,6 +99,7 @@ public partial class ShellViewModel : ObservableObject
     /// <summary>Menü simgeleri (SVG yolları, GeometriDonusturucu ile çizilir).</summary>
     private static class Ikon
     {
+        public const string Mesaj = "M4 4h16c1.1 0 2 .9 2 2v10c0 1.1-.9 2-2 2H7l-5 4V6c0-1.1.9-2 2-2zm2 5v2h12V9H6zm0 4v2h8v-2H6z";
         public const string Ik = "M16 11c1.66 0 2.99-1.34 2.99-3S17.66 5 16 5c-1.66 0-3 1.34-3 3s1.34 3 3 3zm-8 0c1.66 0 2.99-1.34 2.99-3S9.66 5 8 5C6.34 5 5 6.34 5 8s1.34 3 3 3zm0 2c-2.33 0-7 1.17-7 3.5V19h14v-2.5c0-2.33-4.67-3.5-7-3.5zm8 0c-.29 0-.62.02-.97.05 1.16.84 1.97 1.97 1.97 3.45V19h6v-2.5c0-2.33-4.67-3.5-7-3.5z";
     }
 }

@@ -15,6 +15,7 @@ public partial class BildirimHub(Depo depo) : Hub
         Context.Items[nameof(Api.Oturum)] = Oturum;
         await Groups.AddToGroupAsync(Context.ConnectionId, KurumGrubu(Oturum.KurumId));
         await Groups.AddToGroupAsync(Context.ConnectionId, KullaniciGrubu(Oturum.KullaniciId));
+        await CevrimiciBildirAsync();
         await base.OnConnectedAsync();
     }
 }

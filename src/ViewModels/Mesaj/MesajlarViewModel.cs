@@ -132,7 +132,11 @@ public partial class MesajlarViewModel : ObservableObject
             Ekle(dto with { BenGonderdim = dto.GonderenId == _benimId });
 
             if (dto.AliciId == _benimId)
+            {
+                // The list is refetched only after the mark-read call, so the open conversation keeps no unread badge.
                 _ = OkunduIsaretleAsync(digerTarafId);
+                return;
+            }
         }
 
         _ = KisileriYenileAsync();
@@ -158,6 +162,7 @@ public partial class MesajlarViewModel : ObservableObject
     private async Task OkunduIsaretleAsync(Guid kisiId)
     {
         await _api.GetAsync<List<MesajDto>>($"/api/mesajlar/{kisiId}?limit=1");
+        await KisileriYenileAsync();
     }
 
     private void CevrimiciGuncelle(Guid kullaniciId, bool cevrimici)

@@ -1,0 +1,93 @@
+using Avalonia.Headless.XUnit;
+using ObsaRel.Api;
+using ObsaRel.Desktop.Services;
+using ObsaRel.Desktop.ViewModels.Mesaj;
+using Xunit;
+
+namespace ObsaRel.Tests;
+
+public class MesajTestleri
+{
+    /// <summary>Tohum yöneticisi ve aynı kurumda (aynı rolle) ikinci bir kullanıcı; ikisi de hub'a bağlı.</summary>
+    private static async Task<(MesajlarViewModel Yonetici, Guid YoneticiId, MesajlarViewModel Ayse, Guid AyseId, BildirimServisi AyseHub)>
+        IkiKullaniciAsync(DenemeSunucusu sunucu)
+    {
+        var yonetici = sunucu.Depo.Kullanicilar.Single();
+        lock (sunucu.Depo.Kilit)
+            sunucu.Depo.Kullanicilar.Add(new Kullanici
+            {
+                KurumId = yonetici.KurumId, Eposta = "ayse@merkez.local", AdSoyad = "Ayşe Yılmaz",
+                SifreOzeti = Sifre.Ozetle("Ayse.2026"), RolId = yonetici.RolId
+            });
+        async Task<(MesajlarViewModel, Guid, BildirimServisi)> Ac(string eposta, string sifre)
+        {
+            var (api, oturum) = await DenemeSunucusu.GirisAsync(eposta: eposta, sifre: sifre);
+            var hub = new BildirimServisi();
+            await hub.BaslatAsync(api.SunucuAdresi, () => api.Oturum?.AccessToken);
+            return (new MesajlarViewModel(api, hub, oturum.KullaniciId), oturum.KullaniciId, hub);
+        }
+        var (y, yId, _) = await Ac(DenemeSunucusu.Eposta, DenemeSunucusu.Sifre);
+        var (a, aId, aHub) = await Ac("ayse@merkez.local", "Ayse.2026");
+        return (y, yId, a, aId, aHub);
+    }
+
+    /// <summary>Canlı olaylar dispatcher'a gönderildiği için koşul birkaç saniye beklenir.</summary>
+    private static async Task Bekle(Func<bool> kosul)
+    {
+        for (var i = 0; i < 100 && !kosul(); i++) await Task.Delay(50);
+        Assert.True(kosul());
+    }
+
+    [AvaloniaFact]
+    public async Task Gonderilen_mesaj_iki_tarafta_da_aninda_gorunur_ve_okunmamis_sayilir()
+    {
+        await using var sunucu = await DenemeSunucusu.BaslatAsync();
+        var (yonetici, yoneticiId, ayse, ayseId, ayseHub) = await IkiKullaniciAsync(sunucu);
+
+        await yonetici.GonderCommand.ExecuteAsync(null);
+        Assert.Equal("Önce bir kişi seçin.", yonetici.Durum);
+
+        await Bekle(() => yonetici.Kisiler.Any(k => k.KullaniciId == ayseId && k.Cevrimici));
+        Assert.DoesNotContain(yonetici.Kisiler, k => k.KullaniciId == yoneticiId);
+        yonetici.SecilenKisi = yonetici.Kisiler.Single(k => k.KullaniciId == ayseId);
+        Assert.True(yonetici.SohbetAcik);
+
+        yonetici.YeniMesaj = "   ";
+        await yonetici.GonderCommand.ExecuteAsync(null);
+        yonetici.YeniMesaj = " Merhaba Ayşe ";
+        await yonetici.GonderCommand.ExecuteAsync(null);
+
+        var gonderilen = Assert.Single(yonetici.Mesajlar);
+        Assert.True(gonderilen is { Icerik: "Merhaba Ayşe", BenGonderdim: true, Okundu: false });
+        Assert.Equal("", yonetici.YeniMesaj);
+        Assert.Single(sunucu.Depo.Mesajlar);
+        await Bekle(() => ayse.Kisiler.SingleOrDefault(k => k.KullaniciId == yoneticiId)?.OkunmamisSayisi == 1);
+
+        // Ayşe'nin son bağlantısı kapanınca yöneticinin listesinde çevrimdışı görünür.
+        await ayseHub.DurdurAsync();
+        await Bekle(() => yonetici.Kisiler.Single(k => k.KullaniciId == ayseId) is { Cevrimici: false });
+    }
+
+    [AvaloniaFact]
+    public async Task Alici_sohbeti_acinca_gonderende_okundu_olur()
+    {
+        await using var sunucu = await DenemeSunucusu.BaslatAsync();
+        var (yonetici, yoneticiId, ayse, ayseId, _) = await IkiKullaniciAsync(sunucu);
+        await Bekle(() => yonetici.Kisiler.Count == 1 && ayse.Kisiler.Count == 1);
+
+        yonetici.SecilenKisi = yonetici.Kisiler[0];
+        yonetici.YeniMesaj = "Toplantı 14:00'te";
+        await yonetici.GonderCommand.ExecuteAsync(null);
+        await Bekle(() => ayse.Kisiler[0].OkunmamisSayisi == 1);
+
+        ayse.SecilenKisi = ayse.Kisiler[0];
+        await Bekle(() => ayse.Mesajlar.Count == 1 && ayse.Kisiler[0].OkunmamisSayisi == 0);
+        Assert.False(ayse.Mesajlar[0].BenGonderdim);
+        await Bekle(() => yonetici.Mesajlar.Single().Okundu);
+
+        // Sohbet açıkken gelen mesaj hemen okundu sayılır.
+        ayse.YeniMesaj = "Tamam";
+        await ayse.GonderCommand.ExecuteAsync(null);
+        await Bekle(() => yonetici.Mesajlar.Count == 2 && ayse.Mesajlar.Single(m => m.Icerik == "Tamam").Okundu);
+    }
+}
