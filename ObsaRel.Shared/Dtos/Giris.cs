@@ -4,7 +4,7 @@ public record GirisIstek(string KurumKodu, string Eposta, string Sifre);
 
 public record YenilemeIstek(string KurumKodu, string RefreshToken);
 
-/// <summary>Giriş ve yenileme yanıtı: belirteçler, kullanıcı, izin anahtarları ve kurumun lisanslı modülleri.</summary>
+/// <summary>Giriş ve yenileme yanıtı: belirteçler, kullanıcı, izin anahtarları, kurumun lisanslı modülleri ve satıcı kurumu olup olmadığı.</summary>
 public record GirisYanit(
     string AccessToken,
     string RefreshToken,
@@ -15,4 +15,5 @@ public record GirisYanit(
     string Rol,
     string? VurguRenk,
     List<string> Izinler,
-    List<string> Moduller);
+    List<string> Moduller,
+    bool SaticiMi);

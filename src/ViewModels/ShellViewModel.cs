@@ -3,6 +3,7 @@ using Avalonia.Media.Imaging;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObsaRel.Desktop.Services;
+using ObsaRel.Desktop.ViewModels.Ayar;
 using ObsaRel.Shared.Dtos;
 
 namespace ObsaRel.Desktop.ViewModels;
@@ -62,6 +63,12 @@ public partial class ShellViewModel : ObservableObject
             (new MenuOge("Personel ve İzinler", "Ik", Ikon.Ik, "Ik"),
                 () => new PlaceholderViewModel("Personel ve İzinler", "İnsan kaynakları sayfası henüz hazır değil."))
         ]);
+        // Kurum yönetimi yalnız satıcı kurumunun kullanıcılarına; modül lisansına bağlı değil.
+        if (_oturum.SaticiMi)
+            yield return (new MenuGrubu("PLATFORM"),
+            [
+                (new MenuOge("Kurumlar", "Platform", Ikon.Platform), () => new PlatformViewModel(_api))
+            ]);
     }
 
     /// <summary>Bir izin anahtarı ön ekle başlıyorsa ve modül lisanslıysa (boş liste: tümü) görünür.</summary>
@@ -91,6 +98,7 @@ public partial class ShellViewModel : ObservableObject
     /// <summary>Menü simgeleri (SVG yolları, GeometriDonusturucu ile çizilir).</summary>
     private static class Ikon
     {
+        public const string Platform = "M3 21V8l9-5 9 5v13h-7v-5h-4v5H3zm4-9h2v-2H7v2zm0 4h2v-2H7v2zm8-4h2v-2h-2v2zm0 4h2v-2h-2v2z";
         public const string Ik = "M16 11c1.66 0 2.99-1.34 2.99-3S17.66 5 16 5c-1.66 0-3 1.34-3 3s1.34 3 3 3zm-8 0c1.66 0 2.99-1.34 2.99-3S9.66 5 8 5C6.34 5 5 6.34 5 8s1.34 3 3 3zm0 2c-2.33 0-7 1.17-7 3.5V19h14v-2.5c0-2.33-4.67-3.5-7-3.5zm8 0c-.29 0-.62.02-.97.05 1.16.84 1.97 1.97 1.97 3.45V19h6v-2.5c0-2.33-4.67-3.5-7-3.5z";
     }
 }

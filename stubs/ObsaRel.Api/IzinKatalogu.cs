@@ -31,5 +31,6 @@ public static class IzinKatalogu
         new("Duyurular", "Duyurular.Yonet", "Yönet"),
         new("Veri Aktarımı", "Aktarim.Yap", "Aktar"),
         new("Günlükler", "Denetim.Goruntule", "Görüntüle"),
+        new("Platform", "Platform.KurumYonet", "Kurumları yönet (yalnız satıcı)"),
     ];
 }

@@ -58,6 +58,6 @@ public class Kimlik : IUcNoktaGrubu
         };
         depo.Oturumlar.Add(oturum);
         return new GirisYanit(oturum.ErisimBelirteci, oturum.YenilemeBelirteci, kurum.Kod, kullanici.Eposta,
-            kullanici.Id, kullanici.AdSoyad, rol?.Ad ?? "", kurum.VurguRenk, [.. oturum.Izinler], [.. kurum.Moduller]);
+            kullanici.Id, kullanici.AdSoyad, rol?.Ad ?? "", kurum.VurguRenk, [.. oturum.Izinler], [.. kurum.Moduller], kurum.SaticiMi);
     }
 }

@@ -71,10 +71,11 @@ public partial class PlatformViewModel : ObservableObject
         Mesgul = false;
         if (!sonuc.Ok) { Durum = sonuc.Hata; return; }
         // Built before the form fields are cleared on the next line, so the message still shows
-        // the entered code.
-        Durum = $"🎉 {YeniKod.ToUpperInvariant()} kurumu açıldı; yönetici hesabı hazır.";
+        // the entered code; set after the reload, whose reselection clears Durum.
+        var mesaj = $"🎉 {YeniKod.ToUpperInvariant()} kurumu açıldı; yönetici hesabı hazır.";
         YeniKod = YeniAd = YeniAdminEposta = YeniAdminSifre = "";
         await YenileAsync();
+        Durum = mesaj;
     }
 
     [RelayCommand]
@@ -87,8 +88,8 @@ public partial class PlatformViewModel : ObservableObject
             new KurumGuncelleIstek(DuzAd, DuzAktif,
                 string.IsNullOrWhiteSpace(DuzWebhookSecret) ? null : DuzWebhookSecret.Trim()));
         Mesgul = false;
-        Durum = sonuc.Ok ? "Kurum bilgileri kaydedildi." : sonuc.Hata;
         if (sonuc.Ok) await YenileAsync();
+        Durum = sonuc.Ok ? "Kurum bilgileri kaydedildi." : sonuc.Hata;
     }
 
     [RelayCommand]
@@ -109,8 +110,8 @@ public partial class PlatformViewModel : ObservableObject
             $"/api/platform/kurumlar/{Secilen.Id}/lisanslar",
             new LisansGuncelleIstek(LisansSecimleri.Where(m => m.Secili).Select(m => m.Ad).ToList(), limit));
         Mesgul = false;
-        Durum = sonuc.Ok ? "Lisanslar güncellendi; kurum kullanıcıları yeni girişte görür." : sonuc.Hata;
         if (sonuc.Ok) await YenileAsync();
+        Durum = sonuc.Ok ? "Lisanslar güncellendi; kurum kullanıcıları yeni girişte görür." : sonuc.Hata;
     }
 
     [RelayCommand]
