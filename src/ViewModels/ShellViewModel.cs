@@ -3,6 +3,7 @@ using Avalonia.Media.Imaging;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObsaRel.Desktop.Services;
+using ObsaRel.Desktop.ViewModels.Katalog;
 using ObsaRel.Shared.Dtos;
 
 namespace ObsaRel.Desktop.ViewModels;
@@ -57,6 +58,10 @@ public partial class ShellViewModel : ObservableObject
     private IEnumerable<(MenuGrubu, List<(MenuOge Oge, Func<ObservableObject> Sayfa)>)> MenuTanimi()
     {
         var izinler = _oturum.Izinler;
+        yield return (new MenuGrubu("KATALOG"),
+        [
+            (new MenuOge("Katalog", "Katalog", Ikon.Katalog, "Katalog"), () => new KatalogViewModel(_api, izinler))
+        ]);
         yield return (new MenuGrubu("İNSAN KAYNAKLARI"),
         [
             (new MenuOge("Personel ve İzinler", "Ik", Ikon.Ik, "Ik"),
@@ -91,6 +96,7 @@ public partial class ShellViewModel : ObservableObject
     /// <summary>Menü simgeleri (SVG yolları, GeometriDonusturucu ile çizilir).</summary>
     private static class Ikon
     {
+        public const string Katalog = "M3 3h9l9 9-9 9-9-9V3zm4.5 2.5a2 2 0 1 0 0 4 2 2 0 0 0 0-4z";
         public const string Ik = "M16 11c1.66 0 2.99-1.34 2.99-3S17.66 5 16 5c-1.66 0-3 1.34-3 3s1.34 3 3 3zm-8 0c1.66 0 2.99-1.34 2.99-3S9.66 5 8 5C6.34 5 5 6.34 5 8s1.34 3 3 3zm0 2c-2.33 0-7 1.17-7 3.5V19h14v-2.5c0-2.33-4.67-3.5-7-3.5zm8 0c-.29 0-.62.02-.97.05 1.16.84 1.97 1.97 1.97 3.45V19h6v-2.5c0-2.33-4.67-3.5-7-3.5z";
     }
 }

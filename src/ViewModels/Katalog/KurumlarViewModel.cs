@@ -40,6 +40,7 @@ public partial class KurumlarViewModel : ObservableObject
     private void Yeni()
     {
         Secilen = null;
+        OnSecilenChanged(null);
         Durum = "Yeni kurum: bilgileri doldurup kaydedin.";
     }
 
@@ -57,9 +58,9 @@ public partial class KurumlarViewModel : ObservableObject
             : await _api.PutAsync<KurumDto>($"/api/katalog/kurumlar/{Secilen.Id}", istek);
         Mesgul = false;
 
-        Durum = sonuc.Ok ? "Kurum kaydedildi." : sonuc.Hata;
         // Reloading replaces the list items, so the saved row is not re-selected automatically.
         if (sonuc.Ok) await YukleAsync();
+        Durum = sonuc.Ok ? "Kurum kaydedildi." : sonuc.Hata;
     }
 
     [RelayCommand]
@@ -72,14 +73,14 @@ public partial class KurumlarViewModel : ObservableObject
         var sonuc = await _api.DeleteAsync($"/api/katalog/kurumlar/{Secilen.Id}");
         Mesgul = false;
 
-        Durum = sonuc.Ok ? "Kurum silindi." : sonuc.Hata;
         if (sonuc.Ok)
         {
-            // Clearing the selection first also clears the form and status through
-            // OnSecilenChanged, before the reload runs.
+            // Clearing the selection also clears the form through OnSecilenChanged, before the
+            // reload runs.
             Secilen = null;
             await YukleAsync();
         }
+        Durum = sonuc.Ok ? "Kurum silindi." : sonuc.Hata;
     }
 
     private static string? Bos(string? deger) => string.IsNullOrWhiteSpace(deger) ? null : deger.Trim();
@@ -128,6 +129,7 @@ public partial class SubelerViewModel : ObservableObject
     [RelayCommand] private void Yeni()
     {
         Secilen = null;
+        OnSecilenChanged(null);
         Durum = "Yeni şube: bilgileri doldurup kaydedin.";
     }
 
@@ -143,8 +145,8 @@ public partial class SubelerViewModel : ObservableObject
             ? await _api.PostAsync<SubeDto>("/api/katalog/subeler", istek)
             : await _api.PutAsync<SubeDto>($"/api/katalog/subeler/{Secilen.Id}", istek);
         Mesgul = false;
-        Durum = sonuc.Ok ? "Şube kaydedildi." : sonuc.Hata;
         if (sonuc.Ok) await YukleAsync();
+        Durum = sonuc.Ok ? "Şube kaydedildi." : sonuc.Hata;
     }
 
     [RelayCommand]
@@ -154,9 +156,9 @@ public partial class SubelerViewModel : ObservableObject
         Mesgul = true;
         var sonuc = await _api.DeleteAsync($"/api/katalog/subeler/{Secilen.Id}");
         Mesgul = false;
-        Durum = sonuc.Ok ? "Şube silindi." : sonuc.Hata;
         // Deselecting empties the form before the list is refreshed.
         if (sonuc.Ok) { Secilen = null; await YukleAsync(); }
+        Durum = sonuc.Ok ? "Şube silindi." : sonuc.Hata;
     }
 
     partial void OnSecilenChanged(SubeDto? value)

@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace ObsaRel.Desktop.Views.Katalog;
+
+public partial class KurumlarView : UserControl
+{
+    public KurumlarView()
+    {
+        InitializeComponent();
+    }
+}
