@@ -3,6 +3,7 @@ using Avalonia.Media.Imaging;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObsaRel.Desktop.Services;
+using ObsaRel.Desktop.ViewModels.Yetki;
 using ObsaRel.Shared.Dtos;
 
 namespace ObsaRel.Desktop.ViewModels;
@@ -62,6 +63,10 @@ public partial class ShellViewModel : ObservableObject
             (new MenuOge("Personel ve İzinler", "Ik", Ikon.Ik, "Ik"),
                 () => new PlaceholderViewModel("Personel ve İzinler", "İnsan kaynakları sayfası henüz hazır değil."))
         ]);
+        yield return (new MenuGrubu("YÖNETİM"),
+        [
+            (new MenuOge("Kullanıcılar ve Roller", "Yetki", Ikon.Yetki), () => new YetkiViewModel(_api))
+        ]);
     }
 
     /// <summary>Bir izin anahtarı ön ekle başlıyorsa ve modül lisanslıysa (boş liste: tümü) görünür.</summary>
@@ -91,6 +96,7 @@ public partial class ShellViewModel : ObservableObject
     /// <summary>Menü simgeleri (SVG yolları, GeometriDonusturucu ile çizilir).</summary>
     private static class Ikon
     {
+        public const string Yetki = "M12 2 4 5v6c0 5 3.4 9.7 8 11 4.6-1.3 8-6 8-11V5l-8-3zm0 5a2.5 2.5 0 1 1 0 5 2.5 2.5 0 0 1 0-5zm0 7c2 0 4.5 1 4.5 2.5V17a7.5 7.5 0 0 1-9 0v-.5C7.5 15 10 14 12 14z";
         public const string Ik = "M16 11c1.66 0 2.99-1.34 2.99-3S17.66 5 16 5c-1.66 0-3 1.34-3 3s1.34 3 3 3zm-8 0c1.66 0 2.99-1.34 2.99-3S9.66 5 8 5C6.34 5 5 6.34 5 8s1.34 3 3 3zm0 2c-2.33 0-7 1.17-7 3.5V19h14v-2.5c0-2.33-4.67-3.5-7-3.5zm8 0c-.29 0-.62.02-.97.05 1.16.84 1.97 1.97 1.97 3.45V19h6v-2.5c0-2.33-4.67-3.5-7-3.5z";
     }
 }

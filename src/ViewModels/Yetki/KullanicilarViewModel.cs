@@ -45,8 +45,13 @@ public partial class KullanicilarViewModel : ObservableObject
         var sonuc = await _api.GetAsync<List<KullaniciDto>>("/api/yetki/kullanicilar");
         // On failure the previous list is kept on screen and only the error is shown.
         if (!sonuc.Ok) { Durum = sonuc.Hata; return; }
+        // Clear() drops a bound list's selection; the user being edited is selected again and the
+        // save message kept.
+        var (secili, durum) = (Secilen?.Id, Durum);
         Liste.Clear();
         foreach (var k in sonuc.Veri!) Liste.Add(k);
+        Secilen = Liste.FirstOrDefault(k => k.Id == secili);
+        Durum = durum;
     }
 
     /// <summary>Form "Yeni kullanıcı" moduna alınır.</summary>
@@ -60,6 +65,7 @@ public partial class KullanicilarViewModel : ObservableObject
         // Prefers the first non-system role and falls back to any role, so the form starts with a
         // role whenever Roller is non-empty.
         SecilenRol = Roller.FirstOrDefault(r => !r.SistemRolu) ?? Roller.FirstOrDefault();
+        SecilenSube = null;
         Aktif = true;
         Sifre = "";
         Durum = "Yeni kullanıcı: bilgileri doldurup kaydedin.";

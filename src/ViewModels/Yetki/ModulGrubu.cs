@@ -2,7 +2,6 @@ using System.Net.Http.Json;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObsaRel.Shared.Dtos;
-using ObsaRel.Shared.Enums;
 
 namespace ObsaRel.Desktop.ViewModels.Yetki
 {

@@ -179,6 +179,8 @@ public partial class RollerViewModel : ObservableObject
             return;
         }
 
+        // Reselecting runs OnSecilenChanged, which clears Durum; the save/delete message is kept.
+        var durum = Durum;
         Liste.Clear();
         foreach (var r in roller.Veri!)
             Liste.Add(r);
@@ -186,5 +188,6 @@ public partial class RollerViewModel : ObservableObject
         Secilen = secilecekId is null
             ? Liste.FirstOrDefault()
             : Liste.FirstOrDefault(r => r.Id == secilecekId);
+        Durum = durum;
     }
 }
