@@ -12,6 +12,3 @@ public record AktarimTuru(
     /// </summary>
     public override string ToString() => Ad;
 }
-
-public record VarlikSecenek(string Baslik, string Varlik);
-public record ListeSecenek(string Baslik, string Anahtar);

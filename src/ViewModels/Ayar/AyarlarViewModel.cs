@@ -15,17 +15,7 @@ using ObsaRel.Shared.Platform;
 
 namespace ObsaRel.Desktop.ViewModels.Ayar;
 
-public record VarlikSecenek(string Etiket, string Varlik)
-{
-    public override string ToString() => Etiket;
-}
-
 public record TipSecenek(string Etiket, OzelAlanTipi Tip)
-{
-    public override string ToString() => Etiket;
-}
-
-public record ListeSecenek(string Etiket, string Anahtar)
 {
     public override string ToString() => Etiket;
 }

@@ -71,9 +71,10 @@ public partial class DenetimViewModel : ObservableObject
         Mesgul = true;
         var sonuc = await _api.PostAsync<object>($"/api/webhooks/gunluk/{SecilenWebhook.Id}/yeniden-isle", new { });
         Mesgul = false;
-        WebhookDurum = sonuc.Ok ? "İstek işlendi; başvuru havuzuna eklendi." : sonuc.Hata;
-        // Reloads only on success, so a failed attempt leaves the list and error message in place.
+        // Reloads only on success, so a failed attempt leaves the list and error message in place;
+        // the message is set after the reload, which would otherwise overwrite it with the count.
         if (sonuc.Ok) await WebhookYenileAsync();
+        WebhookDurum = sonuc.Ok ? "İstek işlendi; başvuru havuzuna eklendi." : sonuc.Hata;
     }
 
     [RelayCommand]
