@@ -19,7 +19,7 @@ public class KabukTestleri
 
         var tam = Kabuk(api, oturum);
         var ik = Assert.Single(tam.Menu.OfType<MenuOge>(), o => o.IzinOnEki == "Ik");
-        Assert.IsType<PlaceholderViewModel>(tam.AktifSayfa);
+        Assert.Equal(tam.Menu.OfType<MenuOge>().First(), tam.SeciliOge);
         tam.SecCommand.Execute(ik);
         Assert.Equal(ik, tam.SeciliOge);
 

@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ObsaRel.Desktop.Models;
 using ObsaRel.Desktop.Services;
 using ObsaRel.Shared;
 using ObsaRel.Shared.Kayit;
@@ -118,11 +117,14 @@ public partial class OgrencilerViewModel : ObservableObject
         Telefon = value?.Telefon ?? "";
         TcNo = value?.TcNo ?? "";
         Eposta = value?.Eposta ?? "";
-        _ = DetayYukleAsync(value?.Id);
+        _detayYukleme = DetayYukleAsync(value?.Id);
         // The detail load and the ek alan load run in parallel, and each request checks on its own
         // whether the student is still selected.
         _ = EkBilgiYukleAsync(value?.Id); // ek alanlar da otomatik gelsin.
     }
+
+    /// <summary>Son başlatılan detay yüklemesi; tam yenileme kaydı geri seçmek için onu bekler.</summary>
+    private Task _detayYukleme = Task.CompletedTask;
 
     private async Task DetayYukleAsync(Guid? id)
     {
@@ -314,7 +316,7 @@ public partial class OgrencilerViewModel : ObservableObject
     // ---- İptal—iade ----
     [ObservableProperty] private string _iptalGerekce = "";
     [ObservableProperty] private string _iadeTutar = "0";
-    [ObservableProperty] private string _kesinti = "0";
+    [ObservableProperty] private string _kesinti = ""; // boş → kurum oranı
 
     [RelayCommand]
     private async Task IptalEtAsync()
@@ -382,14 +384,17 @@ public partial class OgrencilerViewModel : ObservableObject
         // is no longer in the list, Secilen becomes null and the detail panels are cleared.
         var seciliOgrenci = Secilen?.Id;
         var seciliKayit = SecilenKayit?.Id;
+        // The success message of the action that asked for the refresh is kept on screen.
+        var durum = Durum;
         await AraAsync();
-        // Setting Secilen starts DetayYukleAsync without awaiting it, so Kayitlar may still be
-        // empty or still hold the old list. The 150 ms pause gives that load time to finish before
-        // the kayıt is looked up. If the kayıt is not found by then, the previous SecilenKayit
-        // object is kept as it is.
+        // Secilen is cleared first, so an equal record (e.g. after a certificate change) still
+        // reloads the detail. The detail load is then awaited before the kayıt is looked up; if
+        // the kayıt is not found, the first active one that the load selected stays.
+        Secilen = null;
         Secilen = Liste.FirstOrDefault(o => o.Id == seciliOgrenci);
-        await Task.Delay(150);
+        await _detayYukleme;
         if (seciliKayit is not null)
             SecilenKayit = Kayitlar.FirstOrDefault(k => k.Id == seciliKayit) ?? SecilenKayit;
+        Durum ??= durum;
     }
 }

@@ -1,21 +1,10 @@
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.Primitives;
 using Avalonia.Data;
-using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
-using Avalonia.Threading;
-using Avalonia.VisualTree;
-using CommunityToolkit.Mvvm.ComponentModel;
-using CommunityToolkit.Mvvm.Input;
-using ObsaRel.Desktop.Views.Sube;
-using ObsaRel.Shared.Models;
-using Microsoft.AspNetCore.SignalR.Client;
-using System.Net.Http;
-using System.Net.Http.Json;
 
 namespace ObsaRel.Desktop.Views.Kayit;
 

@@ -2,16 +2,13 @@ using System;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
 using Avalonia.Data.Converters;
-using Avalonia.Data.Core;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Markup.Xaml.MarkupExtensions;
-using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
-using Avalonia.Markup.Xaml.Templates;
-using Avalonia.Markup.Xaml.XamlIl.Runtime;
-using CompiledAvaloniaXaml;
 using ObsaRel.Desktop.ViewModels.Kayit;
 using ObsaRel.Shared.Kayit;
 
@@ -23,33 +20,19 @@ public partial class OgrencilerView : UserControl
     /// Builds the whole view tree in code; each panel is built as a local first and assembled at
     /// the end, so the nesting order near the bottom decides what shows inside what.
     /// </summary>
-    private static unsafe void PopulateLayout(IServiceProvider serviceProvider, OgrencilerView root)
+    private static void PopulateLayout(OgrencilerView root)
     {
-        // Chains the given properties into one compiled binding path, each step read through
-        // INotifyPropertyChanged, so a change at any level of the chain refreshes the target.
-        // Passing two properties binds to a member of the selected object.
-        static CompiledBindingExtension Compiled(params IPropertyInfo[] properties)
-        {
-            // Starts the path builder with a capacity of one; further steps are appended by the
-            // loop.
-            var builder = new CompiledBindingPathBuilder(1);
-            foreach (var property in properties)
-                builder = builder.Property(property, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor);
-            return new CompiledBindingExtension(builder.Build());
-        }
+        // Bindings name the view model's own members; a dotted path ("Secilen.AdSoyad") binds to a
+        // member of the selected object and follows changes at each step.
 
         // Dynamic resources are looked up by key at run time, so a theme change repaints every
         // brush bound this way without rebuilding the tree.
         static DynamicResourceExtension Resource(string key) => new DynamicResourceExtension(key);
 
-        // Item templates are built lazily through a function pointer, so a template's controls are
+        // Item templates are built lazily through a delegate, so a template's controls are
         // created only when a list actually shows an item of that type.
-        static DataTemplate Template(Type dataType, delegate*<IServiceProvider, object> build, IServiceProvider provider) =>
-            new DataTemplate
-            {
-                DataType = dataType,
-                Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>((nint)build, provider)
-            };
+        static FuncDataTemplate Template(Type dataType, Func<Control> build) =>
+            new FuncDataTemplate(dataType, (_, _) => build());
 
         // Left column: search box, result list and a status line. The list's selected item drives
         // every detail panel on the right.
@@ -79,13 +62,13 @@ public partial class OgrencilerView : UserControl
                                 // button keeps its natural width.
                                 [Grid.ColumnProperty] = 0,
                                 Watermark = "Ad veya telefon ara...",
-                                [!TextBox.TextProperty] = Compiled(XamlIlHelpers.dag())
+                                [!TextBox.TextProperty] = new Binding("Arama")
                             },
                             new Button
                             {
                                 [Grid.ColumnProperty] = 1,
                                 Content = "Ara",
-                                [!Button.CommandProperty] = Compiled(XamlIlHelpers.dai()),
+                                [!Button.CommandProperty] = new Binding("AraCommand"),
                                 IsDefault = true,
                                 Margin = new Thickness(6, 0, 0, 0)
                             }
@@ -94,17 +77,17 @@ public partial class OgrencilerView : UserControl
                     new ListBox
                     {
                         [Grid.RowProperty] = 1,
-                        [!ItemsControl.ItemsSourceProperty] = Compiled(XamlIlHelpers.dak()),
-                        [!SelectingItemsControl.SelectedItemProperty] = Compiled(XamlIlHelpers.dan()),
+                        [!ItemsControl.ItemsSourceProperty] = new Binding("Liste"),
+                        [!SelectingItemsControl.SelectedItemProperty] = new Binding("Secilen"),
                         Background = new ImmutableSolidColorBrush(0x00FFFFFF),
                         BorderThickness = new Thickness(0),
                         Padding = new Thickness(0),
-                        ItemTemplate = Template(typeof(OgrenciDto), &XamlClosure_12.Build_1, serviceProvider)
+                        ItemTemplate = Template(typeof(OgrenciDto), XamlClosure_12.Build_1)
                     },
                     new TextBlock
                     {
                         [Grid.RowProperty] = 2,
-                        [!TextBlock.TextProperty] = Compiled(XamlIlHelpers.dbc()),
+                        [!TextBlock.TextProperty] = new Binding("Durum"),
                         TextWrapping = TextWrapping.Wrap,
                         Margin = new Thickness(2, 8, 0, 0),
                         FontSize = 12,
@@ -123,7 +106,7 @@ public partial class OgrencilerView : UserControl
             VerticalAlignment = VerticalAlignment.Center,
             HorizontalAlignment = HorizontalAlignment.Center,
             Spacing = 8,
-            [!Visual.IsVisibleProperty] = new CompiledBindingExtension(Compiled(XamlIlHelpers.dan()).Path)
+            [!Visual.IsVisibleProperty] = new Binding("Secilen")
             {
                 // IsNull makes the placeholder visible only when the selection is null.
                 Converter = ObjectConverters.IsNull
@@ -182,7 +165,7 @@ public partial class OgrencilerView : UserControl
                                 [!Border.BackgroundProperty] = Resource("VurguFirca"),
                                 Child = new TextBlock
                                 {
-                                    [!TextBlock.TextProperty] = new CompiledBindingExtension(Compiled(XamlIlHelpers.dan(), XamlIlHelpers.daq()).Path)
+                                    [!TextBlock.TextProperty] = new Binding("Secilen.AdSoyad")
                                     {
                                         // The empty fallback keeps the avatar blank rather than
                                         // showing a binding error while the path cannot be
@@ -210,7 +193,7 @@ public partial class OgrencilerView : UserControl
                                         // Same two-step path as the avatar, but without the
                                         // converter, so it shows the full value instead of the
                                         // initials.
-                                        [!TextBlock.TextProperty] = new CompiledBindingExtension(Compiled(XamlIlHelpers.dan(), XamlIlHelpers.daq()).Path)
+                                        [!TextBlock.TextProperty] = new Binding("Secilen.AdSoyad")
                                         {
                                             // An empty fallback avoids a stale or error value when
                                             // the selection is cleared.
@@ -229,7 +212,7 @@ public partial class OgrencilerView : UserControl
                                             {
                                                 // Contact line under the name, read from the
                                                 // selected student.
-                                                [!TextBlock.TextProperty] = new CompiledBindingExtension(Compiled(XamlIlHelpers.dan(), XamlIlHelpers.dat()).Path)
+                                                [!TextBlock.TextProperty] = new Binding("Secilen.Telefon")
                                                 {
                                                     // An empty fallback keeps the row collapsed to
                                                     // nothing when the selection is cleared.
@@ -240,7 +223,7 @@ public partial class OgrencilerView : UserControl
                                             },
                                             new TextBlock
                                             {
-                                                [!TextBlock.TextProperty] = new CompiledBindingExtension(Compiled(XamlIlHelpers.dan(), XamlIlHelpers.dbf()).Path)
+                                                [!TextBlock.TextProperty] = new Binding("Secilen.Eposta")
                                                 {
                                                     // This block is hidden whenever its value is null,
                                                     // so an unset value leaves no gap in the horizontal
@@ -249,7 +232,7 @@ public partial class OgrencilerView : UserControl
                                                 },
                                                 FontSize = 12.5,
                                                 [!TextBlock.ForegroundProperty] = Resource("SolukMetinFirca"),
-                                                [!Visual.IsVisibleProperty] = new CompiledBindingExtension(Compiled(XamlIlHelpers.dan(), XamlIlHelpers.dbf()).Path)
+                                                [!Visual.IsVisibleProperty] = new Binding("Secilen.Eposta")
                                                 {
                                                     // The fallback is a string; the binding converts it
                                                     // to the bool that IsVisible needs, so the block
@@ -260,7 +243,7 @@ public partial class OgrencilerView : UserControl
                                             },
                                             new TextBlock
                                             {
-                                                [!TextBlock.TextProperty] = new CompiledBindingExtension(Compiled(XamlIlHelpers.dan(), XamlIlHelpers.daw()).Path)
+                                                [!TextBlock.TextProperty] = new Binding("Secilen.KayitSayisi")
                                                 {
                                                     // A count of 3 renders as "3 kayıt".
                                                     StringFormat = "{0} kayıt",
@@ -290,7 +273,7 @@ public partial class OgrencilerView : UserControl
                                     },
                                     new TextBlock
                                     {
-                                        [!TextBlock.TextProperty] = new CompiledBindingExtension(Compiled(XamlIlHelpers.dan(), XamlIlHelpers.daz()).Path)
+                                        [!TextBlock.TextProperty] = new Binding("Secilen.BakiyeBorc")
                                         {
                                             // N2 gives two decimals with the current culture's
                                             // group separators, so 1234.5 shows as "1,234.50 ₺"
@@ -311,7 +294,7 @@ public partial class OgrencilerView : UserControl
                     new Grid
                     {
                         ColumnDefinitions = new ColumnDefinitions("*,*,*,*,Auto"),
-                        [!Visual.IsVisibleProperty] = Compiled(XamlIlHelpers.dbh()),
+                        [!Visual.IsVisibleProperty] = new Binding("DuzenleGorunur"),
                         Children =
                         {
                             new TextBox
@@ -321,35 +304,35 @@ public partial class OgrencilerView : UserControl
                                 // shows only when its visibility binding is true.
                                 [Grid.ColumnProperty] = 0,
                                 Watermark = "Ad soyad",
-                                [!TextBox.TextProperty] = Compiled(XamlIlHelpers.dbk()),
+                                [!TextBox.TextProperty] = new Binding("AdSoyad"),
                                 Margin = new Thickness(0, 0, 4, 0)
                             },
                             new TextBox
                             {
                                 [Grid.ColumnProperty] = 1,
                                 Watermark = "Telefon",
-                                [!TextBox.TextProperty] = Compiled(XamlIlHelpers.dbn()),
+                                [!TextBox.TextProperty] = new Binding("Telefon"),
                                 Margin = new Thickness(4, 0, 4, 0)
                             },
                             new TextBox
                             {
                                 [Grid.ColumnProperty] = 2,
                                 Watermark = "TC no",
-                                [!TextBox.TextProperty] = Compiled(XamlIlHelpers.dbq()),
+                                [!TextBox.TextProperty] = new Binding("TcNo"),
                                 Margin = new Thickness(4, 0, 4, 0)
                             },
                             new TextBox
                             {
                                 [Grid.ColumnProperty] = 3,
                                 Watermark = "E-posta",
-                                [!TextBox.TextProperty] = Compiled(XamlIlHelpers.dbt()),
+                                [!TextBox.TextProperty] = new Binding("Eposta"),
                                 Margin = new Thickness(4, 0, 8, 0)
                             },
                             new Button
                             {
                                 [Grid.ColumnProperty] = 4,
                                 Content = "Kaydet",
-                                [!Button.CommandProperty] = Compiled(XamlIlHelpers.dbv()),
+                                [!Button.CommandProperty] = new Binding("OgrenciKaydetCommand"),
                                 FontSize = 12
                             }
                         }
@@ -372,13 +355,13 @@ public partial class OgrencilerView : UserControl
                     new TextBlock { Classes = { "bolum" }, Text = "KAYITLAR" },
                     new ListBox
                     {
-                        [!ItemsControl.ItemsSourceProperty] = Compiled(XamlIlHelpers.dbx()),
-                        [!SelectingItemsControl.SelectedItemProperty] = Compiled(XamlIlHelpers.dca()),
+                        [!ItemsControl.ItemsSourceProperty] = new Binding("Kayitlar"),
+                        [!SelectingItemsControl.SelectedItemProperty] = new Binding("SecilenKayit"),
                         Background = new ImmutableSolidColorBrush(0x00FFFFFF),
                         BorderThickness = new Thickness(0),
                         Padding = new Thickness(0),
                         MaxHeight = 170,
-                        ItemTemplate = Template(typeof(KayitOzetDto), &XamlClosure_12.Build_2, serviceProvider)
+                        ItemTemplate = Template(typeof(KayitOzetDto), XamlClosure_12.Build_2)
                     }
                 }
             }
@@ -398,19 +381,19 @@ public partial class OgrencilerView : UserControl
                     new TextBlock { Classes = { "bolum" }, Text = "TAKSİT PLANI" },
                     new ListBox
                     {
-                        [!ItemsControl.ItemsSourceProperty] = Compiled(XamlIlHelpers.dcx()),
-                        [!SelectingItemsControl.SelectedItemProperty] = Compiled(XamlIlHelpers.dda()),
+                        [!ItemsControl.ItemsSourceProperty] = new Binding("Taksitler"),
+                        [!SelectingItemsControl.SelectedItemProperty] = new Binding("SecilenTaksit"),
                         Background = new ImmutableSolidColorBrush(0x00FFFFFF),
                         BorderThickness = new Thickness(0),
                         Padding = new Thickness(0),
                         MaxHeight = 230,
-                        ItemTemplate = Template(typeof(TaksitDto), &XamlClosure_12.Build_3, serviceProvider)
+                        ItemTemplate = Template(typeof(TaksitDto), XamlClosure_12.Build_3)
                     },
                     new StackPanel
                     {
                         Orientation = Orientation.Horizontal,
                         Spacing = 8,
-                        [!Visual.IsVisibleProperty] = Compiled(XamlIlHelpers.ddo()),
+                        [!Visual.IsVisibleProperty] = new Binding("TahsilatGorunur"),
                         Children =
                         {
                             new DatePicker
@@ -418,12 +401,12 @@ public partial class OgrencilerView : UserControl
                                 // The promise date picker and its button share one visibility
                                 // binding with the payment panel, so a promise can only be
                                 // recorded in the same state where a payment can.
-                                [!DatePicker.SelectedDateProperty] = Compiled(XamlIlHelpers.ddr())
+                                [!DatePicker.SelectedDateProperty] = new Binding("SozTarihi")
                             },
                             new Button
                             {
                                 Content = "Söz kaydet",
-                                [!Button.CommandProperty] = Compiled(XamlIlHelpers.ddt()),
+                                [!Button.CommandProperty] = new Binding("SozKaydetCommand"),
                                 FontSize = 12
                             }
                         }
@@ -448,8 +431,8 @@ public partial class OgrencilerView : UserControl
                         MaxHeight = 200,
                         Content = new ItemsControl
                         {
-                            [!ItemsControl.ItemsSourceProperty] = Compiled(XamlIlHelpers.ddv()),
-                            ItemTemplate = Template(typeof(OdemeKaydiDto), &XamlClosure_12.Build_4, serviceProvider)
+                            [!ItemsControl.ItemsSourceProperty] = new Binding("Odemeler"),
+                            ItemTemplate = Template(typeof(OdemeKaydiDto), XamlClosure_12.Build_4)
                         }
                     }
                 }
@@ -460,7 +443,7 @@ public partial class OgrencilerView : UserControl
         var tahsilatPaneli = new Border
         {
             Classes = { "panel" },
-            [!Visual.IsVisibleProperty] = Compiled(XamlIlHelpers.ddo()),
+            [!Visual.IsVisibleProperty] = new Binding("TahsilatGorunur"),
             Child = new StackPanel
             {
                 Spacing = 8,
@@ -478,30 +461,30 @@ public partial class OgrencilerView : UserControl
                                 // the bound view model property or command, not in this control.
                                 [Grid.ColumnProperty] = 0,
                                 Watermark = "Tutar (₺)",
-                                [!TextBox.TextProperty] = Compiled(XamlIlHelpers.dek()),
+                                [!TextBox.TextProperty] = new Binding("TahsilatTutar"),
                                 Margin = new Thickness(0, 0, 3, 0)
                             },
                             new ComboBox
                             {
                                 [Grid.ColumnProperty] = 1,
                                 ItemsSource = OgrencilerViewModel.Yontemler,
-                                [!SelectingItemsControl.SelectedItemProperty] = Compiled(XamlIlHelpers.den()),
+                                [!SelectingItemsControl.SelectedItemProperty] = new Binding("SecilenYontem"),
                                 HorizontalAlignment = HorizontalAlignment.Stretch,
                                 Margin = new Thickness(3, 0, 0, 0),
-                                ItemTemplate = Template(typeof(YontemSecenek), &XamlClosure_12.Build_5, serviceProvider)
+                                ItemTemplate = Template(typeof(YontemSecenek), XamlClosure_12.Build_5)
                             }
                         }
                     },
                     new TextBox
                     {
                         Watermark = "Makbuz no (boşsa otomatik üretilir)",
-                        [!TextBox.TextProperty] = Compiled(XamlIlHelpers.det())
+                        [!TextBox.TextProperty] = new Binding("MakbuzNo")
                     },
                     new Button
                     {
                         Classes = { "accent" },
                         Content = "Tahsilatı kaydet",
-                        [!Button.CommandProperty] = Compiled(XamlIlHelpers.dev()),
+                        [!Button.CommandProperty] = new Binding("TahsilatYapCommand"),
                         HorizontalAlignment = HorizontalAlignment.Stretch,
                         HorizontalContentAlignment = HorizontalAlignment.Center
                     },
@@ -521,7 +504,7 @@ public partial class OgrencilerView : UserControl
         var ekBilgilerPaneli = new Border
         {
             Classes = { "panel" },
-            [!Visual.IsVisibleProperty] = Compiled(XamlIlHelpers.dex()),
+            [!Visual.IsVisibleProperty] = new Binding("EkBilgiVar"),
             Child = new StackPanel
             {
                 Spacing = 8,
@@ -530,13 +513,13 @@ public partial class OgrencilerView : UserControl
                     new TextBlock { Classes = { "bolum" }, Text = "EK BİLGİLER" },
                     new OzelAlanlarPanel
                     {
-                        [!StyledElement.DataContextProperty] = Compiled(XamlIlHelpers.dez())
+                        [!StyledElement.DataContextProperty] = new Binding("EkBilgiler")
                     },
                     new Button
                     {
                         Classes = { "accent" },
                         Content = "Ek bilgileri kaydet",
-                        [!Button.CommandProperty] = Compiled(XamlIlHelpers.dfb()),
+                        [!Button.CommandProperty] = new Binding("EkBilgiKaydetCommand"),
                         HorizontalAlignment = HorizontalAlignment.Stretch,
                         HorizontalContentAlignment = HorizontalAlignment.Center
                     }
@@ -549,7 +532,7 @@ public partial class OgrencilerView : UserControl
         var sertifikaPaneli = new Border
         {
             Classes = { "panel" },
-            [!Visual.IsVisibleProperty] = Compiled(XamlIlHelpers.dfd()),
+            [!Visual.IsVisibleProperty] = new Binding("SertifikaGorunur"),
             Child = new StackPanel
             {
                 Spacing = 8,
@@ -568,15 +551,15 @@ public partial class OgrencilerView : UserControl
                                 // view.
                                 [Grid.ColumnProperty] = 0,
                                 ItemsSource = OgrencilerViewModel.SertifikaSecenekleri,
-                                [!SelectingItemsControl.SelectedItemProperty] = Compiled(XamlIlHelpers.dfg()),
+                                [!SelectingItemsControl.SelectedItemProperty] = new Binding("SecilenSertifika"),
                                 HorizontalAlignment = HorizontalAlignment.Stretch,
-                                ItemTemplate = Template(typeof(SertifikaSecenek), &XamlClosure_12.Build_6, serviceProvider)
+                                ItemTemplate = Template(typeof(SertifikaSecenek), XamlClosure_12.Build_6)
                             },
                             new Button
                             {
                                 [Grid.ColumnProperty] = 1,
                                 Content = "Güncelle",
-                                [!Button.CommandProperty] = Compiled(XamlIlHelpers.dfl()),
+                                [!Button.CommandProperty] = new Binding("SertifikaGuncelleCommand"),
                                 Margin = new Thickness(8, 0, 0, 0)
                             }
                         }
@@ -596,7 +579,7 @@ public partial class OgrencilerView : UserControl
                                 new TextBox
                                 {
                                     Watermark = "Belge numarası",
-                                    [!TextBox.TextProperty] = Compiled(XamlIlHelpers.dfo())
+                                    [!TextBox.TextProperty] = new Binding("BelgeNo")
                                 },
                                 new Grid
                                 {
@@ -624,7 +607,7 @@ public partial class OgrencilerView : UserControl
                                                 },
                                                 new DatePicker
                                                 {
-                                                    [!DatePicker.SelectedDateProperty] = Compiled(XamlIlHelpers.dfr()),
+                                                    [!DatePicker.SelectedDateProperty] = new Binding("BelgeVerilis"),
                                                     HorizontalAlignment = HorizontalAlignment.Stretch
                                                 }
                                             }
@@ -646,7 +629,7 @@ public partial class OgrencilerView : UserControl
                                                 },
                                                 new DatePicker
                                                 {
-                                                    [!DatePicker.SelectedDateProperty] = Compiled(XamlIlHelpers.dfu()),
+                                                    [!DatePicker.SelectedDateProperty] = new Binding("BelgeGecerlilik"),
                                                     HorizontalAlignment = HorizontalAlignment.Stretch
                                                 }
                                             }
@@ -657,7 +640,7 @@ public partial class OgrencilerView : UserControl
                                 {
                                     Classes = { "accent" },
                                     Content = "Belgeyi işle",
-                                    [!Button.CommandProperty] = Compiled(XamlIlHelpers.dfw()),
+                                    [!Button.CommandProperty] = new Binding("BelgeKaydetCommand"),
                                     HorizontalAlignment = HorizontalAlignment.Stretch,
                                     HorizontalContentAlignment = HorizontalAlignment.Center
                                 },
@@ -681,7 +664,7 @@ public partial class OgrencilerView : UserControl
         var birlestirPaneli = new Border
         {
             Classes = { "panel" },
-            [!Visual.IsVisibleProperty] = Compiled(XamlIlHelpers.dbh()),
+            [!Visual.IsVisibleProperty] = new Binding("DuzenleGorunur"),
             BorderBrush = new ImmutableSolidColorBrush(0x66D97706),
             Child = new Expander
             {
@@ -706,16 +689,16 @@ public partial class OgrencilerView : UserControl
                         },
                         new ComboBox
                         {
-                            [!ItemsControl.ItemsSourceProperty] = Compiled(XamlIlHelpers.dak()),
-                            [!SelectingItemsControl.SelectedItemProperty] = Compiled(XamlIlHelpers.dfz()),
+                            [!ItemsControl.ItemsSourceProperty] = new Binding("Liste"),
+                            [!SelectingItemsControl.SelectedItemProperty] = new Binding("Birlestirilecek"),
                             PlaceholderText = "Birleştirilecek (çift) öğrenci",
                             HorizontalAlignment = HorizontalAlignment.Stretch,
-                            ItemTemplate = Template(typeof(OgrenciDto), &XamlClosure_12.Build_7, serviceProvider)
+                            ItemTemplate = Template(typeof(OgrenciDto), XamlClosure_12.Build_7)
                         },
                         new Button
                         {
                             Content = "Bu karta birleştir",
-                            [!Button.CommandProperty] = Compiled(XamlIlHelpers.dgb()),
+                            [!Button.CommandProperty] = new Binding("BirlestirCommand"),
                             Background = new ImmutableSolidColorBrush(0xFFD97706),
                             Foreground = new ImmutableSolidColorBrush(0xFFFFFFFF),
                             HorizontalAlignment = HorizontalAlignment.Stretch,
@@ -731,7 +714,7 @@ public partial class OgrencilerView : UserControl
         var iptalPaneli = new Border
         {
             Classes = { "panel" },
-            [!Visual.IsVisibleProperty] = Compiled(XamlIlHelpers.dgd()),
+            [!Visual.IsVisibleProperty] = new Binding("IptalGorunur"),
             BorderBrush = new ImmutableSolidColorBrush(0x66E5484D),
             Child = new Expander
             {
@@ -749,7 +732,7 @@ public partial class OgrencilerView : UserControl
                             // The reason is labelled as required; enforcing that is left to the
                             // bound command.
                             Watermark = "Gerekçe (zorunlu)",
-                            [!TextBox.TextProperty] = Compiled(XamlIlHelpers.dgg())
+                            [!TextBox.TextProperty] = new Binding("IptalGerekce")
                         },
                         new Grid
                         {
@@ -762,14 +745,14 @@ public partial class OgrencilerView : UserControl
                                     // institute's refund deduction rate.
                                     [Grid.ColumnProperty] = 0,
                                     Watermark = "İade tutarı",
-                                    [!TextBox.TextProperty] = Compiled(XamlIlHelpers.dgj()),
+                                    [!TextBox.TextProperty] = new Binding("IadeTutar"),
                                     Margin = new Thickness(0, 0, 3, 0)
                                 },
                                 new TextBox
                                 {
                                     [Grid.ColumnProperty] = 1,
                                     Watermark = "Kesinti (boşsa kurum oranı)",
-                                    [!TextBox.TextProperty] = Compiled(XamlIlHelpers.dgm()),
+                                    [!TextBox.TextProperty] = new Binding("Kesinti"),
                                     Margin = new Thickness(3, 0, 0, 0)
                                 }
                             }
@@ -777,7 +760,7 @@ public partial class OgrencilerView : UserControl
                         new Button
                         {
                             Content = "İptali onayla",
-                            [!Button.CommandProperty] = Compiled(XamlIlHelpers.dgo()),
+                            [!Button.CommandProperty] = new Binding("IptalEtCommand"),
                             Background = new ImmutableSolidColorBrush(0xFFE5484D),
                             Foreground = new ImmutableSolidColorBrush(0xFFFFFFFF),
                             HorizontalAlignment = HorizontalAlignment.Stretch,
@@ -808,7 +791,7 @@ public partial class OgrencilerView : UserControl
                     // Indeterminate because the work it tracks reports no progress fraction.
                     IsIndeterminate = true,
                     Width = 90,
-                    [!Visual.IsVisibleProperty] = Compiled(XamlIlHelpers.dgr())
+                    [!Visual.IsVisibleProperty] = new Binding("Mesgul")
                 }
             }
         };
@@ -818,7 +801,7 @@ public partial class OgrencilerView : UserControl
         var kayitDetayi = new Grid
         {
             ColumnDefinitions = new ColumnDefinitions("*,*"),
-            [!Visual.IsVisibleProperty] = new CompiledBindingExtension(Compiled(XamlIlHelpers.dca()).Path)
+            [!Visual.IsVisibleProperty] = new Binding("SecilenKayit")
             {
                 // IsNotNull is the opposite check to the placeholder's, applied here to the
                 // enrolment selection.
@@ -859,7 +842,7 @@ public partial class OgrencilerView : UserControl
         var ogrenciDetayi = new ScrollViewer
         {
             [Grid.ColumnProperty] = 1,
-            [!Visual.IsVisibleProperty] = new CompiledBindingExtension(Compiled(XamlIlHelpers.dan()).Path)
+            [!Visual.IsVisibleProperty] = new Binding("Secilen")
             {
                 // Visible only while a student is selected.
                 Converter = ObjectConverters.IsNotNull

@@ -1,10 +1,8 @@
-using System;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Layout;
-using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
@@ -15,10 +13,9 @@ namespace ObsaRel.Desktop.Views.Kayit
     {
         private partial class XamlClosure_12
         {
-            public static object Build_1(IServiceProvider serviceProvider)
+            /// <summary>Öğrenci listesi satırı.</summary>
+            public static Control Build_1()
             {
-                OgrencilerView kok = KokNesneyiBul(serviceProvider);
-
                 var satir = new Grid();
                 var sutunlar = new ColumnDefinitions();
                 sutunlar.Add(new ColumnDefinition(GridLength.Auto));
@@ -39,7 +36,7 @@ namespace ObsaRel.Desktop.Views.Kayit
 
                 var basHarf = new TextBlock();
                 rozet.Child = basHarf;
-                basHarf[!TextBlock.TextProperty] = new Binding("Ad")
+                basHarf[!TextBlock.TextProperty] = new Binding("AdSoyad")
                 {
                     Converter = (IValueConverter)BasHarfDonusturucu.Ornek
                 };
@@ -49,7 +46,7 @@ namespace ObsaRel.Desktop.Views.Kayit
                 basHarf.HorizontalAlignment = HorizontalAlignment.Center;
                 basHarf.VerticalAlignment = VerticalAlignment.Center;
 
-                // Name and guardian
+                // Name and phone
                 var bilgi = new StackPanel();
                 satir.Children.Add(bilgi);
                 Grid.SetColumn(bilgi, 1);
@@ -59,14 +56,14 @@ namespace ObsaRel.Desktop.Views.Kayit
 
                 var ad = new TextBlock();
                 bilgi.Children.Add(ad);
-                ad[!TextBlock.TextProperty] = new Binding("Ad");
+                ad[!TextBlock.TextProperty] = new Binding("AdSoyad");
                 ad.FontWeight = FontWeight.SemiBold;
                 ad.FontSize = 13.5;
                 ad.TextTrimming = TextTrimming.CharacterEllipsis;
 
                 var veli = new TextBlock();
                 bilgi.Children.Add(veli);
-                veli[!TextBlock.TextProperty] = new Binding("VeliGoster");
+                veli[!TextBlock.TextProperty] = new Binding("Telefon");
                 veli.FontSize = 11;
                 veli[!TextBlock.ForegroundProperty] = new DynamicResourceExtension("SolukMetinFirca");
 
@@ -80,15 +77,10 @@ namespace ObsaRel.Desktop.Views.Kayit
 
                 var kayitSayisi = new TextBlock();
                 sag.Children.Add(kayitSayisi);
-                var kayitBaglama = new Binding("ListelenenSayisiYazi")
+                kayitSayisi[!TextBlock.TextProperty] = new Binding("KayitSayisi")
                 {
                     StringFormat = "{0} kayıt"
                 };
-                if (kok != null)
-                {
-                    kayitBaglama.Source = kok;
-                }
-                kayitSayisi[!TextBlock.TextProperty] = kayitBaglama;
                 kayitSayisi.FontSize = 10;
                 kayitSayisi.HorizontalAlignment = HorizontalAlignment.Right;
                 kayitSayisi[!TextBlock.ForegroundProperty] = new DynamicResourceExtension("SolukMetinFirca");
@@ -116,16 +108,23 @@ namespace ObsaRel.Desktop.Views.Kayit
                 return satir;
             }
 
-            private static OgrencilerView KokNesneyiBul(IServiceProvider serviceProvider)
-            {
-                if (serviceProvider == null)
-                {
-                    return null;
-                }
+            /// <summary>Kayıt satırı (KayitSatiri.axaml).</summary>
+            public static Control Build_2() => new KayitSatiri();
 
-                var saglayici = serviceProvider.GetService(typeof(IRootObjectProvider)) as IRootObjectProvider;
-                return saglayici?.RootObject as OgrencilerView;
-            }
+            /// <summary>Taksit satırı: vade, söz, ödenen / tutar.</summary>
+            public static Control Build_3() =>
+                TaksitSatiriOlustur("VadeTarihi", "OdemeSozuTarihi", "OdenenTutar", "Tutar");
+
+            /// <summary>Ödeme geçmişi satırı.</summary>
+            public static Control Build_4() => OdemeSatiriOlustur("Tarih", "Tutar", "Aciklama", "Kaynak");
+
+            /// <summary>Ödeme yöntemi ve sertifika durumu seçenekleri.</summary>
+            public static Control Build_5() => MetinSatiriOlustur("Baslik");
+
+            public static Control Build_6() => MetinSatiriOlustur("Baslik");
+
+            /// <summary>Birleştirilecek öğrenci seçeneği: ad ve telefon.</summary>
+            public static Control Build_7() => IkiSatirSablonu.Build(null)!;
         }
     }
 }

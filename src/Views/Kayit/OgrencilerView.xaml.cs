@@ -2,21 +2,13 @@ using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
-using ObsaRel.Desktop.ViewModels;
-using ObsaRel.Desktop.ViewModels.Kayit;
-using CommunityToolkit.Mvvm.Input;
 
 namespace ObsaRel.Desktop.Views.Kayit;
 
 public partial class OgrencilerView : UserControl
 {
-    public OgrencilerView() => InitializeComponent();
-
-    private static readonly FuncDataTemplate<object> TekSatirSablonu = new((_, _) =>
-        new TextBlock
-        {
-            [!TextBlock.TextProperty] = new Binding("AdSoyad")
-        });
+    /// <summary>The page is built in code (PopulateLayout); there is no page XAML.</summary>
+    public OgrencilerView() => PopulateLayout(this);
 
     /// <summary>
     /// The lambda runs once per item, so every list entry gets its own controls even though this
@@ -37,7 +29,7 @@ public partial class OgrencilerView : UserControl
                 },
                 new TextBlock
                 {
-                    [!TextBlock.TextProperty] = new Binding("OgrenciNo"),
+                    [!TextBlock.TextProperty] = new Binding("Telefon"),
                     Opacity = 0.6,
                     FontSize = 11,
                     VerticalAlignment = VerticalAlignment.Center

@@ -52,3 +52,21 @@ public class BasHarfDonusturucu : Avalonia.Data.Converters.IValueConverter
     public object ConvertBack(object? value, System.Type targetType, object? parameter,
         System.Globalization.CultureInfo culture) => Avalonia.Data.BindingOperations.DoNothing;
 }
+
+/// <summary>Sıfırdan büyük tutar görünür (kalan ve borç rozetleri).</summary>
+public class PozitifDonusturucu : Avalonia.Data.Converters.IValueConverter
+{
+    public static readonly PozitifDonusturucu Ornek = new();
+
+    public object? Convert(object? value, System.Type targetType, object? parameter,
+        System.Globalization.CultureInfo culture) => value is decimal tutar && tutar > 0;
+
+    public object ConvertBack(object? value, System.Type targetType, object? parameter,
+        System.Globalization.CultureInfo culture) => Avalonia.Data.BindingOperations.DoNothing;
+}
+
+/// <summary>Tahsilat sayfasının adlandırdığı yerde ortak SVG yolu dönüştürücüsü.</summary>
+public class GeometriDonusturucu : Views.GeometriDonusturucu
+{
+    public static new readonly GeometriDonusturucu Ornek = new();
+}

@@ -1,0 +1,91 @@
+// Deneme sunucusu (stand-in): taksit planı, ödeme sözü, tahsilat, borç takibi ve günlük kasa.
+using ObsaRel.Shared.Kayit;
+
+namespace ObsaRel.Api;
+
+public class OdemeUcNoktalari : IUcNoktaGrubu
+{
+    public static string YontemAdi(OdemeYontemi y) => y switch
+    {
+        OdemeYontemi.Havale => "Havale/EFT",
+        OdemeYontemi.KrediKarti => "Kredi kartı",
+        _ => "Nakit"
+    };
+
+    public void Esle(WebApplication app)
+    {
+        var odeme = app.MapGroup("/api/odeme");
+        odeme.MapGet("/kayitlar/{kayitId:guid}/plan", (Guid kayitId, HttpContext ctx, Depo depo) =>
+        {
+            var o = ctx.Oturum();
+            lock (depo.Kilit)
+            {
+                var k = KayitUcNoktalari.KayitBul(depo, o, kayitId);
+                if (k is null) return Yanit.Hata(404, "Kayıt bulunamadı.");
+                var taksitler = depo.Taksitler.Where(t => t.KayitId == k.Id && !t.Kapali).OrderBy(t => t.VadeTarihi)
+                    .Select(t => new TaksitDto(t.Id, t.VadeTarihi, t.SozTarihi, t.OdenenTutar, t.Tutar)).ToList();
+                var odemeler = depo.Odemeler.Where(x => x.KayitId == k.Id).OrderByDescending(x => x.Tarih)
+                    .Select(x => new OdemeKaydiDto(x.Tarih, x.Tutar,
+                        x.Aciklama + (x.MakbuzNo is null ? "" : " · Makbuz " + x.MakbuzNo),
+                        $"{YontemAdi(x.Yontem)} · {x.KullaniciAdi}")).ToList();
+                return Results.Json(new OdemePlaniDto(taksitler, odemeler));
+            }
+        }).Izin("Ogrenciler");
+
+        odeme.MapPut("/taksitler/{taksitId:guid}/soz", (Guid taksitId, SozIstek istek, HttpContext ctx, Depo depo) =>
+        {
+            var o = ctx.Oturum();
+            lock (depo.Kilit)
+            {
+                var t = depo.Taksitler.FirstOrDefault(t => t.Id == taksitId);
+                var k = t is null ? null : KayitUcNoktalari.KayitBul(depo, o, t.KayitId);
+                if (t is null || k is null) return Yanit.Hata(404, "Taksit bulunamadı.");
+                if (t.Kalan <= 0) return Yanit.Hata(400, "Ödenmiş ya da kapanmış taksite söz verilemez.");
+                // İstemci tarihi UTC gönderir; kurumun takvim günü olarak saklanır.
+                t.SozTarihi = istek.SozTarihi?.ToLocalTime().Date;
+                depo.Denetle(o, "Taksit", "Guncelle", $"{k.EgitimAdi} · taksit {t.Sira} · söz {t.SozTarihi:dd.MM.yyyy}");
+            }
+            return Yanit.Tamam();
+        }).Izin("Odemeler.TahsilatGir");
+
+        odeme.MapPost("/tahsilat", (TahsilatIstek istek, HttpContext ctx, Depo depo) =>
+        {
+            var o = ctx.Oturum();
+            if (istek.Tutar <= 0) return Yanit.Hata(400, "Geçerli bir tutar girin.");
+            var makbuz = string.IsNullOrWhiteSpace(istek.MakbuzNo) ? null : istek.MakbuzNo.Trim();
+            lock (depo.Kilit)
+            {
+                var k = KayitUcNoktalari.KayitBul(depo, o, istek.KayitId);
+                if (k is null) return Yanit.Hata(404, "Kayıt bulunamadı.");
+                if (k.IptalEdildi) return Yanit.Hata(400, "İptal edilmiş kayda tahsilat girilemez.");
+                var acik = depo.Taksitler.Where(t => t.KayitId == k.Id && t.Kalan > 0).OrderBy(t => t.VadeTarihi).ToList();
+                if (istek.TaksitId is { } secilen)
+                {
+                    var t = acik.FirstOrDefault(t => t.Id == secilen);
+                    if (t is null) return Yanit.Hata(400, "Seçilen taksit bu kaydın açık taksitlerinden değil.");
+                    acik.Remove(t);
+                    acik.Insert(0, t);
+                }
+                var kalan = acik.Sum(t => t.Kalan);
+                if (istek.Tutar > kalan) return Yanit.Hata(400, $"Tutar kalan borcu ({kalan:N2} ₺) aşıyor.");
+                if (makbuz is not null && depo.Odemeler.Any(x => x.KurumId == o.KurumId && x.MakbuzNo == makbuz))
+                    return Yanit.Hata(409, "Bu makbuz numarası zaten kullanılmış.");
+                // Tutar sırayla taksitlere düşülür; artan bir sonrakine geçer.
+                var dagitilacak = istek.Tutar;
+                var siralar = new List<int>();
+                foreach (var t in acik.TakeWhile(_ => dagitilacak > 0))
+                {
+                    var pay = Math.Min(dagitilacak, t.Kalan);
+                    t.OdenenTutar += pay;
+                    dagitilacak -= pay;
+                    siralar.Add(t.Sira);
+                }
+                var toplam = depo.Taksitler.Count(t => t.KayitId == k.Id);
+                var aciklama = $"Taksit {string.Join(", ", siralar.Order())}/{toplam}"
+                               + (string.IsNullOrWhiteSpace(istek.Aciklama) ? "" : " · " + istek.Aciklama.Trim());
+                var yeni = depo.OdemeEkle(k, istek.Tutar, istek.Yontem, makbuz, aciklama, o);
+                return Results.Json(new { kalan = depo.KayitKalan(k), makbuzNo = yeni.MakbuzNo });
+            }
+        }).Izin("Odemeler.TahsilatGir");
+    }
+}
