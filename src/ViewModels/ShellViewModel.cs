@@ -63,7 +63,8 @@ public partial class ShellViewModel : ObservableObject
         var izinler = _oturum.Izinler;
         yield return (new MenuGrubu("KAYIT"),
         [
-            (new MenuOge("Öğrenciler", "Ogrenciler", Ikon.Ogrenci, "Kayit"), () => new OgrencilerViewModel(_api, izinler))
+            (new MenuOge("Öğrenciler", "Ogrenciler", Ikon.Ogrenci, "Kayit"), () => new OgrencilerViewModel(_api, izinler)),
+            (new MenuOge("Tahsilat", "Odemeler", Ikon.Tahsilat, "Odeme"), () => new TahsilatViewModel(_api))
         ]);
         yield return (new MenuGrubu("İNSAN KAYNAKLARI"),
         [
@@ -105,6 +106,7 @@ public partial class ShellViewModel : ObservableObject
     private static class Ikon
     {
         public const string Ogrenci = "M12 3 1 9l11 6 9-4.91V17h2V9L12 3zM5 13.18v4L12 21l7-3.82v-4L12 17l-7-3.82z";
+        public const string Tahsilat = "M3 6h18v12H3V6zm2 2v8h14V8H5zm7 1.5a2.5 2.5 0 1 1 0 5 2.5 2.5 0 0 1 0-5zM6 9h2v2H6V9zm10 4h2v2h-2v-2z";
         public const string Mesaj = "M4 4h16c1.1 0 2 .9 2 2v10c0 1.1-.9 2-2 2H7l-5 4V6c0-1.1.9-2 2-2zm2 5v2h12V9H6zm0 4v2h8v-2H6z";
         public const string Ik = "M16 11c1.66 0 2.99-1.34 2.99-3S17.66 5 16 5c-1.66 0-3 1.34-3 3s1.34 3 3 3zm-8 0c1.66 0 2.99-1.34 2.99-3S9.66 5 8 5C6.34 5 5 6.34 5 8s1.34 3 3 3zm0 2c-2.33 0-7 1.17-7 3.5V19h14v-2.5c0-2.33-4.67-3.5-7-3.5zm8 0c-.29 0-.62.02-.97.05 1.16.84 1.97 1.97 1.97 3.45V19h6v-2.5c0-2.33-4.67-3.5-7-3.5z";
     }

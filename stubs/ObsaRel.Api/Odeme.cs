@@ -87,5 +87,37 @@ public class OdemeUcNoktalari : IUcNoktaGrubu
                 return Results.Json(new { kalan = depo.KayitKalan(k), makbuzNo = yeni.MakbuzNo });
             }
         }).Izin("Odemeler.TahsilatGir");
+
+        odeme.MapGet("/borclar", (HttpContext ctx, Depo depo) =>
+        {
+            var o = ctx.Oturum();
+            var bugun = DateTime.Today;
+            lock (depo.Kilit)
+                return Results.Json((
+                    from t in depo.Taksitler
+                    where t.Kalan > 0 && t.VadeTarihi.Date <= bugun.AddDays(7)
+                    join k in depo.Kayitlar on t.KayitId equals k.Id
+                    where k.KurumId == o.KurumId && !k.IptalEdildi
+                    join g in depo.Ogrenciler on k.OgrenciId equals g.Id
+                    orderby t.VadeTarihi
+                    select new BorcSatiriDto(g.AdSoyad, g.Telefon,
+                        $"{k.EgitimAdi} · Taksit {t.Sira}/{depo.Taksitler.Count(x => x.KayitId == k.Id)}",
+                        t.Tutar, t.Kalan, t.VadeTarihi, t.SozTarihi, t.VadeTarihi.Date < bugun)).ToList());
+        }).Izin("Odemeler");
+
+        odeme.MapGet("/kasa", (HttpContext ctx, Depo depo) =>
+        {
+            var o = ctx.Oturum();
+            lock (depo.Kilit)
+                return Results.Json((
+                    from x in depo.Odemeler
+                    where x.KurumId == o.KurumId && x.Tarih.Date == DateTime.Today
+                    join k in depo.Kayitlar on x.KayitId equals k.Id
+                    join g in depo.Ogrenciler on k.OgrenciId equals g.Id
+                    orderby x.Tarih descending
+                    select new KasaSatiriDto(x.Tarih, x.Tutar, g.AdSoyad,
+                        $"{k.EgitimAdi} · {x.Aciklama}" + (x.MakbuzNo is null ? "" : " · " + x.MakbuzNo),
+                        YontemAdi(x.Yontem), x.KullaniciAdi)).ToList());
+        }).Izin("Odemeler");
     }
 }

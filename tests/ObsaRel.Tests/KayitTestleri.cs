@@ -166,4 +166,20 @@ public class KayitTestleri
         var okunan = (await api.GetAsync<List<OzelAlanDegerDto>>(yol)).Veri!;
         Assert.Equal(["Mühendis", "2"], okunan.Select(d => d.Deger));
     }
+
+    [AvaloniaFact]
+    public async Task Tahsilat_sayfasi_geciken_yaklasan_borclari_ve_bugunku_kasayi_toplar()
+    {
+        await using var sunucu = await DenemeSunucusu.BaslatAsync();
+        var (api, _) = await DenemeSunucusu.GirisAsync();
+        KayitAc(sunucu, "Deniz Kara", 2500, 500, 2, DateTime.Today.AddDays(-10));
+        KayitAc(sunucu, "Ece Ak", 1800, 300, 3, DateTime.Today.AddDays(3));
+
+        var vm = new TahsilatViewModel(api);
+        await Bekle(() => vm.Borclar.Count == 2);
+        Assert.True(vm.Borclar[0] is { Gecikti: true, OgrenciAdi: "Deniz Kara", Kalan: 1000 });
+        Assert.Equal((1, 1000m, 1, 500m), (vm.GecikenAdet, vm.GecikenToplam, vm.YaklasanAdet, vm.YaklasanToplam));
+        Assert.Equal((2, 800m), (vm.KasaAdet, vm.KasaToplam));
+        Assert.Equal("Nakit", vm.Kasa[0].OdemeYontemi);
+    }
 }

@@ -42,8 +42,8 @@ public partial class OgrencilerView : UserControl
         // A dynamic resource lets the brush follow theme changes, which a fixed brush would not.
         soz.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("SolukMetinFirca"));
         // FallbackValue leaves the cell empty when the promised-date path cannot be resolved on
-        // the row item.
-        soz.Bind(TextBlock.TextProperty, new Binding(sozYolu) { StringFormat = "⏰ söz {0:dd.MM}", FallbackValue = "" });
+        // the row item, TargetNullValue when the instalment has no promise.
+        soz.Bind(TextBlock.TextProperty, new Binding(sozYolu) { StringFormat = "⏰ söz {0:dd.MM}", FallbackValue = "", TargetNullValue = "" });
         grid.Children.Add(soz);
 
         var tutarlar = new StackPanel

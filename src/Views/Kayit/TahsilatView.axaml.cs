@@ -21,9 +21,9 @@ public class VadeRenkDonusturucu : Avalonia.Data.Converters.IValueConverter
     public object? Convert(object? value, System.Type targetType, object? parameter,
         System.Globalization.CultureInfo culture)
     {
-        var bucket = value as string ?? "";
-        // Case-sensitive match. Any value that is not a string containing "Geciken", null
-        // included, gets the amber brush.
+        // A true Gecikti flag counts as overdue. Otherwise the match is case-sensitive: any value
+        // that is not a string containing "Geciken", null included, gets the amber brush.
+        var bucket = value is true ? "Geciken" : value as string ?? "";
         return bucket.Contains("Geciken")
             ? new SolidColorBrush(Color.Parse("#EF4444"))
             : new SolidColorBrush(Color.Parse("#F59E0B"));
