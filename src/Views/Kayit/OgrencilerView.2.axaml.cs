@@ -1,21 +1,10 @@
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.Primitives;
 using Avalonia.Data;
-using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
-using Avalonia.Threading;
-using Avalonia.VisualTree;
-using CommunityToolkit.Mvvm.ComponentModel;
-using CommunityToolkit.Mvvm.Input;
-using ObsaRel.Desktop.Views.Sube;
-using ObsaRel.Shared.Models;
-using Microsoft.AspNetCore.SignalR.Client;
-using System.Net.Http;
-using System.Net.Http.Json;
 
 namespace ObsaRel.Desktop.Views.Kayit;
 
@@ -53,8 +42,8 @@ public partial class OgrencilerView : UserControl
         // A dynamic resource lets the brush follow theme changes, which a fixed brush would not.
         soz.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("SolukMetinFirca"));
         // FallbackValue leaves the cell empty when the promised-date path cannot be resolved on
-        // the row item.
-        soz.Bind(TextBlock.TextProperty, new Binding(sozYolu) { StringFormat = "⏰ söz {0:dd.MM}", FallbackValue = "" });
+        // the row item, TargetNullValue when the instalment has no promise.
+        soz.Bind(TextBlock.TextProperty, new Binding(sozYolu) { StringFormat = "⏰ söz {0:dd.MM}", FallbackValue = "", TargetNullValue = "" });
         grid.Children.Add(soz);
 
         var tutarlar = new StackPanel
