@@ -17,3 +17,7 @@ public record KurumGuncelleIstek(string Ad, bool Aktif, string? WebhookSecret);
 
 /// <summary>KullaniciLimiti null: sınırsız.</summary>
 public record LisansGuncelleIstek(List<string> Moduller, int? KullaniciLimiti);
+
+/// <summary>Kurum özelleştirmesi (ayarlar sayfası); boş alanlar null gelir, LogoVar yalnız okunur (logo kendi uç noktalarından).</summary>
+public record KurumOzellestirmeDto(string? GorunenAd, string? VurguRenk, string? MakbuzOnEk, decimal? IadeKesintiYuzde,
+    string? KvkkMetni, bool LogoVar);

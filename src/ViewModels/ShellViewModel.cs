@@ -87,7 +87,8 @@ public partial class ShellViewModel : ObservableObject
         [
             (new MenuOge("Kullanıcılar ve Roller", "Yetki", Ikon.Yetki), () => new YetkiViewModel(_api)),
             (new MenuOge("Veri Aktarımı", "Aktarim", Ikon.Aktarim, "Aktarim"), () => new AktarimViewModel(_api)),
-            (new MenuOge("Sistem Günlükleri", "Denetim", Ikon.Denetim), () => new DenetimViewModel(_api))
+            (new MenuOge("Sistem Günlükleri", "Denetim", Ikon.Denetim), () => new DenetimViewModel(_api)),
+            (new MenuOge("Ayarlar", "Ayarlar", Ikon.Ayarlar), () => new AyarlarViewModel(_api, izinler))
         ]);
         // Kurum yönetimi yalnız satıcı kurumunun kullanıcılarına; modül lisansına bağlı değil.
         if (_oturum.SaticiMi)
@@ -132,6 +133,7 @@ public partial class ShellViewModel : ObservableObject
         public const string Yetki = "M12 2 4 5v6c0 5 3.4 9.7 8 11 4.6-1.3 8-6 8-11V5l-8-3zm0 5a2.5 2.5 0 1 1 0 5 2.5 2.5 0 0 1 0-5zm0 7c2 0 4.5 1 4.5 2.5V17a7.5 7.5 0 0 1-9 0v-.5C7.5 15 10 14 12 14z";
         public const string Aktarim = "M5 3h9l5 5v6h-2V9h-4V5H5v14h6v2H5a2 2 0 0 1-2-2V5a2 2 0 0 1 2-2zM17 13l4 4-4 4v-3h-5v-2h5v-3z";
         public const string Denetim = "M6 2h9l5 5v15H6V2zm2 2v16h10V8h-4V4H8zm2 7h6v2h-6v-2zm0 4h6v2h-6v-2z";
+        public const string Ayarlar = "M10.1 4.0L10.2 1.1 13.8 1.1 13.9 4.0 16.3 5.0 18.4 3.1 20.9 5.6 19.0 7.7 20.0 10.1 22.9 10.2 22.9 13.8 20.0 13.9 19.0 16.3 20.9 18.4 18.4 20.9 16.3 19.0 13.9 20.0 13.8 22.9 10.2 22.9 10.1 20.0 7.7 19.0 5.6 20.9 3.1 18.4 5.0 16.3 4.0 13.9 1.1 13.8 1.1 10.2 4.0 10.1 5.0 7.7 3.1 5.6 5.6 3.1 7.7 5.0zM12 8.5a3.5 3.5 0 1 0 0 7 3.5 3.5 0 0 0 0-7z";
         public const string Ik = "M16 11c1.66 0 2.99-1.34 2.99-3S17.66 5 16 5c-1.66 0-3 1.34-3 3s1.34 3 3 3zm-8 0c1.66 0 2.99-1.34 2.99-3S9.66 5 8 5C6.34 5 5 6.34 5 8s1.34 3 3 3zm0 2c-2.33 0-7 1.17-7 3.5V19h14v-2.5c0-2.33-4.67-3.5-7-3.5zm8 0c-.29 0-.62.02-.97.05 1.16.84 1.97 1.97 1.97 3.45V19h6v-2.5c0-2.33-4.67-3.5-7-3.5z";
     }
 }

@@ -1,28 +1,15 @@
-using System;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
-using Avalonia.Input;
-using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
-using ObsaRel.Shared.Sabitler;
-using ObsaRel.Desktop.Services.Api;
-using ObsaRel.Desktop.Services.Guvenlik;
-using ObsaRel.Desktop.ViewModels.Ayar;
-using ObsaRel.Desktop.ViewModels.Shared;
 
 namespace ObsaRel.Desktop.Views.Ayar;
 
 /// <summary>Ayarlar Sayfası - Kurum ayarlarını düzenleme</summary>
 public partial class AyarlarView : UserControl
 {
-    public AyarlarView()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Lays the colour buttons out in a single row, 8 apart.
     /// </summary>
@@ -49,11 +36,6 @@ public partial class AyarlarView : UserControl
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ItemsControl) }
         },
         [!Button.CommandParameterProperty] = new Binding()
-    });
-
-    public static readonly FuncDataTemplate<object> AdSablonu = new((_, _) => new TextBlock
-    {
-        [!TextBlock.TextProperty] = new Binding("Ad")
     });
 
     public static readonly FuncDataTemplate<object> AciklamaSablonu = new((_, _) => new TextBlock
@@ -102,7 +84,7 @@ public partial class AyarlarView : UserControl
                     {
                         FontSize = 10.5,
                         Opacity = 0.6,
-                        [!TextBlock.TextProperty] = new Binding("Tarih") { StringFormat = "{0:dd.MM.yyyy HH:mm}" }
+                        [!TextBlock.TextProperty] = new Binding("Olusturma") { StringFormat = "{0:dd.MM.yyyy HH:mm}" }
                     }
                 }
             }
