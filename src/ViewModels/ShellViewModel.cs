@@ -5,6 +5,7 @@ using CommunityToolkit.Mvvm.Input;
 using ObsaRel.Desktop.Services;
 using ObsaRel.Desktop.ViewModels.Mesaj;
 using ObsaRel.Desktop.ViewModels.Ayar;
+using ObsaRel.Desktop.ViewModels.Crm;
 using ObsaRel.Desktop.ViewModels.Katalog;
 using ObsaRel.Desktop.ViewModels.Yetki;
 using ObsaRel.Shared.Dtos;
@@ -21,6 +22,8 @@ public partial class ShellViewModel : ObservableObject
     private readonly Dictionary<MenuOge, Func<ObservableObject>> _sayfalar = [];
     // Canlı olaylara abone olduğu için tek örnek: her ziyarette yenisi kurulsa eskiler de okundu bildirirdi.
     private MesajlarViewModel? _mesajlar;
+    // Başvurular da canlı olaylara abone: tek örnek, açık kaydın kilidi unutulan bir örnekte kalmasın.
+    private BasvurularViewModel? _basvurular;
 
     /// <summary>Başlıklar (MenuGrubu) ve altlarındaki girişler (MenuOge), sırasıyla.</summary>
     public ObservableCollection<object> Menu { get; } = [];
@@ -63,6 +66,11 @@ public partial class ShellViewModel : ObservableObject
     private IEnumerable<(MenuGrubu, List<(MenuOge Oge, Func<ObservableObject> Sayfa)>)> MenuTanimi()
     {
         var izinler = _oturum.Izinler;
+        yield return (new MenuGrubu("CRM"),
+        [
+            (new MenuOge("Başvuru Havuzu", "Basvurular", Ikon.Basvuru, "Crm"),
+                () => _basvurular ??= new BasvurularViewModel(_api, _bildirim, izinler))
+        ]);
         yield return (new MenuGrubu("KATALOG"),
         [
             (new MenuOge("Katalog", "Katalog", Ikon.Katalog, "Katalog"), () => new KatalogViewModel(_api, izinler))
@@ -116,6 +124,7 @@ public partial class ShellViewModel : ObservableObject
     /// <summary>Menü simgeleri (SVG yolları, GeometriDonusturucu ile çizilir).</summary>
     private static class Ikon
     {
+        public const string Basvuru = "M3 4h18l-7 8.5V19l-4 2v-8.5L3 4z";
         public const string Mesaj = "M4 4h16c1.1 0 2 .9 2 2v10c0 1.1-.9 2-2 2H7l-5 4V6c0-1.1.9-2 2-2zm2 5v2h12V9H6zm0 4v2h8v-2H6z";
         public const string Platform = "M3 21V8l9-5 9 5v13h-7v-5h-4v5H3zm4-9h2v-2H7v2zm0 4h2v-2H7v2zm8-4h2v-2h-2v2zm0 4h2v-2h-2v2z";
         public const string Katalog = "M3 3h9l9 9-9 9-9-9V3zm4.5 2.5a2 2 0 1 0 0 4 2 2 0 0 0 0-4z";

@@ -40,6 +40,7 @@ public partial class BildirimHub
     public override async Task OnDisconnectedAsync(Exception? exception)
     {
         var o = (Oturum)Context.Items[nameof(Api.Oturum)]!;
+        await BasvurulariBirakAsync();
         int sayi;
         lock (depo.Kilit)
         {

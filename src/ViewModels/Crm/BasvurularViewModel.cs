@@ -7,7 +7,9 @@ using ObsaRel.Shared.Crm;
 using ObsaRel.Shared.Dtos;
 using ObsaRel.Shared.Kayit;
 using ObsaRel.Shared.Listeler;
+#if OZEL_ALAN
 using ObsaRel.Shared.OzelAlan;
+#endif
 
 namespace ObsaRel.Desktop.ViewModels.Crm;
 
@@ -56,10 +58,14 @@ public partial class BasvurularViewModel : ObservableObject
     public ObservableCollection<AramaDto> Aramalar { get; } = new();
     public ObservableCollection<KullaniciOzetDto> Kullanicilar { get; } = new();
     public ObservableCollection<ObsaRel.Shared.Dtos.EgitimDto> Egitimler { get; } = new();
+#if OZEL_ALAN
     public ObservableCollection<OzelAlanSatiri> EkBilgiler { get; } = new();
+#endif
     public ObservableCollection<ListeOgesiDto> Nedenler { get; } = new();
 
+#if OZEL_ALAN
     public bool EkBilgiVar => EkBilgiler.Count > 0;
+#endif
 
     public static IReadOnlyList<DurumFiltre> DurumFiltreleri { get; } = new[]
     {
@@ -85,6 +91,8 @@ public partial class BasvurularViewModel : ObservableObject
     public bool AramaGorunur { get; }
     public bool NotEkleGorunur { get; }
     public bool DonusumGorunur { get; }
+    // Telefonla gelen başvuruyu havuza eklemek, arama kaydı yetkisiyle.
+    public bool BasvuruEkleyebilir => AramaGorunur;
 
     public BasvurularViewModel(ApiClient api, BildirimServisi bildirim, List<string> izinler)
     {
@@ -115,11 +123,8 @@ public partial class BasvurularViewModel : ObservableObject
         if (kul.Ok) foreach (var k in kul.Veri!) Kullanicilar.Add(k);
         var neden = await _api.GetAsync<List<ListeOgesiDto>>("/api/listeler?liste=VazgecmeNedeni");
         if (neden.Ok) foreach (var n in neden.Veri!) Nedenler.Add(n);
-        if (DonusumGorunur)
-        {
-            var egt = await _api.GetAsync<List<ObsaRel.Shared.Dtos.EgitimDto>>("/api/katalog/egitimler?sadeceAktif=true");
-            if (egt.Ok) foreach (var e in egt.Veri!) Egitimler.Add(e);
-        }
+        var egt = await _api.GetAsync<List<ObsaRel.Shared.Dtos.EgitimDto>>("/api/katalog/egitimler?sadeceAktif=true");
+        if (egt.Ok) foreach (var e in egt.Veri!) Egitimler.Add(e);
         await YenileAsync();
     }
 
@@ -200,16 +205,17 @@ public partial class BasvurularViewModel : ObservableObject
         AramaNotu = "";
         TekrarAramaTarihi = null;
         SecilenNeden = null;
-        // Egitimler is filled only when the user has the Kayitlar.Olustur permission, so without
-        // it this lookup always gives null, even when the record has an EgitimId.
         IlgilenilenEgitim = value?.Dto.EgitimId is { } egId
             ? Egitimler.FirstOrDefault(e => e.Id == egId)
             : null;
         // ??= keeps a course the user already chose for conversion when they move to another row.
         // It only falls back to the row's course of interest when nothing is chosen yet.
         DonusumEgitim ??= IlgilenilenEgitim;
+        DonusumTcNo = "";
         _ = DetayYukleAsync(value?.Dto.Id);
+#if OZEL_ALAN
         _ = EkBilgiYukleAsync(value?.Dto.Id);
+#endif
     }
 
     partial void OnYeniDurumChanged(DurumHedef value)
@@ -225,6 +231,7 @@ public partial class BasvurularViewModel : ObservableObject
             DonusumUcret = f.EgitimUcreti.ToString("0.##");
     }
 
+#if OZEL_ALAN
     private async Task EkBilgiYukleAsync(Guid? basvuruId)
     {
         EkBilgiler.Clear();
@@ -255,6 +262,7 @@ public partial class BasvurularViewModel : ObservableObject
         var sonuc = await _api.PutAsync<bool>($"/api/ozel-alanlar/degerler/Basvuru/{Secilen.Dto.Id}", istek);
         DurumMesaji = sonuc.Ok ? "Ek bilgiler kaydedildi." : sonuc.Hata;
     }
+#endif
 
     private async Task DetayYukleAsync(Guid? id)
     {

@@ -93,10 +93,10 @@ public partial class BasvurularView : UserControl
         };
         panel.Children.Add(Bolum("TELEFONLA GELEN BAŞVURU"));
         panel.Children.Add(Metin("Telefon *", "YeniTelefon"));
-        panel.Children.Add(Metin("Ad soyad", "YeniAdSoyad"));
+        panel.Children.Add(Metin("Ad soyad", "YeniAd"));
         panel.Children.Add(Metin("Kaynak (ör. Tabela, Tavsiye)", "YeniKaynak"));
-        panel.Children.Add(Metin("Not / ilk mesaj", "YeniNot"));
-        panel.Children.Add(Vurgulu("Havuza ekle", "YeniBasvuruEkleCommand"));
+        panel.Children.Add(Metin("Not / ilk mesaj", "YeniMesaj"));
+        panel.Children.Add(Vurgulu("Havuza ekle", "YeniBasvuruOlusturCommand"));
         return panel;
     }
 
@@ -119,9 +119,9 @@ public partial class BasvurularView : UserControl
         var detay = new ScrollViewer();
         Grid.SetColumn(detay, 1);
         // The detail pane and the empty-selection panel share column 1 and rely on opposite
-        // converters on the same "Secili" path, so exactly one of them is visible at a time;
+        // converters on the same "Secilen" path, so exactly one of them is visible at a time;
         // changing one converter without the other leaves both shown or both hidden.
-        detay.Bind(Visual.IsVisibleProperty, new Binding("Secili") { Converter = ObjectConverters.IsNotNull });
+        detay.Bind(Visual.IsVisibleProperty, new Binding("Secilen") { Converter = ObjectConverters.IsNotNull });
         detay.Content = DetayPaneli();
         grid.Children.Add(detay);
 
@@ -140,17 +140,18 @@ public partial class BasvurularView : UserControl
             Margin = new Thickness(0, 0, 0, 8)
         };
         Grid.SetRow(arama, 0);
-        var aramaKutusu = Metin("Telefon veya ad ara...", "AramaMetni");
+        var aramaKutusu = Metin("Telefon veya ad ara...", "Arama");
         Grid.SetColumn(aramaKutusu, 0);
         arama.Children.Add(aramaKutusu);
         var ara = new Button
         {
             Content = "Ara",
-            IsDefault = true,
             Margin = new Thickness(6, 0, 0, 0)
         };
         Grid.SetColumn(ara, 1);
-        ara.Bind(Button.CommandProperty, new Binding("AraCommand"));
+        // Enter yalnız arama kutusundayken arar: başka kutuda Enter listeyi yenileyip seçimi kapatmasın.
+        ara.Bind(Button.IsDefaultProperty, new Binding("IsFocused") { Source = aramaKutusu });
+        ara.Bind(Button.CommandProperty, new Binding("YenileCommand"));
         arama.Children.Add(ara);
         grid.Children.Add(arama);
 
@@ -169,7 +170,7 @@ public partial class BasvurularView : UserControl
         Grid.SetColumn(durumSecimi, 0);
         // The selected filter is matched by reference against the static list, so the view model
         // must set it to one of those same instances for the combo box to show a selection.
-        durumSecimi.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SeciliDurumFiltre"));
+        durumSecimi.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SecilenFiltre"));
         filtre.Children.Add(durumSecimi);
         var bugun = new ToggleButton
         {
@@ -178,7 +179,7 @@ public partial class BasvurularView : UserControl
             Margin = new Thickness(6, 0, 0, 0)
         };
         Grid.SetColumn(bugun, 1);
-        bugun.Bind(ToggleButton.IsCheckedProperty, new Binding("SadeceBugun"));
+        bugun.Bind(ToggleButton.IsCheckedProperty, new Binding("SadeceAranacaklar"));
         ToolTip.SetTip(bugun, "Sadece bugün aranacakları göster");
         filtre.Children.Add(bugun);
         grid.Children.Add(filtre);
@@ -191,8 +192,8 @@ public partial class BasvurularView : UserControl
             ItemTemplate = new FuncDataTemplate<BasvuruSatiri>((_, _) => BasvuruSatiriSablonu())
         };
         Grid.SetRow(liste, 2);
-        liste.Bind(ItemsControl.ItemsSourceProperty, new Binding("Basvurular"));
-        liste.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("Secili"));
+        liste.Bind(ItemsControl.ItemsSourceProperty, new Binding("Liste"));
+        liste.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("Secilen"));
         grid.Children.Add(liste);
 
         var durumYazisi = new TextBlock
@@ -219,7 +220,7 @@ public partial class BasvurularView : UserControl
         };
         // Mirror of the detail pane's visibility binding: shown only while nothing is selected in
         // the list.
-        panel.Bind(Visual.IsVisibleProperty, new Binding("Secili") { Converter = ObjectConverters.IsNull });
+        panel.Bind(Visual.IsVisibleProperty, new Binding("Secilen") { Converter = ObjectConverters.IsNull });
 
         panel.Children.Add(new TextBlock
         {
@@ -265,7 +266,9 @@ public partial class BasvurularView : UserControl
         Grid.SetColumn(sol, 0);
         sol.Children.Add(GorusmePaneli());
         sol.Children.Add(KayitPaneli());
+#if OZEL_ALAN
         sol.Children.Add(EkBilgiPaneli());
+#endif
         iki.Children.Add(sol);
 
         var sag = new StackPanel
@@ -300,7 +303,7 @@ public partial class BasvurularView : UserControl
         // The fallback colour applies while nothing is selected or the path cannot be resolved, so
         // the avatar never renders with no background during the moment before the detail pane is
         // hidden.
-        avatar.Bind(Border.BackgroundProperty, new Binding("Secili.DurumRenk") { FallbackValue = "#3B82F6" });
+        avatar.Bind(Border.BackgroundProperty, new Binding("Secilen.DurumRenk") { FallbackValue = "#3B82F6" });
         var basHarf = new TextBlock
         {
             FontWeight = FontWeight.Bold,
@@ -311,7 +314,7 @@ public partial class BasvurularView : UserControl
         };
         // "#" is shown when there is no selection or no initial to display, keeping the avatar
         // circle from appearing empty.
-        basHarf.Bind(TextBlock.TextProperty, new Binding("Secili.BasHarf") { FallbackValue = "#" });
+        basHarf.Bind(TextBlock.TextProperty, new Binding("Secilen.BasHarf") { FallbackValue = "#" });
         avatar.Child = basHarf;
         grid.Children.Add(avatar);
 
@@ -329,7 +332,7 @@ public partial class BasvurularView : UserControl
         };
         // Empty fallbacks on the header texts keep stale or placeholder text from appearing when
         // the selection changes to null.
-        ad.Bind(TextBlock.TextProperty, new Binding("Secili.Basvuru.AdSoyad") { FallbackValue = "" });
+        ad.Bind(TextBlock.TextProperty, new Binding("Secilen.AdSoyad") { FallbackValue = "" });
         kimlik.Children.Add(ad);
 
         var etiketler = new StackPanel
@@ -342,14 +345,14 @@ public partial class BasvurularView : UserControl
             CornerRadius = new CornerRadius(9),
             Padding = new Thickness(9, 2, 9, 2)
         };
-        durumRozeti.Bind(Border.BackgroundProperty, new Binding("Secili.DurumRenk") { FallbackValue = "#3B82F6" });
+        durumRozeti.Bind(Border.BackgroundProperty, new Binding("Secilen.DurumRenk") { FallbackValue = "#3B82F6" });
         var durumYazisi = new TextBlock
         {
             FontSize = 11,
             Foreground = Brushes.White,
             FontWeight = FontWeight.SemiBold
         };
-        durumYazisi.Bind(TextBlock.TextProperty, new Binding("Secili.DurumEtiket") { FallbackValue = "" });
+        durumYazisi.Bind(TextBlock.TextProperty, new Binding("Secilen.DurumEtiket") { FallbackValue = "" });
         durumRozeti.Child = durumYazisi;
         etiketler.Children.Add(durumRozeti);
 
@@ -358,7 +361,7 @@ public partial class BasvurularView : UserControl
             FontSize = 11.5,
             VerticalAlignment = VerticalAlignment.Center
         };
-        kaynak.Bind(TextBlock.TextProperty, new Binding("Secili.Basvuru.Kaynak")
+        kaynak.Bind(TextBlock.TextProperty, new Binding("Secilen.Dto.Kaynak")
         {
             StringFormat = "Kaynak: {0}",
             FallbackValue = ""
@@ -368,7 +371,7 @@ public partial class BasvurularView : UserControl
         // binding a null source would still leave an empty "Kaynak:" slot taking space in the row;
         // an empty but non-null source still shows "Kaynak: " because IsNotNull only tests for
         // null.
-        kaynak.Bind(Visual.IsVisibleProperty, new Binding("Secili.Basvuru.Kaynak")
+        kaynak.Bind(Visual.IsVisibleProperty, new Binding("Secilen.Dto.Kaynak")
         {
             FallbackValue = "False",
             Converter = ObjectConverters.IsNotNull
@@ -383,15 +386,15 @@ public partial class BasvurularView : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         Grid.SetColumn(atama, 2);
-        atama.Bind(Visual.IsVisibleProperty, new Binding("AtamaYapabilir"));
+        atama.Bind(Visual.IsVisibleProperty, new Binding("AtamaGorunur"));
         var satisci = new ComboBox
         {
             Width = 190,
             PlaceholderText = "Satışçı seç",
             ItemTemplate = new FuncDataTemplate<KullaniciOzetDto>((_, _) => SatisciSablonu())
         };
-        satisci.Bind(ItemsControl.ItemsSourceProperty, new Binding("Satiscilar"));
-        satisci.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SeciliSatisci"));
+        satisci.Bind(ItemsControl.ItemsSourceProperty, new Binding("Kullanicilar"));
+        satisci.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SecilenKullanici"));
         atama.Children.Add(satisci);
         var ata = new Button
         {
@@ -414,7 +417,7 @@ public partial class BasvurularView : UserControl
         // consent boxes and the save button sized to content.
         var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,220,Auto,Auto,Auto") };
 
-        var adSoyad = Metin("Ad soyad", "DuzenAdSoyad");
+        var adSoyad = Metin("Ad soyad", "DuzenlenenAd");
         Grid.SetColumn(adSoyad, 0);
         adSoyad.Margin = new Thickness(0, 0, 10, 0);
         grid.Children.Add(adSoyad);
@@ -428,7 +431,7 @@ public partial class BasvurularView : UserControl
         };
         Grid.SetColumn(egitim, 1);
         egitim.Bind(ItemsControl.ItemsSourceProperty, new Binding("Egitimler"));
-        egitim.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("DuzenEgitim"));
+        egitim.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("IlgilenilenEgitim"));
         grid.Children.Add(egitim);
 
         var kvkk = new CheckBox
@@ -438,7 +441,7 @@ public partial class BasvurularView : UserControl
             Margin = new Thickness(0, 0, 10, 0)
         };
         Grid.SetColumn(kvkk, 2);
-        kvkk.Bind(ToggleButton.IsCheckedProperty, new Binding("DuzenKvkkOnay"));
+        kvkk.Bind(ToggleButton.IsCheckedProperty, new Binding("KvkkRiza"));
         grid.Children.Add(kvkk);
 
         var pazarlama = new CheckBox
@@ -448,7 +451,7 @@ public partial class BasvurularView : UserControl
             Margin = new Thickness(0, 0, 10, 0)
         };
         Grid.SetColumn(pazarlama, 3);
-        pazarlama.Bind(ToggleButton.IsCheckedProperty, new Binding("DuzenPazarlamaIzni"));
+        pazarlama.Bind(ToggleButton.IsCheckedProperty, new Binding("PazarlamaIzni"));
         grid.Children.Add(pazarlama);
 
         var kaydet = new Button
@@ -457,7 +460,7 @@ public partial class BasvurularView : UserControl
             FontSize = 12
         };
         Grid.SetColumn(kaydet, 4);
-        kaydet.Bind(Button.CommandProperty, new Binding("BilgiKaydetCommand"));
+        kaydet.Bind(Button.CommandProperty, new Binding("BilgileriKaydetCommand"));
         grid.Children.Add(kaydet);
 
         return grid;
@@ -477,7 +480,7 @@ public partial class BasvurularView : UserControl
             ItemTemplate = new FuncDataTemplate<DurumHedef>((_, _) => DurumHedefSablonu())
         };
         Grid.SetColumn(hedef, 0);
-        hedef.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SeciliDurumHedef"));
+        hedef.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("YeniDurum"));
         secimler.Children.Add(hedef);
 
         var neden = new ComboBox
@@ -488,16 +491,16 @@ public partial class BasvurularView : UserControl
             ItemTemplate = new FuncDataTemplate<ListeOgesiDto>((_, _) => VazgecmeNedeniSablonu())
         };
         Grid.SetColumn(neden, 1);
-        neden.Bind(ItemsControl.ItemsSourceProperty, new Binding("VazgecmeNedenleri"));
-        neden.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SeciliVazgecmeNedeni"));
+        neden.Bind(ItemsControl.ItemsSourceProperty, new Binding("Nedenler"));
+        neden.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SecilenNeden"));
         // The reason picker is hidden rather than disabled when not needed, so a value chosen
-        // earlier can stay in SeciliVazgecmeNedeni after the target changes; the view model
+        // earlier can stay in SecilenNeden after the target changes; the view model
         // decides whether to use it.
-        neden.Bind(Visual.IsVisibleProperty, new Binding("VazgecmeNedeniGerekli"));
+        neden.Bind(Visual.IsVisibleProperty, new Binding("NedenGorunur"));
         secimler.Children.Add(neden);
         panel.Children.Add(secimler);
 
-        var not = Metin("Görüşme notu", "GorusmeNotu");
+        var not = Metin("Görüşme notu", "AramaNotu");
         not.AcceptsReturn = true;
         not.Height = 64;
         panel.Children.Add(not);
@@ -520,12 +523,12 @@ public partial class BasvurularView : UserControl
         tekrar.Children.Add(tekrarYazisi);
         panel.Children.Add(tekrar);
 
-        panel.Children.Add(Vurgulu("Aramayı kaydet", "AramaKaydetCommand"));
+        panel.Children.Add(Vurgulu("Aramayı kaydet", "AramayiKaydetCommand"));
 
         var kutu = Kutu(panel);
         // The whole call-outcome box is hidden by permission, so its commands can still be invoked
         // only through the view model, not from this view.
-        kutu.Bind(Visual.IsVisibleProperty, new Binding("AramaYapabilir"));
+        kutu.Bind(Visual.IsVisibleProperty, new Binding("AramaGorunur"));
         return kutu;
     }
 
@@ -541,52 +544,54 @@ public partial class BasvurularView : UserControl
             ItemTemplate = new FuncDataTemplate<EgitimDto>((_, _) => KayitEgitimSablonu())
         };
         egitim.Bind(ItemsControl.ItemsSourceProperty, new Binding("Egitimler"));
-        egitim.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("KayitEgitim"));
+        egitim.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("DonusumEgitim"));
         panel.Children.Add(egitim);
 
-        panel.Children.Add(Metin("TC kimlik no (isteğe bağlı)", "KayitTcKimlik"));
+        panel.Children.Add(Metin("TC kimlik no (isteğe bağlı)", "DonusumTcNo"));
 
         var tutarlar = new Grid { ColumnDefinitions = new ColumnDefinitions("*,*,*") };
-        var ucret = Metin("Ücret", "KayitUcret");
+        var ucret = Metin("Ücret", "DonusumUcret");
         Grid.SetColumn(ucret, 0);
         ucret.Margin = new Thickness(0, 0, 3, 0);
         tutarlar.Children.Add(ucret);
-        var pesinat = Metin("Peşinat", "KayitPesinat");
+        var pesinat = Metin("Peşinat", "DonusumPesinat");
         Grid.SetColumn(pesinat, 1);
         pesinat.Margin = new Thickness(3, 0, 3, 0);
         tutarlar.Children.Add(pesinat);
-        var taksit = Metin("Taksit", "KayitTaksit");
+        var taksit = Metin("Taksit", "DonusumTaksit");
         Grid.SetColumn(taksit, 2);
         taksit.Margin = new Thickness(3, 0, 0, 0);
         tutarlar.Children.Add(taksit);
         panel.Children.Add(tutarlar);
 
-        panel.Children.Add(Vurgulu("Kaydı oluştur", "KaydaDonusturCommand"));
+        panel.Children.Add(Vurgulu("Kaydı oluştur", "DonusturCommand"));
 
         var kutu = Kutu(panel);
-        kutu.Bind(Visual.IsVisibleProperty, new Binding("KaydaDonusturulebilir"));
+        kutu.Bind(Visual.IsVisibleProperty, new Binding("DonusumGorunur"));
         return kutu;
     }
 
+#if OZEL_ALAN
     private Control EkBilgiPaneli()
     {
         var panel = new StackPanel { Spacing = 8 };
         panel.Children.Add(Bolum("EK BİLGİLER"));
 
         var ozelAlanlar = new OzelAlanlarPanel();
-        // The custom-fields panel gets its own DataContext from "OzelAlanlar", so bindings inside
+        // The custom-fields panel gets its own DataContext from "EkBilgiler", so bindings inside
         // it resolve against that object, not against this view's view model.
-        ozelAlanlar.Bind(StyledElement.DataContextProperty, new Binding("OzelAlanlar"));
+        ozelAlanlar.Bind(StyledElement.DataContextProperty, new Binding("EkBilgiler"));
         panel.Children.Add(ozelAlanlar);
 
-        panel.Children.Add(Vurgulu("Ek bilgileri kaydet", "OzelAlanlariKaydetCommand"));
+        panel.Children.Add(Vurgulu("Ek bilgileri kaydet", "EkBilgiKaydetCommand"));
 
         var kutu = Kutu(panel);
         // Visibility depends on a separate flag rather than on the custom-fields object being
         // null, so the two must be kept consistent by the view model.
-        kutu.Bind(Visual.IsVisibleProperty, new Binding("OzelAlanlarVar"));
+        kutu.Bind(Visual.IsVisibleProperty, new Binding("EkBilgiVar"));
         return kutu;
     }
+#endif
 
     /// <summary>
     /// Builds a titled box whose list scrolls on its own once it exceeds enFazlaYukseklik, so a

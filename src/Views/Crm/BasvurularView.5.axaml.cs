@@ -11,13 +11,8 @@ namespace ObsaRel.Desktop.Views.Crm;
 /// <summary>Basvurular (CRM leads) listesi.</summary>
 public partial class BasvurularView : UserControl
 {
-    public BasvurularView()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>Liste satiri: ad, kayit zamani, not ve varsa tekrar arama tarihi.</summary>
-    private static Control BasvuruSatiriOlustur()
+    private static Control BasvuruSatiriSablonu()
     {
         var ad = new TextBlock
         {
@@ -30,7 +25,7 @@ public partial class BasvurularView : UserControl
         {
             FontSize = 11,
             Opacity = 0.6,
-            [!TextBlock.TextProperty] = new Binding("OlusturmaTarihi") { StringFormat = "{0:dd.MM.yyyy HH:mm}" }
+            [!TextBlock.TextProperty] = new Binding("Dto.OlusturmaTarihi") { StringFormat = "{0:dd.MM.yyyy HH:mm}" }
         };
 
         var ustSatir = new StackPanel
@@ -43,7 +38,7 @@ public partial class BasvurularView : UserControl
 
         var not = new TextBlock
         {
-            [!TextBlock.TextProperty] = new Binding("Notlar"),
+            [!TextBlock.TextProperty] = new Binding("Dto.Notlar"),
             FontSize = 12,
             TextWrapping = TextWrapping.Wrap,
             Opacity = 0.85
@@ -55,14 +50,25 @@ public partial class BasvurularView : UserControl
         {
             FontSize = 11,
             [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("SolukMetinFirca"),
-            [!TextBlock.TextProperty] = new Binding("TekrarAramaTarihi") { StringFormat = "⏰ Tekrar arama: {0:dd.MM.yyyy}" },
-            [!Visual.IsVisibleProperty] = new Binding("TekrarAramaTarihi") { Converter = ObjectConverters.IsNotNull }
+            [!TextBlock.TextProperty] = new Binding("Dto.TekrarAramaTarihi") { StringFormat = "⏰ Tekrar arama: {0:dd.MM.yyyy}" },
+            [!Visual.IsVisibleProperty] = new Binding("Dto.TekrarAramaTarihi") { Converter = ObjectConverters.IsNotNull }
+        };
+
+        // Kaydı başka bir programda açmış kullanıcı (canlı kanaldan).
+        var gorusen = new TextBlock
+        {
+            FontSize = 11,
+            FontWeight = FontWeight.SemiBold,
+            Foreground = new SolidColorBrush(Color.Parse("#D97706")),
+            [!TextBlock.TextProperty] = new Binding("Gorusen") { StringFormat = "👁 {0} görüşüyor" },
+            [!Visual.IsVisibleProperty] = new Binding("Gorusen") { Converter = ObjectConverters.IsNotNull }
         };
 
         var icerik = new StackPanel { Spacing = 2 };
         icerik.Children.Add(ustSatir);
         icerik.Children.Add(not);
         icerik.Children.Add(tekrarArama);
+        icerik.Children.Add(gorusen);
 
         // The bottom-only border draws one separator line under each row. Brushes come from
         // DynamicResourceExtension so they follow theme changes.

@@ -1,0 +1,138 @@
+using Avalonia.Headless.XUnit;
+using ObsaRel.Api;
+using ObsaRel.Desktop.Services;
+using ObsaRel.Desktop.ViewModels.Crm;
+using ObsaRel.Shared.Crm;
+using Xunit;
+
+namespace ObsaRel.Tests;
+
+public class CrmTestleri
+{
+    /// <summary>Canlı kanala bağlı bir program; başvuru ekranı ilk yüklemesini (boş havuzla) bitirmiş olur.</summary>
+    private static async Task<(BasvurularViewModel Vm, BildirimServisi Hub)> ProgramAsync(string eposta = DenemeSunucusu.Eposta,
+        string sifre = DenemeSunucusu.Sifre)
+    {
+        var (api, oturum) = await DenemeSunucusu.GirisAsync(eposta: eposta, sifre: sifre);
+        var hub = new BildirimServisi();
+        await hub.BaslatAsync(api.SunucuAdresi, () => api.Oturum?.AccessToken);
+        var vm = new BasvurularViewModel(api, hub, oturum.Izinler);
+        await Bekle(() => vm.Nedenler.Count == 3 && vm.DurumMesaji == "Kayıt bulunamadı.");
+        return (vm, hub);
+    }
+
+    private static async Task<BasvurularViewModel> IkinciProgramAsync(DenemeSunucusu sunucu)
+    {
+        var yonetici = sunucu.Depo.Kullanicilar.Single();
+        lock (sunucu.Depo.Kilit)
+            sunucu.Depo.Kullanicilar.Add(new Kullanici
+            {
+                KurumId = yonetici.KurumId, Eposta = "ayse@merkez.local", AdSoyad = "Ayşe Yılmaz",
+                SifreOzeti = Sifre.Ozetle("Ayse.2026"), RolId = yonetici.RolId
+            });
+        return (await ProgramAsync("ayse@merkez.local", "Ayse.2026")).Vm;
+    }
+
+    private static async Task EkleAsync(BasvurularViewModel vm, string telefon, string ad = "", string kaynak = "", string mesaj = "")
+    {
+        (vm.YeniTelefon, vm.YeniAd, vm.YeniKaynak, vm.YeniMesaj) = (telefon, ad, kaynak, mesaj);
+        await vm.YeniBasvuruOlusturCommand.ExecuteAsync(null);
+    }
+
+    /// <summary>Canlı olaylar ve seçimle başlayan yüklemeler beklenmez: koşul birkaç saniye beklenir.</summary>
+    private static async Task Bekle(Func<bool> kosul)
+    {
+        for (var i = 0; i < 100 && !kosul(); i++) await Task.Delay(50);
+        Assert.True(kosul());
+    }
+
+    [AvaloniaFact]
+    public async Task Telefonla_gelen_basvuru_en_ustte_ve_oteki_programda_canli_gorunur_aranir_ve_tekildir()
+    {
+        await using var sunucu = await DenemeSunucusu.BaslatAsync();
+        var (vm, _) = await ProgramAsync();
+        var ayse = await IkinciProgramAsync(sunucu);
+
+        await EkleAsync(vm, "  ");
+        Assert.Equal("Telefon gereklidir.", vm.DurumMesaji);
+        await EkleAsync(vm, "0506 111 22 33", "Ali Veli", "Tabela", "Kurs ücreti ne kadar?");
+        await EkleAsync(vm, "0532 000 00 00");
+        Assert.Equal("Başvuru eklendi.", vm.DurumMesaji);
+        Assert.Equal("", vm.YeniTelefon);
+        await Bekle(() => ayse.Liste.Count == 2 && vm.Liste.Count == 2);
+        Assert.Equal("🔔 Yeni başvuru: 0532 000 00 00", ayse.DurumMesaji);
+        Assert.Equal(["0532 000 00 00", "Ali Veli · 0506 111 22 33"], vm.Liste.Select(s => s.AdSoyad));
+        Assert.True(vm.Liste[1] is { DurumEtiket: "Yeni", BasHarf: "A", Dto: { Kaynak: "Tabela", Notlar: "Kurs ücreti ne kadar?" } });
+
+        await EkleAsync(vm, "+90 506 111 2233");
+        Assert.Equal("Bu telefon zaten havuzda: Ali Veli.", vm.DurumMesaji);
+        foreach (var (arama, bulunan) in new[] { ("veli", "Ali Veli · 0506 111 22 33"), ("0532 000", "0532 000 00 00") })
+        {
+            vm.Arama = arama;
+            await vm.YenileCommand.ExecuteAsync(null);
+            Assert.Equal(bulunan, Assert.Single(vm.Liste).AdSoyad);
+        }
+        Assert.Equal(2, sunucu.Depo.Denetimler.Count(d => d.Varlik == "Basvuru"));
+    }
+
+    [AvaloniaFact]
+    public async Task Arama_sonucu_durumu_degistirir_vazgecti_neden_ister_ve_gecmiste_gorunur()
+    {
+        await using var sunucu = await DenemeSunucusu.BaslatAsync();
+        var (vm, _) = await ProgramAsync();
+        await EkleAsync(vm, "0506 111 22 33", "Ali Veli");
+        vm.Secilen = vm.Liste.Single();
+
+        vm.YeniDurum = BasvurularViewModel.DurumHedefleri.Single(h => h.Durum == BasvuruDurumu.Vazgecti);
+        Assert.True(vm.NedenGorunur);
+        await vm.AramayiKaydetCommand.ExecuteAsync(null);
+        Assert.Equal("Vazgeçme nedeni seçin (kayıp analizi için zorunlu).", vm.DurumMesaji);
+        Assert.Empty(sunucu.Depo.Basvurular.Single().Aramalar);
+
+        vm.SecilenNeden = vm.Nedenler.Single(n => n.Deger == "Fiyat yüksek");
+        vm.AramaNotu = "Fiyatı yüksek buldu";
+        await vm.AramayiKaydetCommand.ExecuteAsync(null);
+        Assert.Equal("Arama kaydedildi.", vm.DurumMesaji);
+        Assert.True(vm.Aramalar.Single() is { Arayan: "Sistem Yöneticisi", VazgecmeNedeni: "Fiyat yüksek", Not: "Fiyatı yüksek buldu" });
+        Assert.Equal("Vazgeçti", vm.Secilen!.DurumEtiket);
+
+        // Gizlenen eski neden başka sonuçla saklanmaz; tarihsiz "Ulaşılamadı" ertesi gün aranır.
+        vm.YeniDurum = BasvurularViewModel.DurumHedefleri.Single(h => h.Durum == BasvuruDurumu.UlasilamadiSonrakiGun);
+        vm.SecilenNeden = vm.Nedenler[0];
+        await vm.AramayiKaydetCommand.ExecuteAsync(null);
+        Assert.Equal(2, vm.Aramalar.Count);
+        Assert.True(vm.Aramalar[0] is { VazgecmeNedeni: null, Durum: BasvuruDurumu.UlasilamadiSonrakiGun });
+        Assert.Equal(DateTime.Today.AddDays(1), vm.Secilen.Dto.TekrarAramaTarihi);
+
+        // Süzgeç ve "Bugün" düğmesi listeyi kendiliğinden yeniler; yarın aranacak olan bugün listesinde yok.
+        vm.SecilenFiltre = BasvurularViewModel.DurumFiltreleri.Single(f => f.Durum == BasvuruDurumu.Vazgecti);
+        await Bekle(() => vm.DurumMesaji == "Kayıt bulunamadı.");
+        vm.SecilenFiltre = BasvurularViewModel.DurumFiltreleri[0];
+        await Bekle(() => vm.Liste.Count == 1);
+        vm.SadeceAranacaklar = true;
+        await Bekle(() => vm.Liste.Count == 0);
+        Assert.Equal(2, sunucu.Depo.Denetimler.Count(d => d.Varlik == "AramaKaydi"));
+    }
+
+    [AvaloniaFact]
+    public async Task Acilan_basvuru_otekinde_gorusenle_gorunur_atanir_ve_baglanti_kopunca_birakilir()
+    {
+        await using var sunucu = await DenemeSunucusu.BaslatAsync();
+        var ayse = await IkinciProgramAsync(sunucu);
+        var (vm, hub) = await ProgramAsync();
+        await EkleAsync(vm, "0506 111 22 33", "Ali Veli");
+        await Bekle(() => ayse.Liste.Count == 1);
+
+        vm.Secilen = vm.Liste[0];
+        await Bekle(() => ayse.Liste[0].Gorusen == "Sistem Yöneticisi");
+        Assert.Null(vm.Liste[0].Gorusen);
+
+        vm.SecilenKullanici = vm.Kullanicilar.Single(k => k.AdSoyad == "Ayşe Yılmaz");
+        await vm.AtaCommand.ExecuteAsync(null);
+        Assert.Equal("Atama güncellendi.", vm.DurumMesaji);
+        await Bekle(() => ayse.Liste[0].Dto.AtananId == vm.SecilenKullanici.Id);
+
+        await hub.DurdurAsync();
+        await Bekle(() => ayse.Liste[0].Gorusen is null);
+    }
+}
