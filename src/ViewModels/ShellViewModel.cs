@@ -3,6 +3,7 @@ using Avalonia.Media.Imaging;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObsaRel.Desktop.Services;
+using ObsaRel.Desktop.ViewModels.Kayit;
 using ObsaRel.Desktop.ViewModels.Mesaj;
 using ObsaRel.Desktop.ViewModels.Ayar;
 using ObsaRel.Desktop.ViewModels.Crm;
@@ -71,19 +72,28 @@ public partial class ShellViewModel : ObservableObject
             (new MenuOge("Başvuru Havuzu", "Basvurular", Ikon.Basvuru, "Crm"),
                 () => _basvurular ??= new BasvurularViewModel(_api, _bildirim, izinler))
         ]);
+        yield return (new MenuGrubu("KAYIT"),
+        [
+            (new MenuOge("Öğrenciler", "Ogrenciler", Ikon.Ogrenci, "Kayit"), () => new OgrencilerViewModel(_api, izinler)),
+            (new MenuOge("Tahsilat", "Odemeler", Ikon.Tahsilat, "Odeme"), () => new TahsilatViewModel(_api))
+        ]);
         yield return (new MenuGrubu("KATALOG"),
         [
             (new MenuOge("Katalog", "Katalog", Ikon.Katalog, "Katalog"), () => new KatalogViewModel(_api, izinler))
+        ]);
+        yield return (new MenuGrubu("İLETİŞİM"),
+        [
+            (new MenuOge("Mesajlar", "Mesajlar", Ikon.Mesaj, "Mesaj"),
+                () => _mesajlar ??= new MesajlarViewModel(_api, _bildirim, _oturum.KullaniciId))
         ]);
         yield return (new MenuGrubu("İNSAN KAYNAKLARI"),
         [
             (new MenuOge("Personel ve İzinler", "Ik", Ikon.Ik, "Ik"),
                 () => new PlaceholderViewModel("Personel ve İzinler", "İnsan kaynakları sayfası henüz hazır değil."))
         ]);
-        yield return (new MenuGrubu("İLETİŞİM"),
+        yield return (new MenuGrubu("YÖNETİM"),
         [
-            (new MenuOge("Mesajlar", "Mesajlar", Ikon.Mesaj, "Mesaj"),
-                () => _mesajlar ??= new MesajlarViewModel(_api, _bildirim, _oturum.KullaniciId))
+            (new MenuOge("Kullanıcılar ve Roller", "Yetki", Ikon.Yetki), () => new YetkiViewModel(_api))
         ]);
         // Kurum yönetimi yalnız satıcı kurumunun kullanıcılarına; modül lisansına bağlı değil.
         if (_oturum.SaticiMi)
@@ -91,10 +101,6 @@ public partial class ShellViewModel : ObservableObject
             [
                 (new MenuOge("Kurumlar", "Platform", Ikon.Platform), () => new PlatformViewModel(_api))
             ]);
-        yield return (new MenuGrubu("YÖNETİM"),
-        [
-            (new MenuOge("Kullanıcılar ve Roller", "Yetki", Ikon.Yetki), () => new YetkiViewModel(_api))
-        ]);
     }
 
     /// <summary>Bir izin anahtarı ön ekle başlıyorsa ve modül lisanslıysa (boş liste: tümü) görünür.</summary>
@@ -125,6 +131,8 @@ public partial class ShellViewModel : ObservableObject
     private static class Ikon
     {
         public const string Basvuru = "M3 4h18l-7 8.5V19l-4 2v-8.5L3 4z";
+        public const string Ogrenci = "M12 3 1 9l11 6 9-4.91V17h2V9L12 3zM5 13.18v4L12 21l7-3.82v-4L12 17l-7-3.82z";
+        public const string Tahsilat = "M3 6h18v12H3V6zm2 2v8h14V8H5zm7 1.5a2.5 2.5 0 1 1 0 5 2.5 2.5 0 0 1 0-5zM6 9h2v2H6V9zm10 4h2v2h-2v-2z";
         public const string Mesaj = "M4 4h16c1.1 0 2 .9 2 2v10c0 1.1-.9 2-2 2H7l-5 4V6c0-1.1.9-2 2-2zm2 5v2h12V9H6zm0 4v2h8v-2H6z";
         public const string Platform = "M3 21V8l9-5 9 5v13h-7v-5h-4v5H3zm4-9h2v-2H7v2zm0 4h2v-2H7v2zm8-4h2v-2h-2v2zm0 4h2v-2h-2v2z";
         public const string Katalog = "M3 3h9l9 9-9 9-9-9V3zm4.5 2.5a2 2 0 1 0 0 4 2 2 0 0 0 0-4z";
