@@ -3,6 +3,7 @@ using System.Globalization;
 using Microsoft.AspNetCore.SignalR;
 using ObsaRel.Shared.Crm;
 using ObsaRel.Shared.Dtos;
+using ObsaRel.Shared.Kayit;
 
 namespace ObsaRel.Api;
 
@@ -35,6 +36,8 @@ public class Basvuru
     public string? Notlar { get; set; }
     public List<MesajDto> Mesajlar { get; set; } = [];
     public List<AramaKaydi> Aramalar { get; set; } = [];
+    /// <summary>Kayda dönüştürülünce açılan kayıt.</summary>
+    public Guid? KayitId { get; set; }
 
     public BasvuruDto Dto() => new(Id, Ad, Telefon, Kaynak, Durum, AtananId, EgitimId, KvkkRiza, PazarlamaIzni,
         OlusturmaTarihi, TekrarAramaTarihi, Notlar);
@@ -198,14 +201,45 @@ public class CrmUcNoktalari : IUcNoktaGrubu
                 return null;
             }, b => $"{b.Ad ?? b.Telefon}: {b.Durum}"))
             .Izin("Basvurular.Ara");
+
+        // Başvurudan kayıt: öğrenci TC ya da telefonla bulunur, yoksa açılır; kayıt ödeme planıyla açılır
+        // (peşinat bugünün ödemesi, kalan taksitlere bölünür) ve başvuru "Kayıt Oldu" olur.
+        app.MapPost("/api/kayit/donusum", (DonusumIstek istek, HttpContext ctx, Depo depo, IHubContext<BildirimHub> hub) =>
+        {
+            var tc = Bosa(istek.TcNo);
+            if (string.IsNullOrWhiteSpace(istek.AdSoyad)) return Task.FromResult(Yanit.Hata(400, "Ad soyad gereklidir."));
+            if (tc is not null && (tc.Length != 11 || !tc.All(char.IsDigit)))
+                return Task.FromResult(Yanit.Hata(400, "TC kimlik numarası 11 haneli olmalıdır."));
+            if (istek.Ucret <= 0 || istek.Pesinat < 0 || istek.TaksitSayisi < 0)
+                return Task.FromResult(Yanit.Hata(400, "Ücret, peşinat ve taksit sayısı geçerli olmalıdır."));
+            if (istek.Pesinat > istek.Ucret) return Task.FromResult(Yanit.Hata(400, "Peşinat anlaşılan ücreti aşamaz."));
+            Kayit? kayit = null;
+            return Degistir(ctx, depo, hub, istek.BasvuruId, "Basvuru", b =>
+            {
+                if (b.KayitId is not null) return "Bu başvuru zaten kayda dönüştürüldü.";
+                if (depo.EgitimBul(b.KurumId, istek.EgitimId) is not { Aktif: true } egitim) return "Eğitim bulunamadı.";
+                var anahtar = Depo.TelefonAnahtari(b.Telefon);
+                var ogrenci = depo.Ogrenciler.Where(g => g.KurumId == b.KurumId && !g.Arsivde)
+                                  .FirstOrDefault(g => (tc is not null && g.TcNo == tc) || Depo.TelefonAnahtari(g.Telefon) == anahtar)
+                              ?? new Ogrenci { AdSoyad = istek.AdSoyad.Trim(), Telefon = b.Telefon, TcNo = tc, Eposta = Bosa(istek.Eposta) };
+                kayit = depo.KayitAc(b.KurumId, ogrenci, egitim.Id, egitim.Ad, null, istek.Ucret, istek.Pesinat,
+                    istek.TaksitSayisi, istek.IlkVade ?? DateTime.Today.AddMonths(1), ctx.Oturum());
+                if (depo.Taksitler.Count(t => t.KayitId == kayit.Id) is > 0 and var taksit)
+                    depo.Denetle(ctx.Oturum(), "Taksit", "Ekle", $"{ogrenci.AdSoyad} · {egitim.Ad} · {taksit} taksit");
+                b.KayitId = kayit.Id;
+                b.Durum = BasvuruDurumu.KayitOldu;
+                b.EgitimId = egitim.Id;
+                return null;
+            }, b => $"{b.Ad ?? b.Telefon} kayda dönüştü", _ => Results.Json(new { ogrenciId = kayit!.OgrenciId, kayitId = kayit.Id }));
+        }).Izin("Kayitlar.Olustur");
     }
 
     /// <summary>
     /// Kurumun başvurusunu kilit altında değiştirir (hata metni 400 olur), denetim satırı yazar, kuruma
-    /// BasvuruGuncellendi yayınlar ve güncel başvuruyu döner.
+    /// BasvuruGuncellendi yayınlar ve güncel başvuruyu (ya da verilen yanıtı) döner.
     /// </summary>
     private static async Task<IResult> Degistir(HttpContext ctx, Depo depo, IHubContext<BildirimHub> hub, Guid id,
-        string varlik, Func<Basvuru, string?> degisiklik, Func<Basvuru, string> ozet)
+        string varlik, Func<Basvuru, string?> degisiklik, Func<Basvuru, string> ozet, Func<BasvuruDto, IResult>? yanit = null)
     {
         var o = ctx.Oturum();
         BasvuruDto dto;
@@ -218,7 +252,7 @@ public class CrmUcNoktalari : IUcNoktaGrubu
             dto = b.Dto();
         }
         await hub.Clients.Group(BildirimHub.KurumGrubu(o.KurumId)).SendAsync("BasvuruGuncellendi", dto);
-        return Results.Json(dto);
+        return yanit?.Invoke(dto) ?? Results.Json(dto);
     }
 
     private static string? Bosa(string? metin) => string.IsNullOrWhiteSpace(metin) ? null : metin.Trim();

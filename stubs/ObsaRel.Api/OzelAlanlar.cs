@@ -149,10 +149,10 @@ public class OzelAlanUcNoktalari : IUcNoktaGrubu
     {
         if (!Varliklar.TryGetValue(varlik, out var izin)) return Yanit.Hata(404, "Kayıt bulunamadı.");
         if (!o.Izinler.Any(i => i.StartsWith(yaz ? izin.Yaz : izin.Oku))) return Yanit.Hata(403, "Bu işlem için yetkiniz yok.");
-        // Başvuru kayıtları CRM alanının deposundadır; öğrenci kartı burada denetlenir.
         lock (depo.Kilit)
             if (varlik == "Ogrenci" && !depo.Ogrenciler.Any(g => g.Id == id && g.KurumId == o.KurumId && !g.Arsivde))
                 return Yanit.Hata(404, "Öğrenci bulunamadı.");
+        if (varlik == "Basvuru" && depo.BasvuruBul(o.KurumId, id) is null) return Yanit.Hata(404, "Başvuru bulunamadı.");
         return null;
     }
 

@@ -2,7 +2,9 @@ using Avalonia.Headless.XUnit;
 using ObsaRel.Api;
 using ObsaRel.Desktop.Services;
 using ObsaRel.Desktop.ViewModels.Crm;
+using ObsaRel.Desktop.ViewModels.Kayit;
 using ObsaRel.Shared.Crm;
+using ObsaRel.Shared.OzelAlan;
 using Xunit;
 
 namespace ObsaRel.Tests;
@@ -134,5 +136,82 @@ public class CrmTestleri
 
         await hub.DurdurAsync();
         await Bekle(() => ayse.Liste[0].Gorusen is null);
+    }
+
+    [AvaloniaFact]
+    public async Task Kayda_donusum_ogrenciyi_kaydi_pesinati_ve_taksitleri_acar_tc_ile_ogrenciyi_bulur()
+    {
+        await using var sunucu = await DenemeSunucusu.BaslatAsync();
+        var depo = sunucu.Depo;
+        lock (depo.Kilit)
+            depo.Egitimler.Add(new Egitim
+            {
+                KurumId = depo.Kurumlar.Single().Id, Ad = "Muhasebe",
+                Fiyatlar = [new EgitimFiyat { EgitimUcreti = 4500, GecerliBaslangic = DateTime.Now.AddDays(-1) }]
+            });
+        var (vm, _) = await ProgramAsync();
+        await EkleAsync(vm, "0506 111 22 33", "Ali Veli");
+        vm.Secilen = vm.Liste.Single();
+
+        await vm.DonusturCommand.ExecuteAsync(null);
+        Assert.Equal("Dönüşüm için eğitim seçin.", vm.DurumMesaji);
+        vm.DonusumEgitim = vm.Egitimler.Single();
+        Assert.Equal("4500", vm.DonusumUcret);
+        (vm.DonusumPesinat, vm.DonusumTaksit, vm.DonusumTcNo) = ("1500", "3", "11111111110");
+        await vm.DonusturCommand.ExecuteAsync(null);
+        Assert.Equal("🎉 Kayıt oluşturuldu; öğrenci kartı Öğrenciler ekranında.", vm.DurumMesaji);
+        Assert.Equal("Kayıt Oldu", vm.Liste.Single().DurumEtiket);
+        var kayit = depo.Kayitlar.Single();
+        Assert.Equal([1000m, 1000m, 1000m], depo.Taksitler.Where(t => t.KayitId == kayit.Id).Select(t => t.Tutar));
+        Assert.Equal(1500, depo.Odemeler.Single().Tutar);
+
+        // Aynı başvuru ikinci kez dönüşmez; aynı TC'li başka başvuru var olan öğrenciye kaydolur.
+        vm.Secilen = vm.Liste.Single();
+        Assert.Equal("", vm.DonusumTcNo);
+        await vm.DonusturCommand.ExecuteAsync(null);
+        Assert.Equal("Bu başvuru zaten kayda dönüştürüldü.", vm.DurumMesaji);
+        await EkleAsync(vm, "0533 999 88 77", "Ali Veli");
+        vm.Secilen = vm.Liste[0];
+        (vm.DonusumUcret, vm.DonusumPesinat, vm.DonusumTaksit, vm.DonusumTcNo) = ("2000", "0", "2", "11111111110");
+        await vm.DonusturCommand.ExecuteAsync(null);
+        Assert.Equal(2, depo.Kayitlar.Count);
+
+        var (api, oturum) = await DenemeSunucusu.GirisAsync();
+        var ogrenciler = new OgrencilerViewModel(api, oturum.Izinler);
+        await Bekle(() => ogrenciler.Liste.Count == 1);
+        Assert.True(ogrenciler.Liste[0] is { AdSoyad: "Ali Veli", TcNo: "11111111110", Telefon: "0506 111 22 33" });
+        Assert.Equal([1, 2, 2, 1], new[] { "Ogrenci", "Kayit", "Taksit", "Odeme" }
+            .Select(v => depo.Denetimler.Count(d => d.Varlik == v)));
+    }
+
+    [AvaloniaFact]
+    public async Task Ek_bilgiler_zorunlu_alan_bosken_kaydedilmez_doldurulunca_kaydedilip_yeniden_yuklenir()
+    {
+        await using var sunucu = await DenemeSunucusu.BaslatAsync();
+        var depo = sunucu.Depo;
+        lock (depo.Kilit)
+            depo.OzelAlanTanimlari.AddRange(
+            [
+                new OzelAlanTanimi { KurumId = depo.Kurumlar.Single().Id, Varlik = "Basvuru", Ad = "Meslek", Tip = OzelAlanTipi.Metin, Zorunlu = true },
+                new OzelAlanTanimi { KurumId = depo.Kurumlar.Single().Id, Varlik = "Basvuru", Ad = "Sınav istiyor", Tip = OzelAlanTipi.Evet_Hayir, Sira = 1 }
+            ]);
+        var (vm, _) = await ProgramAsync();
+        await EkleAsync(vm, "0506 111 22 33", "Ali Veli");
+        vm.Secilen = vm.Liste.Single();
+        await Bekle(() => vm.EkBilgiVar && vm.EkBilgiler.Count == 2);
+        Assert.True(vm.EkBilgiler[0].MetinMi && vm.EkBilgiler[1].MantikMi);
+
+        await vm.EkBilgiKaydetCommand.ExecuteAsync(null);
+        Assert.Equal("Zorunlu alanlar boş: Meslek", vm.DurumMesaji);
+        Assert.Empty(depo.OzelAlanDegerleri);
+        vm.EkBilgiler[0].MetinDeger = " Muhasebeci ";
+        vm.EkBilgiler[1].MantikDeger = true;
+        await vm.EkBilgiKaydetCommand.ExecuteAsync(null);
+        Assert.Equal("Ek bilgiler kaydedildi.", vm.DurumMesaji);
+
+        vm.Secilen = null;
+        vm.Secilen = vm.Liste.Single();
+        await Bekle(() => vm.EkBilgiler.Count == 2);
+        Assert.True(vm.EkBilgiler[0].MetinDeger == "Muhasebeci" && vm.EkBilgiler[1].MantikDeger);
     }
 }

@@ -7,9 +7,7 @@ using ObsaRel.Shared.Crm;
 using ObsaRel.Shared.Dtos;
 using ObsaRel.Shared.Kayit;
 using ObsaRel.Shared.Listeler;
-#if OZEL_ALAN
 using ObsaRel.Shared.OzelAlan;
-#endif
 
 namespace ObsaRel.Desktop.ViewModels.Crm;
 
@@ -58,14 +56,10 @@ public partial class BasvurularViewModel : ObservableObject
     public ObservableCollection<AramaDto> Aramalar { get; } = new();
     public ObservableCollection<KullaniciOzetDto> Kullanicilar { get; } = new();
     public ObservableCollection<ObsaRel.Shared.Dtos.EgitimDto> Egitimler { get; } = new();
-#if OZEL_ALAN
     public ObservableCollection<OzelAlanSatiri> EkBilgiler { get; } = new();
-#endif
     public ObservableCollection<ListeOgesiDto> Nedenler { get; } = new();
 
-#if OZEL_ALAN
     public bool EkBilgiVar => EkBilgiler.Count > 0;
-#endif
 
     public static IReadOnlyList<DurumFiltre> DurumFiltreleri { get; } = new[]
     {
@@ -157,8 +151,9 @@ public partial class BasvurularViewModel : ObservableObject
             default));
         Mesgul = false;
         if (!sonuc.Ok) { DurumMesaji = sonuc.Hata; return; }
-        DurumMesaji = "🎉 Kayıt oluşturuldu; öğrenci kartı Öğrenciler ekranında.";
+        // Yenileme durum satırını sıfırladığı için mesaj ondan sonra yazılır.
         await YenileAsync();
+        DurumMesaji = "🎉 Kayıt oluşturuldu; öğrenci kartı Öğrenciler ekranında.";
     }
 
     [RelayCommand]
@@ -213,9 +208,7 @@ public partial class BasvurularViewModel : ObservableObject
         DonusumEgitim ??= IlgilenilenEgitim;
         DonusumTcNo = "";
         _ = DetayYukleAsync(value?.Dto.Id);
-#if OZEL_ALAN
         _ = EkBilgiYukleAsync(value?.Dto.Id);
-#endif
     }
 
     partial void OnYeniDurumChanged(DurumHedef value)
@@ -231,7 +224,6 @@ public partial class BasvurularViewModel : ObservableObject
             DonusumUcret = f.EgitimUcreti.ToString("0.##");
     }
 
-#if OZEL_ALAN
     private async Task EkBilgiYukleAsync(Guid? basvuruId)
     {
         EkBilgiler.Clear();
@@ -262,7 +254,6 @@ public partial class BasvurularViewModel : ObservableObject
         var sonuc = await _api.PutAsync<bool>($"/api/ozel-alanlar/degerler/Basvuru/{Secilen.Dto.Id}", istek);
         DurumMesaji = sonuc.Ok ? "Ek bilgiler kaydedildi." : sonuc.Hata;
     }
-#endif
 
     private async Task DetayYukleAsync(Guid? id)
     {

@@ -266,9 +266,7 @@ public partial class BasvurularView : UserControl
         Grid.SetColumn(sol, 0);
         sol.Children.Add(GorusmePaneli());
         sol.Children.Add(KayitPaneli());
-#if OZEL_ALAN
         sol.Children.Add(EkBilgiPaneli());
-#endif
         iki.Children.Add(sol);
 
         var sag = new StackPanel
@@ -571,7 +569,6 @@ public partial class BasvurularView : UserControl
         return kutu;
     }
 
-#if OZEL_ALAN
     private Control EkBilgiPaneli()
     {
         var panel = new StackPanel { Spacing = 8 };
@@ -591,7 +588,6 @@ public partial class BasvurularView : UserControl
         kutu.Bind(Visual.IsVisibleProperty, new Binding("EkBilgiVar"));
         return kutu;
     }
-#endif
 
     /// <summary>
     /// Builds a titled box whose list scrolls on its own once it exceeds enFazlaYukseklik, so a
