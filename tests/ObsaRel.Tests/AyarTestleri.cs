@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Headless.XUnit;
 using Avalonia.Media;
 using ObsaRel.Desktop.ViewModels.Ayar;
+using ObsaRel.Shared.Listeler;
 using ObsaRel.Shared.OzelAlan;
 using Xunit;
 
@@ -79,5 +80,35 @@ public class AyarTestleri
         await vm.OzelAlanSilCommand.ExecuteAsync(null);
         Assert.Equal("Alan kaldırıldı; daha önce girilmiş değerler saklanmaya devam eder.", vm.Durum);
         Assert.Empty(vm.OzelAlanlar);
+    }
+
+    [AvaloniaFact]
+    public async Task Liste_ogesi_eklenir_ve_pasife_alininca_basvuru_ekranindan_duser()
+    {
+        await using var sunucu = await DenemeSunucusu.BaslatAsync();
+        var (api, oturum) = await DenemeSunucusu.GirisAsync();
+        var vm = new AyarlarViewModel(api, oturum.Izinler);
+        await Bekle(() => vm.ListeOgeleri.Count == 3);
+
+        await vm.ListeOgesiEkleCommand.ExecuteAsync(null);
+        Assert.Equal("Değer gereklidir.", vm.Durum);
+        vm.YeniOgeDegeri = " Telefona ulaşılamadı ";
+        await vm.ListeOgesiEkleCommand.ExecuteAsync(null);
+        Assert.Equal("Liste öğesi eklendi.", vm.Durum);
+        var oge = vm.ListeOgeleri[^1];
+        Assert.Equal(("VazgecmeNedeni", "Telefona ulaşılamadı", 4, true), (oge.Liste, oge.Deger, oge.Sira, oge.Aktif));
+
+        async Task<List<string>> BasvuruNedenleri() =>
+            (await api.GetAsync<List<ListeOgesiDto>>("/api/listeler?liste=VazgecmeNedeni")).Veri!.Select(l => l.Deger).ToList();
+        Assert.Contains("Telefona ulaşılamadı", await BasvuruNedenleri());
+
+        vm.SecilenOge = oge;
+        await vm.ListeOgesiAktifDegistirCommand.ExecuteAsync(null);
+        Assert.Equal("Öğenin durumu değiştirildi.", vm.Durum);
+        Assert.False(vm.ListeOgeleri.Single(l => l.Id == oge.Id).Aktif);
+        Assert.DoesNotContain("Telefona ulaşılamadı", await BasvuruNedenleri());
+
+        vm.SecilenListe = AyarlarViewModel.ListeSecenekleri[1];
+        await Bekle(() => vm.ListeOgeleri.Count == 0);
     }
 }
