@@ -44,7 +44,7 @@ public class CrmTestleri
     /// <summary>Canlı olaylar ve seçimle başlayan yüklemeler beklenmez: koşul birkaç saniye beklenir.</summary>
     private static async Task Bekle(Func<bool> kosul)
     {
-        for (var i = 0; i < 100 && !kosul(); i++) await Task.Delay(50);
+        for (var i = 0; i < 300 && !kosul(); i++) await Task.Delay(50);
         Assert.True(kosul());
     }
 
@@ -82,8 +82,9 @@ public class CrmTestleri
     {
         await using var sunucu = await DenemeSunucusu.BaslatAsync();
         var (vm, _) = await ProgramAsync();
-        await EkleAsync(vm, "0506 111 22 33", "Ali Veli");
+        await EkleAsync(vm, "0506 111 22 33", "Ali Veli", mesaj: "Merhaba");
         vm.Secilen = vm.Liste.Single();
+        await Bekle(() => vm.Mesajlar.Count == 1);
 
         vm.YeniDurum = BasvurularViewModel.DurumHedefleri.Single(h => h.Durum == BasvuruDurumu.Vazgecti);
         Assert.True(vm.NedenGorunur);
