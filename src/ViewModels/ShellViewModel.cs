@@ -23,8 +23,6 @@ public partial class ShellViewModel : ObservableObject
     private readonly Dictionary<MenuOge, Func<ObservableObject>> _sayfalar = [];
     // Canlı olaylara abone olduğu için tek örnek: her ziyarette yenisi kurulsa eskiler de okundu bildirirdi.
     private MesajlarViewModel? _mesajlar;
-    // Başvurular da canlı olaylara abone: tek örnek, açık kaydın kilidi unutulan bir örnekte kalmasın.
-    private BasvurularViewModel? _basvurular;
 
     /// <summary>Başlıklar (MenuGrubu) ve altlarındaki girişler (MenuOge), sırasıyla.</summary>
     public ObservableCollection<object> Menu { get; } = [];
@@ -70,7 +68,7 @@ public partial class ShellViewModel : ObservableObject
         yield return (new MenuGrubu("CRM"),
         [
             (new MenuOge("Başvuru Havuzu", "Basvurular", Ikon.Basvuru, "Crm"),
-                () => _basvurular ??= new BasvurularViewModel(_api, _bildirim, izinler))
+                () => new BasvurularViewModel(_api, _bildirim, izinler))
         ]);
         yield return (new MenuGrubu("KAYIT"),
         [
@@ -113,6 +111,8 @@ public partial class ShellViewModel : ObservableObject
 
     partial void OnSeciliOgeChanged(MenuOge? value)
     {
+        // Başvurular her ziyarette yeniden kurulur (listeler taze gelsin); bırakılan sayfanın açık kaydı kapatılır.
+        if (AktifSayfa is BasvurularViewModel eski) eski.Secilen = null;
         if (value is not null && _sayfalar.TryGetValue(value, out var sayfa)) AktifSayfa = sayfa();
     }
 
