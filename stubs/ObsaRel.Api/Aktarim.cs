@@ -58,7 +58,7 @@ public class AktarimUcNoktalari : IUcNoktaGrubu
                         sonuclar.Add(new(no, AktarimSatirDurumu.Atlandi, $"{adSoyad} bu eğitime zaten kayıtlı."));
                         continue;
                     }
-                    var ozet = $"{adSoyad} · {egitim!.Ad} · {ucret:N2} ₺" + (kalan > 0 ? $" · {taksit} taksit" : "");
+                    var ozet = $"{adSoyad} · {egitim!.Ad} · {ucret!.Value.ToString("N2", Tr)} ₺" + (kalan > 0 ? $" · {taksit} taksit" : "");
                     if (uygula == true)
                     {
                         ogrenci ??= new Ogrenci
