@@ -6,6 +6,7 @@ using ObsaRel.Desktop.Services;
 using ObsaRel.Desktop.ViewModels.Mesaj;
 using ObsaRel.Desktop.ViewModels.Ayar;
 using ObsaRel.Desktop.ViewModels.Katalog;
+using ObsaRel.Desktop.ViewModels.Rapor;
 using ObsaRel.Desktop.ViewModels.Yetki;
 using ObsaRel.Shared.Dtos;
 
@@ -67,6 +68,10 @@ public partial class ShellViewModel : ObservableObject
         [
             (new MenuOge("Katalog", "Katalog", Ikon.Katalog, "Katalog"), () => new KatalogViewModel(_api, izinler))
         ]);
+        yield return (new MenuGrubu("RAPORLAR"),
+        [
+            (new MenuOge("Raporlar", "Raporlar", Ikon.Rapor, "Rapor"), () => new RaporlarViewModel(_api, izinler))
+        ]);
         yield return (new MenuGrubu("İNSAN KAYNAKLARI"),
         [
             (new MenuOge("Personel ve İzinler", "Ik", Ikon.Ik, "Ik"),
@@ -119,6 +124,7 @@ public partial class ShellViewModel : ObservableObject
         public const string Mesaj = "M4 4h16c1.1 0 2 .9 2 2v10c0 1.1-.9 2-2 2H7l-5 4V6c0-1.1.9-2 2-2zm2 5v2h12V9H6zm0 4v2h8v-2H6z";
         public const string Platform = "M3 21V8l9-5 9 5v13h-7v-5h-4v5H3zm4-9h2v-2H7v2zm0 4h2v-2H7v2zm8-4h2v-2h-2v2zm0 4h2v-2h-2v2z";
         public const string Katalog = "M3 3h9l9 9-9 9-9-9V3zm4.5 2.5a2 2 0 1 0 0 4 2 2 0 0 0 0-4z";
+        public const string Rapor = "M4 20V10h4v10H4zm6 0V4h4v16h-4zm6 0v-7h4v7h-4zM2 22v-2h20v2H2z";
         public const string Yetki = "M12 2 4 5v6c0 5 3.4 9.7 8 11 4.6-1.3 8-6 8-11V5l-8-3zm0 5a2.5 2.5 0 1 1 0 5 2.5 2.5 0 0 1 0-5zm0 7c2 0 4.5 1 4.5 2.5V17a7.5 7.5 0 0 1-9 0v-.5C7.5 15 10 14 12 14z";
         public const string Ik = "M16 11c1.66 0 2.99-1.34 2.99-3S17.66 5 16 5c-1.66 0-3 1.34-3 3s1.34 3 3 3zm-8 0c1.66 0 2.99-1.34 2.99-3S9.66 5 8 5C6.34 5 5 6.34 5 8s1.34 3 3 3zm0 2c-2.33 0-7 1.17-7 3.5V19h14v-2.5c0-2.33-4.67-3.5-7-3.5zm8 0c-.29 0-.62.02-.97.05 1.16.84 1.97 1.97 1.97 3.45V19h6v-2.5c0-2.33-4.67-3.5-7-3.5z";
     }

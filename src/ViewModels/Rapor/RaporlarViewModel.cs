@@ -32,6 +32,7 @@ public partial class RaporlarViewModel : ObservableObject
     [ObservableProperty] private double _ayMax = 1;
     [ObservableProperty] private string? _durum;
     [ObservableProperty] private bool _mesgul;
+    [ObservableProperty] private string? _performansOzet;
     public ObservableCollection<SubeDto> Subeler { get; } = new();
     public ObservableCollection<KurumDto> KurumSecenekleri { get; } = new();
     [ObservableProperty] private KurumDto? _secilenListeKurum;
@@ -74,10 +75,10 @@ public partial class RaporlarViewModel : ObservableObject
     private string TarihSorgusu(bool subeliMi = false)
     {
         var parcalar = new List<string>();
-        // The date part is taken after converting to UTC, not from the local value the picker
-        // holds.
-        if (Baslangic is { } b) parcalar.Add($"baslangic={b.UtcDateTime:yyyy-MM-dd}");
-        if (Bitis is { } e) parcalar.Add($"bitis={e.UtcDateTime:yyyy-MM-dd}");
+        // The date part is the picked calendar day in the picker's own offset; its UTC date would
+        // be the day before east of Greenwich.
+        if (Baslangic is { } b) parcalar.Add($"baslangic={b.Date:yyyy-MM-dd}");
+        if (Bitis is { } e) parcalar.Add($"bitis={e.Date:yyyy-MM-dd}");
         if (subeliMi && SecilenSube is { } s) parcalar.Add($"subeId={s.Id}");
         return parcalar.Count == 0 ? "" : "?" + string.Join('&', parcalar);
     }
@@ -106,6 +107,7 @@ public partial class RaporlarViewModel : ObservableObject
             Performans.Clear();
             if (p.Ok) foreach (var s in p.Veri) Performans.Add(s);
             else Durum = p.Hata;
+            PerformansOzet = $"{Performans.Count} personel · {Performans.Sum(s => s.AramaSayisi)} arama · {Performans.Sum(s => s.KayitSayisi)} kayıt";
         }
         if (HuniGorunur)
         {
@@ -221,8 +223,8 @@ public partial class RaporlarViewModel : ObservableObject
         // match the numeric order of SertifikaDurumu. For example, "Basıldı" at index 3 is sent as
         // durum=2.
         if (indeks > 0) url += $"&durum={indeks - 1}";
-        if (Baslangic is { } b) url += $"&baslangic={b.UtcDateTime:yyyy-MM-dd}";
-        if (Bitis is { } e) url += $"&bitis={e.UtcDateTime:yyyy-MM-dd}";
+        if (Baslangic is { } b) url += $"&baslangic={b.Date:yyyy-MM-dd}";
+        if (Bitis is { } e) url += $"&bitis={e.Date:yyyy-MM-dd}";
 
         var sonuc = await _api.GetAsync<List<KurumListesiSatiri>>(url);
         if (!sonuc.Ok) { Durum = sonuc.Hata; return; }

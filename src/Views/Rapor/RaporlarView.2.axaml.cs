@@ -42,24 +42,32 @@ public partial class RaporlarView : UserControl
             Children =
             {
                 new TextBlock { Classes = { "sayfa-baslik" }, Text = "Raporlar" },
-                new TextBlock { Classes = { "sayfa-alt" }, Text = "Performans, dönüşüm, gelir ve sertifika raporları — CSV dışa aktarımlı" }
+                new TextBlock { Classes = { "sayfa-alt" }, Text = "Performans, dönüşüm, gelir ve sertifika raporları — CSV dışa aktarımlı" },
+                // Status line: CSV, renewal and error messages the view model writes to Durum.
+                new TextBlock
+                {
+                    [!TextBlock.TextProperty] = new Binding("Durum"),
+                    FontSize = 12,
+                    TextWrapping = TextWrapping.Wrap,
+                    [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("VurguFirca")
+                }
             }
         };
         // The title takes the star column, so it absorbs spare width and the filter bar stays
         // right-aligned at its own size.
         Grid.SetColumn(baslik, 0);
 
-        // The placeholder text shows only while SeciliSube is null.
+        // The placeholder text shows only while SecilenSube is null.
         var subeSecici = new ComboBox
         {
             Width = 160,
             [!ComboBox.ItemsSourceProperty] = new Binding("Subeler"),
-            [!ComboBox.SelectedItemProperty] = new Binding("SeciliSube"),
+            [!ComboBox.SelectedItemProperty] = new Binding("SecilenSube"),
             PlaceholderText = "Tüm şubeler",
             ItemTemplate = new FuncDataTemplate<SubeDto>(SubeSablonu)
         };
 
-        // The button binds RaporlaCommand, and the progress bar is visible only while Yukleniyor
+        // The button binds YenileCommand, and the progress bar is visible only while Mesgul
         // is true.
         var filtreler = new StackPanel
         {
@@ -76,13 +84,13 @@ public partial class RaporlarView : UserControl
                 {
                     Classes = { "accent" },
                     Content = "Raporla",
-                    [!Button.CommandProperty] = new Binding("RaporlaCommand")
+                    [!Button.CommandProperty] = new Binding("YenileCommand")
                 },
                 new ProgressBar
                 {
                     IsIndeterminate = true,
                     Width = 70,
-                    [!Visual.IsVisibleProperty] = new Binding("Yukleniyor")
+                    [!Visual.IsVisibleProperty] = new Binding("Mesgul")
                 }
             }
         };
@@ -189,7 +197,7 @@ public partial class RaporlarView : UserControl
                                 Padding = new Thickness(8, 1, 8, 1),
                                 Child = new TextBlock
                                 {
-                                    [!TextBlock.TextProperty] = new Binding("ToplamBasvuru") { StringFormat = "{0} başvuru" },
+                                    [!TextBlock.TextProperty] = new Binding("HuniToplam") { StringFormat = "{0} başvuru" },
                                     FontSize = 10.5,
                                     FontWeight = FontWeight.Bold,
                                     Foreground = Brushes.White
@@ -250,7 +258,7 @@ public partial class RaporlarView : UserControl
                     new TextBlock { Classes = { "bolum" }, Text = "KAYIP (VAZGEÇME) NEDENLERİ" },
                     new ItemsControl
                     {
-                        [!ItemsControl.ItemsSourceProperty] = new Binding("KayipNedenleri"),
+                        [!ItemsControl.ItemsSourceProperty] = new Binding("Kayiplar"),
                         ItemTemplate = new FuncDataTemplate<KayipSatiri>(KayipSatiriSablonu)
                     },
                     new TextBlock
@@ -268,7 +276,7 @@ public partial class RaporlarView : UserControl
         return new TabItem
         {
             Header = "Dönüşüm",
-            [!Visual.IsVisibleProperty] = new Binding("DonusumGorunur"),
+            [!Visual.IsVisibleProperty] = new Binding("HuniGorunur"),
             Content = new Grid
             {
                 ColumnDefinitions = new ColumnDefinitions("*,*,*"),
@@ -312,7 +320,7 @@ public partial class RaporlarView : UserControl
                         Children =
                         {
                             new TextBlock { Classes = { "bolum" }, Text = "AYLIK TAHSİLAT", VerticalAlignment = VerticalAlignment.Center },
-                            CsvDugmesi("AylikGelirCsvCommand")
+                            CsvDugmesi("GelirCsvCommand")
                         }
                     },
                     new ItemsControl
@@ -388,8 +396,8 @@ public partial class RaporlarView : UserControl
 
         var kurumSecici = new ComboBox
         {
-            [!ComboBox.ItemsSourceProperty] = new Binding("Kurumlar"),
-            [!ComboBox.SelectedItemProperty] = new Binding("SeciliKurum"),
+            [!ComboBox.ItemsSourceProperty] = new Binding("KurumSecenekleri"),
+            [!ComboBox.SelectedItemProperty] = new Binding("SecilenListeKurum"),
             PlaceholderText = "Sertifikalandıran kurum",
             HorizontalAlignment = HorizontalAlignment.Stretch,
             Margin = new Thickness(0, 0, 8, 0),
@@ -402,7 +410,7 @@ public partial class RaporlarView : UserControl
         var durumSecici = new ComboBox
         {
             ItemsSource = RaporlarViewModel.ListeDurumlari,
-            [!ComboBox.SelectedItemProperty] = new Binding("SeciliListeDurumu"),
+            [!ComboBox.SelectedItemProperty] = new Binding("SecilenListeDurum"),
             HorizontalAlignment = HorizontalAlignment.Stretch,
             Margin = new Thickness(0, 0, 8, 0)
         };
@@ -412,7 +420,7 @@ public partial class RaporlarView : UserControl
         {
             Classes = { "accent" },
             Content = "⬇ Listeyi indir",
-            [!Button.CommandProperty] = new Binding("KurumListesiIndirCommand")
+            [!Button.CommandProperty] = new Binding("KurumListesiCsvCommand")
         };
         Grid.SetColumn(indir, 2);
 
@@ -461,11 +469,11 @@ public partial class RaporlarView : UserControl
         Grid.SetColumn(yenilemeBaslik, 0);
 
         // The window choices are a static list, the same as the status combo. Only
-        // SeciliYenilemePenceresi follows the view model.
+        // SecilenYenilemePencere follows the view model.
         var pencereSecici = new ComboBox
         {
             ItemsSource = RaporlarViewModel.YenilemePencereleri,
-            [!ComboBox.SelectedItemProperty] = new Binding("SeciliYenilemePenceresi"),
+            [!ComboBox.SelectedItemProperty] = new Binding("SecilenYenilemePencere"),
             HorizontalAlignment = HorizontalAlignment.Stretch,
             VerticalAlignment = VerticalAlignment.Center,
             Margin = new Thickness(8, 0, 8, 0)
@@ -510,7 +518,7 @@ public partial class RaporlarView : UserControl
                     },
                     new ItemsControl
                     {
-                        [!ItemsControl.ItemsSourceProperty] = new Binding("YenilemeFirsatlari"),
+                        [!ItemsControl.ItemsSourceProperty] = new Binding("Yenilemeler"),
                         MaxHeight = 320,
                         ItemTemplate = new FuncDataTemplate<YenilemeFirsatiDto>(YenilemeFirsatiSablonu)
                     }

@@ -8,8 +8,8 @@ public partial class RaporlarView : UserControl
     private static Control BuildTextItem()
     {
         var textBlock = new TextBlock();
-        // Path resolves against each item's DataContext, which must expose Text.
-        textBlock.Bind(TextBlock.TextProperty, new Binding("Text"));
+        // Path resolves against each item's DataContext, which must expose Ad.
+        textBlock.Bind(TextBlock.TextProperty, new Binding("Ad"));
         return textBlock;
     }
 }

@@ -8,17 +8,18 @@ using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using System;
+using ObsaRel.Desktop.Views.Kayit;
 
 namespace ObsaRel.Desktop.Views.Rapor
 {
 	public partial class RaporlarView : UserControl
 	{
-		private partial class XamlClosure_18
+		private partial class Sablonlar
 		{
 			/// <summary>
 			/// Builds one report card per bound staff item; every binding resolves against that
-			/// item's DataContext, so the item must expose Ad, Hedef, Adet, Toplam, Ulasilan and
-			/// Ciro.
+			/// item's DataContext, so the item must expose AdSoyad, KayitHedefi, KayitSayisi,
+			/// AramaSayisi, UlasilanSayisi and Ciro.
 			/// </summary>
 			public static object Build_2(IServiceProvider parentServiceProvider)
 			{
@@ -65,7 +66,7 @@ namespace ObsaRel.Desktop.Views.Rapor
 				// BasHarfDonusturucu.
 				TextBlock basHarfMetni = new TextBlock
 				{
-					[!TextBlock.TextProperty] = new Binding("Ad")
+					[!TextBlock.TextProperty] = new Binding("AdSoyad")
 					{
 						Converter = BasHarfDonusturucu.Ornek,
 					},
@@ -88,7 +89,7 @@ namespace ObsaRel.Desktop.Views.Rapor
 
 				TextBlock adMetni = new TextBlock
 				{
-					[!TextBlock.TextProperty] = new Binding("Ad"),
+					[!TextBlock.TextProperty] = new Binding("AdSoyad"),
 					FontWeight = FontWeight.SemiBold,
 					FontSize = 14,
 				};
@@ -100,7 +101,7 @@ namespace ObsaRel.Desktop.Views.Rapor
 				{
 					Orientation = Orientation.Horizontal,
 					Spacing = 8,
-					[!Visual.IsVisibleProperty] = new Binding("Hedef")
+					[!Visual.IsVisibleProperty] = new Binding("KayitHedefi")
 					{
 						Converter = ObjectConverters.IsNotNull,
 					},
@@ -115,11 +116,11 @@ namespace ObsaRel.Desktop.Views.Rapor
 					Height = 7,
 					CornerRadius = new CornerRadius(4),
 					Minimum = 0,
-					[!ProgressBar.MaximumProperty] = new Binding("Hedef")
+					[!ProgressBar.MaximumProperty] = new Binding("KayitHedefi")
 					{
 						FallbackValue = "1",
 					},
-					[!ProgressBar.ValueProperty] = new Binding("Adet"),
+					[!ProgressBar.ValueProperty] = new Binding("KayitSayisi"),
 					[!ProgressBar.ForegroundProperty] = new DynamicResourceExtension("VurguFirca"),
 				};
 				ilerlemePaneli.Children.Add(ilerlemeCubugu);
@@ -132,11 +133,11 @@ namespace ObsaRel.Desktop.Views.Rapor
 				};
 				ilerlemePaneli.Children.Add(ilerlemeMetni);
 
-				// Adet feeds the bar, this text and the KAYIT column, so one change to it moves
+				// KayitSayisi feeds the bar, this text and the KAYIT column, so one change to it moves
 				// all three.
-				ilerlemeMetni.Inlines.Add(new Run { [!Run.TextProperty] = new Binding("Adet") });
+				ilerlemeMetni.Inlines.Add(new Run { [!Run.TextProperty] = new Binding("KayitSayisi") });
 				ilerlemeMetni.Inlines.Add(new Run { Text = " / " });
-				ilerlemeMetni.Inlines.Add(new Run { [!Run.TextProperty] = new Binding("Hedef") });
+				ilerlemeMetni.Inlines.Add(new Run { [!Run.TextProperty] = new Binding("KayitHedefi") });
 				ilerlemeMetni.Inlines.Add(new Run { Text = " hedef" });
 
 				StackPanel aramaPaneli = new StackPanel
@@ -149,7 +150,7 @@ namespace ObsaRel.Desktop.Views.Rapor
 
 				aramaPaneli.Children.Add(new TextBlock
 				{
-					[!TextBlock.TextProperty] = new Binding("Toplam"),
+					[!TextBlock.TextProperty] = new Binding("AramaSayisi"),
 					FontWeight = FontWeight.Bold,
 					FontSize = 17,
 					HorizontalAlignment = HorizontalAlignment.Center,
@@ -166,7 +167,7 @@ namespace ObsaRel.Desktop.Views.Rapor
 
 				ulasilanPaneli.Children.Add(new TextBlock
 				{
-					[!TextBlock.TextProperty] = new Binding("Ulasilan"),
+					[!TextBlock.TextProperty] = new Binding("UlasilanSayisi"),
 					FontWeight = FontWeight.Bold,
 					FontSize = 17,
 					HorizontalAlignment = HorizontalAlignment.Center,
@@ -185,7 +186,7 @@ namespace ObsaRel.Desktop.Views.Rapor
 				// not follow theme changes.
 				kayitPaneli.Children.Add(new TextBlock
 				{
-					[!TextBlock.TextProperty] = new Binding("Adet"),
+					[!TextBlock.TextProperty] = new Binding("KayitSayisi"),
 					FontWeight = FontWeight.Bold,
 					FontSize = 17,
 					Foreground = new ImmutableSolidColorBrush(0xFF1FA855),

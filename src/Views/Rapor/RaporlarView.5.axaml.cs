@@ -5,14 +5,14 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using ObsaRel.Desktop.ViewModels.Rapor;
-using ObsaRel.Shared.DTOs.Rapor;
+using ObsaRel.Shared.Rapor;
 using System;
 
 namespace ObsaRel.Desktop.Views.Rapor;
 
 public partial class RaporlarView : UserControl
 {
-    private partial class XamlClosure_18
+    private partial class Sablonlar
     {
         public static object Build_5(IServiceProvider _)
         {
@@ -40,7 +40,7 @@ public partial class RaporlarView : UserControl
                 VerticalAlignment = VerticalAlignment.Center
             };
             Grid.SetColumn(adText, 0);
-            adText.Bind(TextBlock.TextProperty, new Binding(nameof(ContainerDersDto.Ad)));
+            adText.Bind(TextBlock.TextProperty, new Binding(nameof(KayipSatiri.Neden)));
             grid.Children.Add(adText);
 
             var badge = new Border
@@ -58,7 +58,7 @@ public partial class RaporlarView : UserControl
                 Foreground = new ImmutableSolidColorBrush(0xFFFFFFFF),
                 FontWeight = FontWeight.Bold
             };
-            sayiText.Bind(TextBlock.TextProperty, new Binding(nameof(ContainerDersDto.DersSayisi)));
+            sayiText.Bind(TextBlock.TextProperty, new Binding(nameof(KayipSatiri.Sayi)));
             badge.Child = sayiText;
 
             return border;
@@ -67,7 +67,7 @@ public partial class RaporlarView : UserControl
         public static object Build_6(IServiceProvider _)
         {
             // Fixed outer column widths keep the bar column the same width and position in every
-            // row, so bar lengths can be compared across teachers whatever the name length.
+            // row, so bar lengths can be compared across months whatever the label length.
             var grid = new Grid
             {
                 ColumnDefinitions = new ColumnDefinitions("70,*,110"),
@@ -81,7 +81,7 @@ public partial class RaporlarView : UserControl
                 VerticalAlignment = VerticalAlignment.Center
             };
             Grid.SetColumn(ogretmenText, 0);
-            ogretmenText.Bind(TextBlock.TextProperty, new Binding(nameof(OgretmenDagilimDto.OgretmenAdi)));
+            ogretmenText.Bind(TextBlock.TextProperty, new Binding(nameof(AylikGelir.Ay)));
             grid.Children.Add(ogretmenText);
 
             var bar = new ProgressBar
@@ -92,18 +92,18 @@ public partial class RaporlarView : UserControl
                 Foreground = new ImmutableSolidColorBrush(0xFF0E9488)
             };
             Grid.SetColumn(bar, 1);
-            // Row DataContext is the teacher DTO, so the maximum is read from the enclosing
-            // ItemsControl's view model, giving every row one shared scale. With a maximum of 20,
-            // a teacher with 5 lessons fills a quarter of the bar and the largest load fills it
+            // Row DataContext is the month, so the maximum is read from the enclosing
+            // ItemsControl's view model, giving every row one shared scale. With a maximum of 2000,
+            // a month of 500 fills a quarter of the bar and the largest month fills it
             // completely.
-            bar.Bind(ProgressBar.MaximumProperty, new Binding("DataContext." + nameof(RaporlarViewModel.MaxOgretmenDersSayisi))
+            bar.Bind(ProgressBar.MaximumProperty, new Binding("DataContext." + nameof(RaporlarViewModel.AyMax))
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                 {
                     AncestorType = typeof(ItemsControl)
                 }
             });
-            bar.Bind(ProgressBar.ValueProperty, new Binding(nameof(OgretmenDagilimDto.DersSayisi)));
+            bar.Bind(ProgressBar.ValueProperty, new Binding(nameof(AylikGelir.Tutar)));
             grid.Children.Add(bar);
 
             var degerText = new TextBlock
@@ -114,7 +114,7 @@ public partial class RaporlarView : UserControl
                 VerticalAlignment = VerticalAlignment.Center
             };
             Grid.SetColumn(degerText, 2);
-            degerText.Bind(TextBlock.TextProperty, new Binding(nameof(OgretmenDagilimDto.DersSayisi))
+            degerText.Bind(TextBlock.TextProperty, new Binding(nameof(AylikGelir.Tutar))
             {
                 StringFormat = "{0:N2} ₺"
             });

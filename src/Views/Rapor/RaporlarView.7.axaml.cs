@@ -7,17 +7,12 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Styling;
 using ObsaRel.Desktop.ViewModels.Rapor;
-using ObsaRel.Shared.Models.Rapor;
+using ObsaRel.Desktop.Views.Kayit;
 
 namespace ObsaRel.Desktop.Views.Rapor;
 
 public partial class RaporlarView : UserControl
 {
-    public RaporlarView()
-    {
-        InitializeComponent();
-    }
-
     // Vade satırı: ad, açıklama, iki satırlık durum, vade tarihi ve kalan gün rozeti
     public static FuncDataTemplate<object> VadeSatiriSablonu { get; } =
         new FuncDataTemplate<object>((_, _) => VadeSatiriOlustur());
@@ -50,7 +45,7 @@ public partial class RaporlarView : UserControl
             VerticalAlignment = VerticalAlignment.Center,
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        adSoyad[!TextBlock.TextProperty] = new Binding("AdSoyad");
+        adSoyad[!TextBlock.TextProperty] = new Binding("OgrenciAdi");
         Grid.SetColumn(adSoyad, 0);
         grid.Children.Add(adSoyad);
 
@@ -59,7 +54,7 @@ public partial class RaporlarView : UserControl
             FontSize = 12.5,
             VerticalAlignment = VerticalAlignment.Center
         };
-        paket[!TextBlock.TextProperty] = new Binding("PaketAdi");
+        paket[!TextBlock.TextProperty] = new Binding("Telefon");
         Grid.SetColumn(paket, 1);
         grid.Children.Add(paket);
 
@@ -76,7 +71,7 @@ public partial class RaporlarView : UserControl
             FontSize = 12.5,
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        tutar[!TextBlock.TextProperty] = new Binding("TutarMetni");
+        tutar[!TextBlock.TextProperty] = new Binding("EgitimAdi");
         durumPaneli.Children.Add(tutar);
 
         var durum = new TextBlock
@@ -84,7 +79,7 @@ public partial class RaporlarView : UserControl
             FontSize = 10.5,
             Opacity = 0.6
         };
-        durum[!TextBlock.TextProperty] = new Binding("DurumMetni");
+        durum[!TextBlock.TextProperty] = new Binding("BelgeNo");
         durumPaneli.Children.Add(durum);
 
         var vadeTarihi = new TextBlock
@@ -94,7 +89,7 @@ public partial class RaporlarView : UserControl
             HorizontalAlignment = HorizontalAlignment.Right
         };
         // '.' is a literal separator in custom formats, so dates always read day.month.year.
-        vadeTarihi[!TextBlock.TextProperty] = new Binding("VadeTarihi") { StringFormat = "{0:dd.MM.yyyy}" };
+        vadeTarihi[!TextBlock.TextProperty] = new Binding("GecerlilikSonu") { StringFormat = "{0:dd.MM.yyyy}" };
         Grid.SetColumn(vadeTarihi, 3);
         grid.Children.Add(vadeTarihi);
 
@@ -121,4 +116,17 @@ public partial class RaporlarView : UserControl
 
         return satir;
     }
+}
+
+/// <summary>Kalan gün rozeti: eksi değer dolmuş belgedir ("3 gün önce doldu"), değilse "12 gün kaldı".</summary>
+public class KalanGunDonusturucu : Avalonia.Data.Converters.IValueConverter
+{
+    public static readonly KalanGunDonusturucu Ornek = new();
+
+    public object? Convert(object? value, System.Type targetType, object? parameter,
+        System.Globalization.CultureInfo culture) =>
+        value is int gun ? (gun < 0 ? $"{-gun} gün önce doldu" : $"{gun} gün kaldı") : null;
+
+    public object ConvertBack(object? value, System.Type targetType, object? parameter,
+        System.Globalization.CultureInfo culture) => Avalonia.Data.BindingOperations.DoNothing;
 }

@@ -9,8 +9,8 @@ namespace ObsaRel.Desktop.Views.Rapor {
     using global::Avalonia.Layout;
     using Avalonia.Controls.Primitives;
     using Avalonia.Data.Converters;
-    using ObsaRel.Shared.Helpers;
-    using ObsaRel.Desktop.ViewModels;
+    using ObsaRel.Shared.Rapor;
+    using ObsaRel.Desktop.ViewModels.Rapor;
     
     
     /// <summary>
@@ -18,7 +18,7 @@ namespace ObsaRel.Desktop.Views.Rapor {
     /// </summary>
     public partial class RaporlarView : global::Avalonia.Controls.UserControl {
         
-        private partial class XamlClosure_18 {
+        private partial class Sablonlar {
             
             public static object Build_3(global::System.IServiceProvider p) {
                 var grid = new Grid {
@@ -33,7 +33,7 @@ namespace ObsaRel.Desktop.Views.Rapor {
 
                 var adText = new TextBlock {
                     [Grid.ColumnProperty] = 0,
-                    [!TextBlock.TextProperty] = new Binding(nameof(RaporSatiriVM.AdSoyad)),
+                    [!TextBlock.TextProperty] = new Binding(nameof(HuniSatiri.Baslik)),
                     FontSize = 12.5,
                     VerticalAlignment = VerticalAlignment.Center,
                 };
@@ -42,17 +42,17 @@ namespace ObsaRel.Desktop.Views.Rapor {
                 var bar = new ProgressBar {
                     [Grid.ColumnProperty] = 1,
                     Minimum = 0,
-                    [!RangeBase.MaximumProperty] = new Binding(nameof(RaporSatiriVM.MaksimumSayi)),
-                    [!RangeBase.ValueProperty] = new Binding(nameof(RaporSatiriVM.GenelSayi)),
+                    [!RangeBase.MaximumProperty] = new Binding(nameof(HuniSatiri.Toplam)),
+                    [!RangeBase.ValueProperty] = new Binding(nameof(HuniSatiri.Sayi)),
                     Height = 9,
                     CornerRadius = new CornerRadius(4),
-                    [!TemplatedControl.ForegroundProperty] = new Binding(nameof(RaporSatiriVM.RenkFirca)),
+                    [!TemplatedControl.ForegroundProperty] = new Binding(nameof(HuniSatiri.Renk)),
                 };
                 grid.Children.Add(bar);
 
                 var sayiText = new TextBlock {
                     [Grid.ColumnProperty] = 2,
-                    [!TextBlock.TextProperty] = new Binding(nameof(RaporSatiriVM.GenelSayi)),
+                    [!TextBlock.TextProperty] = new Binding(nameof(HuniSatiri.Sayi)),
                     FontSize = 12.5,
                     FontWeight = FontWeight.Bold,
                     HorizontalAlignment = HorizontalAlignment.Right,
@@ -62,7 +62,7 @@ namespace ObsaRel.Desktop.Views.Rapor {
 
                 var oranText = new TextBlock {
                     [Grid.ColumnProperty] = 3,
-                    [!TextBlock.TextProperty] = new Binding(nameof(RaporSatiriVM.BarOrani)),
+                    [!TextBlock.TextProperty] = new Binding(nameof(HuniSatiri.Yuzde)),
                     FontSize = 11,
                     HorizontalAlignment = HorizontalAlignment.Right,
                     VerticalAlignment = VerticalAlignment.Center,
@@ -90,7 +90,7 @@ namespace ObsaRel.Desktop.Views.Rapor {
 
                 var adText = new TextBlock {
                     [Grid.ColumnProperty] = 0,
-                    [!TextBlock.TextProperty] = new Binding(nameof(BranslaraGoreRaporSatiriVM.BranslaraGoreAdi)),
+                    [!TextBlock.TextProperty] = new Binding(nameof(KaynakSatiri.Kaynak)),
                     FontSize = 12.5,
                     VerticalAlignment = VerticalAlignment.Center,
                     TextTrimming = TextTrimming.CharacterEllipsis,
@@ -111,7 +111,7 @@ namespace ObsaRel.Desktop.Views.Rapor {
                     Padding = new Thickness(7, 1),
                 };
                 basvuruBorder.Child = new TextBlock {
-                    [!TextBlock.TextProperty] = new Binding(nameof(BranslaraGoreRaporSatiriVM.SatirSayisi)) { StringFormat = "{0} başvuru" },
+                    [!TextBlock.TextProperty] = new Binding(nameof(KaynakSatiri.Basvuru)) { StringFormat = "{0} başvuru" },
                     FontSize = 10.5,
                     [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("SolukMetinFirca"),
                 };
@@ -123,7 +123,7 @@ namespace ObsaRel.Desktop.Views.Rapor {
                     Padding = new Thickness(7, 1),
                 };
                 kayitBorder.Child = new TextBlock {
-                    [!TextBlock.TextProperty] = new Binding(nameof(BranslaraGoreRaporSatiriVM.GenelSayi)) { StringFormat = "{0} kayıt" },
+                    [!TextBlock.TextProperty] = new Binding(nameof(KaynakSatiri.Kayit)) { StringFormat = "{0} kayıt" },
                     FontSize = 10.5,
                     Foreground = new ImmutableSolidColorBrush(4294967295),
                     FontWeight = FontWeight.DemiBold,
