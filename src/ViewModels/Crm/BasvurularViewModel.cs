@@ -85,6 +85,8 @@ public partial class BasvurularViewModel : ObservableObject
     public bool AramaGorunur { get; }
     public bool NotEkleGorunur { get; }
     public bool DonusumGorunur { get; }
+    // Telefonla gelen başvuruyu havuza eklemek, arama kaydı yetkisiyle.
+    public bool BasvuruEkleyebilir => AramaGorunur;
 
     public BasvurularViewModel(ApiClient api, BildirimServisi bildirim, List<string> izinler)
     {
@@ -115,11 +117,8 @@ public partial class BasvurularViewModel : ObservableObject
         if (kul.Ok) foreach (var k in kul.Veri!) Kullanicilar.Add(k);
         var neden = await _api.GetAsync<List<ListeOgesiDto>>("/api/listeler?liste=VazgecmeNedeni");
         if (neden.Ok) foreach (var n in neden.Veri!) Nedenler.Add(n);
-        if (DonusumGorunur)
-        {
-            var egt = await _api.GetAsync<List<ObsaRel.Shared.Dtos.EgitimDto>>("/api/katalog/egitimler?sadeceAktif=true");
-            if (egt.Ok) foreach (var e in egt.Veri!) Egitimler.Add(e);
-        }
+        var egt = await _api.GetAsync<List<ObsaRel.Shared.Dtos.EgitimDto>>("/api/katalog/egitimler?sadeceAktif=true");
+        if (egt.Ok) foreach (var e in egt.Veri!) Egitimler.Add(e);
         await YenileAsync();
     }
 
@@ -152,8 +151,9 @@ public partial class BasvurularViewModel : ObservableObject
             default));
         Mesgul = false;
         if (!sonuc.Ok) { DurumMesaji = sonuc.Hata; return; }
-        DurumMesaji = "🎉 Kayıt oluşturuldu; öğrenci kartı Öğrenciler ekranında.";
+        // Yenileme durum satırını sıfırladığı için mesaj ondan sonra yazılır.
         await YenileAsync();
+        DurumMesaji = "🎉 Kayıt oluşturuldu; öğrenci kartı Öğrenciler ekranında.";
     }
 
     [RelayCommand]
@@ -200,14 +200,13 @@ public partial class BasvurularViewModel : ObservableObject
         AramaNotu = "";
         TekrarAramaTarihi = null;
         SecilenNeden = null;
-        // Egitimler is filled only when the user has the Kayitlar.Olustur permission, so without
-        // it this lookup always gives null, even when the record has an EgitimId.
         IlgilenilenEgitim = value?.Dto.EgitimId is { } egId
             ? Egitimler.FirstOrDefault(e => e.Id == egId)
             : null;
         // ??= keeps a course the user already chose for conversion when they move to another row.
         // It only falls back to the row's course of interest when nothing is chosen yet.
         DonusumEgitim ??= IlgilenilenEgitim;
+        DonusumTcNo = "";
         _ = DetayYukleAsync(value?.Dto.Id);
         _ = EkBilgiYukleAsync(value?.Dto.Id);
     }
