@@ -11,6 +11,7 @@ public class AramaKaydi
 {
     public DateTime Tarih { get; set; }
     public string Arayan { get; set; } = "";
+    public Guid ArayanId { get; set; }
     public BasvuruDurumu Durum { get; set; }
     public string? Not { get; set; }
     public DateTime? TekrarAramaTarihi { get; set; }
@@ -192,7 +193,7 @@ public class CrmUcNoktalari : IUcNoktaGrubu
                 var not = Bosa(istek.Not);
                 b.Aramalar.Add(new AramaKaydi
                 {
-                    Tarih = DateTime.Now, Arayan = ctx.Oturum().AdSoyad, Durum = istek.YeniDurum, Not = not,
+                    Tarih = DateTime.Now, Arayan = ctx.Oturum().AdSoyad, ArayanId = ctx.Oturum().KullaniciId, Durum = istek.YeniDurum, Not = not,
                     TekrarAramaTarihi = tekrar, VazgecmeNedeniId = vazgecti ? istek.VazgecmeNedeniId : null
                 });
                 b.Durum = istek.YeniDurum;

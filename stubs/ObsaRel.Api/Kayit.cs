@@ -37,6 +37,8 @@ public class Kayit
     /// <summary>Belge geçerliliği boş girilince bu süreden hesaplanır; null ise belge süresizdir.</summary>
     public int? BelgeSuresiAy { get; set; }
     public DateTime KayitTarihi { get; set; }
+    /// <summary>Kaydı açan kullanıcı: başvurusu atanmamış kayıt onun performansına, şubesinin gelirine yazılır.</summary>
+    public Guid KaydedenId { get; set; }
     public decimal Ucret { get; set; }
     public bool IptalEdildi { get; set; }
     public string? IptalGerekcesi { get; set; }
@@ -105,7 +107,7 @@ public partial class Depo
             var kayit = new Kayit
             {
                 KurumId = kurumId, OgrenciId = ogrenci.Id, EgitimId = egitimId, EgitimAdi = egitimAdi,
-                BelgeSuresiAy = belgeSuresiAy, KayitTarihi = DateTime.Now, Ucret = ucret
+                BelgeSuresiAy = belgeSuresiAy, KayitTarihi = DateTime.Now, KaydedenId = o.KullaniciId, Ucret = ucret
             };
             Kayitlar.Add(kayit);
             Denetle(o, "Kayit", "Ekle", $"{ogrenci.AdSoyad} · {egitimAdi} · {ucret:N2} ₺");
