@@ -114,6 +114,14 @@ public partial class RaporlarView : UserControl
         {
             Items = { PerformansSekmesi(), DonusumSekmesi(), GelirSekmesi(), SertifikaSekmesi() }
         };
+        // A hidden tab would still show its content while selected, so the selection moves to the
+        // first visible tab whenever the selected one is hidden.
+        foreach (var sekme in sekmeler.Items.OfType<TabItem>())
+            sekme.PropertyChanged += (_, e) =>
+            {
+                if (e.Property == Visual.IsVisibleProperty && sekmeler.SelectedItem is TabItem { IsVisible: false })
+                    sekmeler.SelectedItem = sekmeler.Items.OfType<TabItem>().FirstOrDefault(t => t.IsVisible);
+            };
         Grid.SetRow(sekmeler, 1);
         return sekmeler;
     }
