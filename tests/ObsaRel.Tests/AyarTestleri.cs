@@ -10,19 +10,13 @@ namespace ObsaRel.Tests;
 
 public class AyarTestleri
 {
-    private static async Task Bekle(Func<bool> kosul)
-    {
-        for (var i = 0; i < 100 && !kosul(); i++) await Task.Delay(50);
-        Assert.True(kosul());
-    }
-
     [AvaloniaFact]
     public async Task Marka_kaydedilir_yeniden_yuklenir_ve_sonraki_giriste_gelir_kesinti_0_100_disi_reddedilir()
     {
         await using var sunucu = await DenemeSunucusu.BaslatAsync();
         var (api, oturum) = await DenemeSunucusu.GirisAsync();
         var vm = new AyarlarViewModel(api, oturum.Izinler);
-        await Bekle(() => vm.MakbuzOnEk == "MKB" && vm.IadeKesinti == "10");
+        await DenemeSunucusu.Bekle(() => vm.MakbuzOnEk == "MKB" && vm.IadeKesinti == "10");
 
         vm.IadeKesinti = "150";
         await vm.KaydetCommand.ExecuteAsync(null);
@@ -39,7 +33,7 @@ public class AyarTestleri
         Assert.Equal(Color.Parse("#C2485B"), ((SolidColorBrush)Application.Current!.Resources["VurguFirca"]!).Color);
 
         var yeni = new AyarlarViewModel(api, oturum.Izinler);
-        await Bekle(() => yeni.GorunenAd == "Işık Akademi");
+        await DenemeSunucusu.Bekle(() => yeni.GorunenAd == "Işık Akademi");
         Assert.Equal(("#C2485B", "", "15", "Verileriniz saklanır."), (yeni.VurguRenk, yeni.MakbuzOnEk, yeni.IadeKesinti, yeni.KvkkMetni));
         Assert.Equal("#C2485B", (await DenemeSunucusu.GirisAsync()).Oturum.VurguRenk);
         Assert.Equal("GorunenAd, VurguRenk, MakbuzOnEk, KvkkMetni, IadeKesintiYuzde",
@@ -73,9 +67,9 @@ public class AyarTestleri
         Assert.Equal("", vm.YeniAlanAdi);
 
         vm.SecilenVarlik = AyarlarViewModel.VarlikSecenekleri[0];
-        await Bekle(() => vm.OzelAlanlar.Count == 0);
+        await DenemeSunucusu.Bekle(() => vm.OzelAlanlar.Count == 0);
         vm.SecilenVarlik = AyarlarViewModel.VarlikSecenekleri[1];
-        await Bekle(() => vm.OzelAlanlar.Count == 1);
+        await DenemeSunucusu.Bekle(() => vm.OzelAlanlar.Count == 1);
         vm.SecilenOzelAlan = vm.OzelAlanlar[0];
         await vm.OzelAlanSilCommand.ExecuteAsync(null);
         Assert.Equal("Alan kaldırıldı; daha önce girilmiş değerler saklanmaya devam eder.", vm.Durum);
@@ -88,7 +82,7 @@ public class AyarTestleri
         await using var sunucu = await DenemeSunucusu.BaslatAsync();
         var (api, oturum) = await DenemeSunucusu.GirisAsync();
         var vm = new AyarlarViewModel(api, oturum.Izinler);
-        await Bekle(() => vm.ListeOgeleri.Count == 3);
+        await DenemeSunucusu.Bekle(() => vm.ListeOgeleri.Count == 3);
 
         await vm.ListeOgesiEkleCommand.ExecuteAsync(null);
         Assert.Equal("Değer gereklidir.", vm.Durum);
@@ -109,6 +103,6 @@ public class AyarTestleri
         Assert.DoesNotContain("Telefona ulaşılamadı", await BasvuruNedenleri());
 
         vm.SecilenListe = AyarlarViewModel.ListeSecenekleri[1];
-        await Bekle(() => vm.ListeOgeleri.Count == 0);
+        await DenemeSunucusu.Bekle(() => vm.ListeOgeleri.Count == 0);
     }
 }

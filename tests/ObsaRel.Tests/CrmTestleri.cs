@@ -19,7 +19,7 @@ public class CrmTestleri
         var hub = new BildirimServisi();
         await hub.BaslatAsync(api.SunucuAdresi, () => api.Oturum?.AccessToken);
         var vm = new BasvurularViewModel(api, hub, oturum.Izinler);
-        await Bekle(() => vm.Nedenler.Count == 3 && vm.DurumMesaji == "Kayıt bulunamadı.");
+        await DenemeSunucusu.Bekle(() => vm.Nedenler.Count == 3 && vm.DurumMesaji == "Kayıt bulunamadı.");
         return (vm, hub);
     }
 
@@ -41,13 +41,6 @@ public class CrmTestleri
         await vm.YeniBasvuruOlusturCommand.ExecuteAsync(null);
     }
 
-    /// <summary>Canlı olaylar ve seçimle başlayan yüklemeler beklenmez: koşul birkaç saniye beklenir.</summary>
-    private static async Task Bekle(Func<bool> kosul)
-    {
-        for (var i = 0; i < 300 && !kosul(); i++) await Task.Delay(50);
-        Assert.True(kosul());
-    }
-
     [AvaloniaFact]
     public async Task Telefonla_gelen_basvuru_en_ustte_ve_oteki_programda_canli_gorunur_aranir_ve_tekildir()
     {
@@ -61,7 +54,7 @@ public class CrmTestleri
         await EkleAsync(vm, "0532 000 00 00");
         Assert.Equal("Başvuru eklendi.", vm.DurumMesaji);
         Assert.Equal("", vm.YeniTelefon);
-        await Bekle(() => ayse.Liste.Count == 2 && vm.Liste.Count == 2);
+        await DenemeSunucusu.Bekle(() => ayse.Liste.Count == 2 && vm.Liste.Count == 2);
         Assert.Equal("🔔 Yeni başvuru: 0532 000 00 00", ayse.DurumMesaji);
         Assert.Equal(["0532 000 00 00", "Ali Veli · 0506 111 22 33"], vm.Liste.Select(s => s.AdSoyad));
         Assert.True(vm.Liste[1] is { DurumEtiket: "Yeni", BasHarf: "A", Dto: { Kaynak: "Tabela", Notlar: "Kurs ücreti ne kadar?" } });
@@ -84,7 +77,7 @@ public class CrmTestleri
         var (vm, _) = await ProgramAsync();
         await EkleAsync(vm, "0506 111 22 33", "Ali Veli", mesaj: "Merhaba");
         vm.Secilen = vm.Liste.Single();
-        await Bekle(() => vm.Mesajlar.Count == 1);
+        await DenemeSunucusu.Bekle(() => vm.Mesajlar.Count == 1);
 
         vm.YeniDurum = BasvurularViewModel.DurumHedefleri.Single(h => h.Durum == BasvuruDurumu.Vazgecti);
         Assert.True(vm.NedenGorunur);
@@ -109,11 +102,11 @@ public class CrmTestleri
 
         // Süzgeç ve "Bugün" düğmesi listeyi kendiliğinden yeniler; yarın aranacak olan bugün listesinde yok.
         vm.SecilenFiltre = BasvurularViewModel.DurumFiltreleri.Single(f => f.Durum == BasvuruDurumu.Vazgecti);
-        await Bekle(() => vm.DurumMesaji == "Kayıt bulunamadı.");
+        await DenemeSunucusu.Bekle(() => vm.DurumMesaji == "Kayıt bulunamadı.");
         vm.SecilenFiltre = BasvurularViewModel.DurumFiltreleri[0];
-        await Bekle(() => vm.Liste.Count == 1);
+        await DenemeSunucusu.Bekle(() => vm.Liste.Count == 1);
         vm.SadeceAranacaklar = true;
-        await Bekle(() => vm.Liste.Count == 0);
+        await DenemeSunucusu.Bekle(() => vm.Liste.Count == 0);
         Assert.Equal(2, sunucu.Depo.Denetimler.Count(d => d.Varlik == "AramaKaydi"));
     }
 
@@ -124,19 +117,19 @@ public class CrmTestleri
         var ayse = await IkinciProgramAsync(sunucu);
         var (vm, hub) = await ProgramAsync();
         await EkleAsync(vm, "0506 111 22 33", "Ali Veli");
-        await Bekle(() => ayse.Liste.Count == 1);
+        await DenemeSunucusu.Bekle(() => ayse.Liste.Count == 1);
 
         vm.Secilen = vm.Liste[0];
-        await Bekle(() => ayse.Liste[0].Gorusen == "Sistem Yöneticisi");
+        await DenemeSunucusu.Bekle(() => ayse.Liste[0].Gorusen == "Sistem Yöneticisi");
         Assert.Null(vm.Liste[0].Gorusen);
 
         vm.SecilenKullanici = vm.Kullanicilar.Single(k => k.AdSoyad == "Ayşe Yılmaz");
         await vm.AtaCommand.ExecuteAsync(null);
         Assert.Equal("Atama güncellendi.", vm.DurumMesaji);
-        await Bekle(() => ayse.Liste[0].Dto.AtananId == vm.SecilenKullanici.Id);
+        await DenemeSunucusu.Bekle(() => ayse.Liste[0].Dto.AtananId == vm.SecilenKullanici.Id);
 
         await hub.DurdurAsync();
-        await Bekle(() => ayse.Liste[0].Gorusen is null);
+        await DenemeSunucusu.Bekle(() => ayse.Liste[0].Gorusen is null);
     }
 
     [AvaloniaFact]
@@ -179,7 +172,7 @@ public class CrmTestleri
 
         var (api, oturum) = await DenemeSunucusu.GirisAsync();
         var ogrenciler = new OgrencilerViewModel(api, oturum.Izinler);
-        await Bekle(() => ogrenciler.Liste.Count == 1);
+        await DenemeSunucusu.Bekle(() => ogrenciler.Liste.Count == 1);
         Assert.True(ogrenciler.Liste[0] is { AdSoyad: "Ali Veli", TcNo: "11111111110", Telefon: "0506 111 22 33" });
         Assert.Equal([1, 2, 2, 1], new[] { "Ogrenci", "Kayit", "Taksit", "Odeme" }
             .Select(v => depo.Denetimler.Count(d => d.Varlik == v)));
@@ -199,7 +192,7 @@ public class CrmTestleri
         var (vm, _) = await ProgramAsync();
         await EkleAsync(vm, "0506 111 22 33", "Ali Veli");
         vm.Secilen = vm.Liste.Single();
-        await Bekle(() => vm.EkBilgiVar && vm.EkBilgiler.Count == 2);
+        await DenemeSunucusu.Bekle(() => vm.EkBilgiVar && vm.EkBilgiler.Count == 2);
         Assert.True(vm.EkBilgiler[0].MetinMi && vm.EkBilgiler[1].MantikMi);
 
         await vm.EkBilgiKaydetCommand.ExecuteAsync(null);
@@ -212,7 +205,7 @@ public class CrmTestleri
 
         vm.Secilen = null;
         vm.Secilen = vm.Liste.Single();
-        await Bekle(() => vm.EkBilgiler.Count == 2);
+        await DenemeSunucusu.Bekle(() => vm.EkBilgiler.Count == 2);
         Assert.True(vm.EkBilgiler[0].MetinDeger == "Muhasebeci" && vm.EkBilgiler[1].MantikDeger);
     }
 }

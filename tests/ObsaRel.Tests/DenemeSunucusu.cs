@@ -52,5 +52,12 @@ public sealed class DenemeSunucusu : IAsyncDisposable
         return (api, yanit!);
     }
 
+    /// <summary>Beklenmeyen yüklemeler ve canlı olaylar için koşul en çok 15 sn beklenir.</summary>
+    public static async Task Bekle(Func<bool> kosul)
+    {
+        for (var i = 0; i < 300 && !kosul(); i++) await Task.Delay(50);
+        Assert.True(kosul());
+    }
+
     public async ValueTask DisposeAsync() => await _app.DisposeAsync();
 }

@@ -22,19 +22,13 @@ public class KayitTestleri
         return ogrenci;
     }
 
-    private static async Task Bekle(Func<bool> kosul)
-    {
-        for (var i = 0; i < 100 && !kosul(); i++) await Task.Delay(50);
-        Assert.True(kosul());
-    }
-
     private static async Task<OgrencilerViewModel> KartiAcAsync(int ogrenciSayisi, int taksitSayisi)
     {
         var (api, oturum) = await DenemeSunucusu.GirisAsync();
         var vm = new OgrencilerViewModel(api, oturum.Izinler);
-        await Bekle(() => vm.Liste.Count == ogrenciSayisi);
+        await DenemeSunucusu.Bekle(() => vm.Liste.Count == ogrenciSayisi);
         vm.Secilen = vm.Liste[0];
-        await Bekle(() => vm.Taksitler.Count == taksitSayisi);
+        await DenemeSunucusu.Bekle(() => vm.Taksitler.Count == taksitSayisi);
         return vm;
     }
 
@@ -56,7 +50,7 @@ public class KayitTestleri
         vm.TahsilatTutar = "1500";
         await vm.TahsilatYapCommand.ExecuteAsync(null);
         Assert.Equal($"{1500m:N2} ₺ tahsil edildi. Makbuz no: MKB-{Yil}-0002", vm.Durum);
-        await Bekle(() => vm.Taksitler.Count == 3 && vm.Taksitler[1].OdenenTutar == 500);
+        await DenemeSunucusu.Bekle(() => vm.Taksitler.Count == 3 && vm.Taksitler[1].OdenenTutar == 500);
         Assert.Equal([1000m, 500m, 0m], vm.Taksitler.Select(t => t.OdenenTutar));
         Assert.Equal(1500, vm.Secilen!.BakiyeBorc);
         Assert.Equal(1500, vm.SecilenKayit!.KalanTutar);
@@ -76,7 +70,7 @@ public class KayitTestleri
         vm.SecilenTaksit = vm.Taksitler[0];
         vm.SozTarihi = new DateTimeOffset(DateTime.Today.AddDays(3));
         await vm.SozKaydetCommand.ExecuteAsync(null);
-        await Bekle(() => vm.Taksitler.Count == 2 && vm.Taksitler[0].OdemeSozuTarihi == DateTime.Today.AddDays(3));
+        await DenemeSunucusu.Bekle(() => vm.Taksitler.Count == 2 && vm.Taksitler[0].OdemeSozuTarihi == DateTime.Today.AddDays(3));
 
         vm.SecilenSertifika = OgrencilerViewModel.SertifikaSecenekleri[2];
         await vm.SertifikaGuncelleCommand.ExecuteAsync(null);
@@ -111,7 +105,7 @@ public class KayitTestleri
         vm.IadeTutar = "500";
         await vm.IptalEtCommand.ExecuteAsync(null);
         Assert.Equal($"Kayıt iptal edildi. Kesinti {100m:N2} ₺, net iade {400m:N2} ₺.", vm.Durum);
-        await Bekle(() => vm.SecilenKayit is { IptalEdildi: true } && vm.Odemeler.Count == 2);
+        await DenemeSunucusu.Bekle(() => vm.SecilenKayit is { IptalEdildi: true } && vm.Odemeler.Count == 2);
         Assert.Empty(vm.Taksitler);
         Assert.Equal(-400, vm.Odemeler[0].Tutar);
         Assert.Equal((0m, 0m), (vm.SecilenKayit!.KalanTutar, vm.Secilen!.BakiyeBorc));
@@ -150,7 +144,7 @@ public class KayitTestleri
             new OzelAlanKaydetIstek("Ogrenci", "Çocuk sayısı", OzelAlanTipi.Sayi, false, 2, null));
         var ogrenci = KayitAc(sunucu, "Deniz Kara", 1000, 0, 1, DateTime.Today.AddMonths(1));
         var vm = await KartiAcAsync(1, 1);
-        await Bekle(() => vm.EkBilgiler.Count == 2);
+        await DenemeSunucusu.Bekle(() => vm.EkBilgiler.Count == 2);
         Assert.True(vm.EkBilgiler.All(a => a.MetinMi));
 
         await vm.EkBilgiKaydetCommand.ExecuteAsync(null);
@@ -176,7 +170,7 @@ public class KayitTestleri
         KayitAc(sunucu, "Ece Ak", 1800, 300, 3, DateTime.Today.AddDays(3));
 
         var vm = new TahsilatViewModel(api);
-        await Bekle(() => vm.Borclar.Count == 2);
+        await DenemeSunucusu.Bekle(() => vm.Borclar.Count == 2);
         Assert.True(vm.Borclar[0] is { Gecikti: true, OgrenciAdi: "Deniz Kara", Kalan: 1000 });
         Assert.Equal((1, 1000m, 1, 500m), (vm.GecikenAdet, vm.GecikenToplam, vm.YaklasanAdet, vm.YaklasanToplam));
         Assert.Equal((2, 800m), (vm.KasaAdet, vm.KasaToplam));

@@ -31,13 +31,6 @@ public class MesajTestleri
         return (y, yId, a, aId, aHub);
     }
 
-    /// <summary>Canlı olaylar dispatcher'a gönderildiği için koşul birkaç saniye beklenir.</summary>
-    private static async Task Bekle(Func<bool> kosul)
-    {
-        for (var i = 0; i < 100 && !kosul(); i++) await Task.Delay(50);
-        Assert.True(kosul());
-    }
-
     [AvaloniaFact]
     public async Task Gonderilen_mesaj_iki_tarafta_da_aninda_gorunur_ve_okunmamis_sayilir()
     {
@@ -47,7 +40,7 @@ public class MesajTestleri
         await yonetici.GonderCommand.ExecuteAsync(null);
         Assert.Equal("Önce bir kişi seçin.", yonetici.Durum);
 
-        await Bekle(() => yonetici.Kisiler.Any(k => k.KullaniciId == ayseId && k.Cevrimici));
+        await DenemeSunucusu.Bekle(() => yonetici.Kisiler.Any(k => k.KullaniciId == ayseId && k.Cevrimici));
         Assert.DoesNotContain(yonetici.Kisiler, k => k.KullaniciId == yoneticiId);
         yonetici.SecilenKisi = yonetici.Kisiler.Single(k => k.KullaniciId == ayseId);
         Assert.True(yonetici.SohbetAcik);
@@ -61,11 +54,11 @@ public class MesajTestleri
         Assert.True(gonderilen is { Icerik: "Merhaba Ayşe", BenGonderdim: true, Okundu: false });
         Assert.Equal("", yonetici.YeniMesaj);
         Assert.Single(sunucu.Depo.Mesajlar);
-        await Bekle(() => ayse.Kisiler.SingleOrDefault(k => k.KullaniciId == yoneticiId)?.OkunmamisSayisi == 1);
+        await DenemeSunucusu.Bekle(() => ayse.Kisiler.SingleOrDefault(k => k.KullaniciId == yoneticiId)?.OkunmamisSayisi == 1);
 
         // Ayşe'nin son bağlantısı kapanınca yöneticinin listesinde çevrimdışı görünür.
         await ayseHub.DurdurAsync();
-        await Bekle(() => yonetici.Kisiler.Single(k => k.KullaniciId == ayseId) is { Cevrimici: false });
+        await DenemeSunucusu.Bekle(() => yonetici.Kisiler.Single(k => k.KullaniciId == ayseId) is { Cevrimici: false });
     }
 
     [AvaloniaFact]
@@ -73,21 +66,21 @@ public class MesajTestleri
     {
         await using var sunucu = await DenemeSunucusu.BaslatAsync();
         var (yonetici, yoneticiId, ayse, ayseId, _) = await IkiKullaniciAsync(sunucu);
-        await Bekle(() => yonetici.Kisiler.Count == 1 && ayse.Kisiler.Count == 1);
+        await DenemeSunucusu.Bekle(() => yonetici.Kisiler.Count == 1 && ayse.Kisiler.Count == 1);
 
         yonetici.SecilenKisi = yonetici.Kisiler[0];
         yonetici.YeniMesaj = "Toplantı 14:00'te";
         await yonetici.GonderCommand.ExecuteAsync(null);
-        await Bekle(() => ayse.Kisiler[0].OkunmamisSayisi == 1);
+        await DenemeSunucusu.Bekle(() => ayse.Kisiler[0].OkunmamisSayisi == 1);
 
         ayse.SecilenKisi = ayse.Kisiler[0];
-        await Bekle(() => ayse.Mesajlar.Count == 1 && ayse.Kisiler[0].OkunmamisSayisi == 0);
+        await DenemeSunucusu.Bekle(() => ayse.Mesajlar.Count == 1 && ayse.Kisiler[0].OkunmamisSayisi == 0);
         Assert.False(ayse.Mesajlar[0].BenGonderdim);
-        await Bekle(() => yonetici.Mesajlar.Single().Okundu);
+        await DenemeSunucusu.Bekle(() => yonetici.Mesajlar.Single().Okundu);
 
         // Sohbet açıkken gelen mesaj hemen okundu sayılır.
         ayse.YeniMesaj = "Tamam";
         await ayse.GonderCommand.ExecuteAsync(null);
-        await Bekle(() => yonetici.Mesajlar.Count == 2 && ayse.Mesajlar.Single(m => m.Icerik == "Tamam").Okundu);
+        await DenemeSunucusu.Bekle(() => yonetici.Mesajlar.Count == 2 && ayse.Mesajlar.Single(m => m.Icerik == "Tamam").Okundu);
     }
 }

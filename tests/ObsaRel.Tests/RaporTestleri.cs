@@ -104,7 +104,7 @@ public class RaporTestleri
         Assert.True(vm.Yenilemeler[0] is { KalanGun: -5, SuresiDoldu: true, BelgeNo: "B-Ali Veli" });
         Assert.Equal("2 belge yenileme araması bekliyor.", vm.Durum);
         vm.SecilenYenilemePencere = "Süresi dolanlar";
-        for (var i = 0; i < 100 && vm.Yenilemeler.Count != 1; i++) await Task.Delay(50);
+        await DenemeSunucusu.Bekle(() => vm.Yenilemeler.Count == 1);
         Assert.Equal("Ali Veli", Assert.Single(vm.Yenilemeler).OgrenciAdi);
 
         await vm.KurumListesiCsvCommand.ExecuteAsync(null);
