@@ -4,7 +4,7 @@ public enum DuyuruTuru { Bilgi, Uyari, Kritik }
 
 /// <summary>Okundu, listeyi isteyen kullanıcıya göredir (zil paneli).</summary>
 public record DuyuruDto(Guid Id, string Baslik, string Metin, DuyuruTuru Tur, DateTime Olusturma,
-    DateTime Baslangic, DateTime? Bitis, bool Aktif, Guid? HedefRolId, bool Okundu);
+    DateTime Baslangic, bool Okundu);
 
 public record DuyuruKaydetIstek(string Baslik, string Icerik, DuyuruTuru Tur, DateTime Baslangic,
     DateTime? Bitis, bool Aktif, Guid? HedefRolId);

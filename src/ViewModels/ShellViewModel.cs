@@ -37,9 +37,6 @@ public partial class ShellViewModel : ObservableObject
     [ObservableProperty]
     private Bitmap? _logo;
 
-    public string KullaniciAdi => _oturum.AdSoyad;
-    public string Rol => _oturum.Rol;
-
     public ShellViewModel(ApiClient api, BildirimServisi bildirim, GuncellemeServisi guncelleme, GirisYanit oturum, Action cikis)
     {
         _api = api;

@@ -139,20 +139,13 @@ public class CrmUcNoktalari : IUcNoktaGrubu
             var o = ctx.Oturum();
             if (string.IsNullOrWhiteSpace(istek.Telefon) || Depo.TelefonAnahtari(istek.Telefon) == "")
                 return Yanit.Hata(400, "Telefon gereklidir.");
-            var simdi = DateTime.Now;
-            var basvuru = new Basvuru
-            {
-                KurumId = o.KurumId, Telefon = istek.Telefon.Trim(), Ad = Bosa(istek.Ad), Kaynak = Bosa(istek.Kaynak),
-                Notlar = Bosa(istek.Mesaj), OlusturmaTarihi = simdi
-            };
-            if (basvuru.Notlar is { } ilk) basvuru.Mesajlar.Add(new MesajDto(ilk, simdi));
+            Basvuru basvuru;
             lock (depo.Kilit)
             {
-                var anahtar = Depo.TelefonAnahtari(basvuru.Telefon);
+                var anahtar = Depo.TelefonAnahtari(istek.Telefon);
                 if (depo.Basvurular.FirstOrDefault(b => b.KurumId == o.KurumId && Depo.TelefonAnahtari(b.Telefon) == anahtar) is { } mevcut)
                     return Yanit.Hata(409, $"Bu telefon zaten havuzda: {mevcut.Ad ?? mevcut.Telefon}.");
-                depo.Basvurular.Add(basvuru);
-                depo.Denetle(o, "Basvuru", "Ekle", $"{basvuru.Ad ?? basvuru.Telefon} ({basvuru.Kaynak ?? "kaynak yok"})");
+                basvuru = depo.BasvuruEkle(o, istek.Telefon, istek.Ad, istek.Kaynak, istek.Mesaj);
             }
             await hub.Clients.Group(BildirimHub.KurumGrubu(o.KurumId)).SendAsync("YeniBasvuru", basvuru.Dto());
             return Results.Json(basvuru.Dto());

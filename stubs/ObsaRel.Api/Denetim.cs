@@ -41,7 +41,7 @@ public partial class Depo
 
     /// <summary>
     /// Telefonu havuzda olmayan başvuruyu ekler (kilit altında) ve denetim satırı yazar; ilk mesaj
-    /// başvurunun notu olur. Başvuru uç noktasıyla aynı kayıt; webhook ve toplu aktarım kullanır.
+    /// başvurunun notu olur. Başvuru uç noktası, webhook ve toplu aktarım kullanır.
     /// </summary>
     public Basvuru BasvuruEkle(Oturum o, string telefon, string? ad, string? kaynak, string? mesaj)
     {
@@ -105,7 +105,7 @@ public class DenetimUcNoktalari : IUcNoktaGrubu
             lock (depo.Kilit)
                 return Results.Json(depo.Denetimler
                     .Where(d => d.KurumId == o.KurumId && (string.IsNullOrEmpty(varlik) || d.Varlik == varlik))
-                    .AsEnumerable().Reverse().Take(Math.Clamp(limit ?? 300, 1, 1000))
+                    .AsEnumerable().Reverse().Take(limit ?? 300)
                     .Select(d => new DenetimSatiri(d.Zaman, d.Islem, d.Varlik, d.Kullanici, d.Ozet)).ToList());
         }).Izin("Denetim");
 
@@ -142,7 +142,7 @@ public class DenetimUcNoktalari : IUcNoktaGrubu
             lock (depo.Kilit)
                 return Results.Json(depo.WebhookIstekleri
                     .Where(w => w.KurumId == o.KurumId && (sadeceHatali != true || !w.Basarili))
-                    .AsEnumerable().Reverse().Take(Math.Clamp(limit ?? 300, 1, 1000)).Select(w => w.Satir()).ToList());
+                    .AsEnumerable().Reverse().Take(limit ?? 300).Select(w => w.Satir()).ToList());
         });
 
         // Elle kurtarma: imza denetlenmeden saklanan ham içerik yeniden okunur; başvuruyu kuran oturumdaki kullanıcıdır.

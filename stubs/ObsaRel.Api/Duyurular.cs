@@ -18,7 +18,7 @@ public class Duyuru
     public HashSet<Guid> Okuyanlar { get; } = [];
 
     public DuyuruDto Dto(Guid okuyan) =>
-        new(Id, Baslik, Metin, Tur, Olusturma, Baslangic, Bitis, Aktif, HedefRolId, Okuyanlar.Contains(okuyan));
+        new(Id, Baslik, Metin, Tur, Olusturma, Baslangic, Okuyanlar.Contains(okuyan));
 }
 
 public partial class Depo
@@ -50,7 +50,7 @@ public class DuyuruUcNoktalari : IUcNoktaGrubu
                 HedefRolId = istek.HedefRolId
             };
             lock (depo.Kilit) depo.Duyurular.Add(duyuru);
-            depo.Denetle(o, "Duyuru", "Ekle", duyuru.Baslik);
+            depo.Denetle(o, "Kurum", "Ekle", "Duyuru: " + duyuru.Baslik);
             return Results.Json(duyuru.Dto(o.KullaniciId));
         });
         yonetim.MapDelete("/{id:guid}", (Guid id, HttpContext ctx, Depo depo) =>
@@ -61,7 +61,7 @@ public class DuyuruUcNoktalari : IUcNoktaGrubu
                 var duyuru = depo.Duyurular.FirstOrDefault(d => d.Id == id && d.KurumId == o.KurumId);
                 if (duyuru is null) return Yanit.Hata(404, "Duyuru bulunamadı.");
                 depo.Duyurular.Remove(duyuru);
-                depo.Denetle(o, "Duyuru", "Sil", duyuru.Baslik);
+                depo.Denetle(o, "Kurum", "Sil", "Duyuru: " + duyuru.Baslik);
             }
             return Results.NoContent();
         });

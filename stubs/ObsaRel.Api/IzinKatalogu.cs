@@ -1,11 +1,11 @@
 // Deneme sunucusunun (stand-in) izin kataloğu: istemcinin sınadığı anahtarlar ve menü ön ekleri.
-namespace ObsaRel.Api;
+using ObsaRel.Shared.Yetki;
 
-public record IzinKaydi(string Modul, string Anahtar, string Eylem);
+namespace ObsaRel.Api;
 
 public static class IzinKatalogu
 {
-    public static readonly IReadOnlyList<IzinKaydi> Tumu =
+    public static readonly IReadOnlyList<IzinTanimi> Tumu =
     [
         new("Başvurular", "Basvurular.Goruntule", "Görüntüle"),
         new("Başvurular", "Basvurular.Ata", "Ata"),

@@ -41,8 +41,6 @@ public class Egitim
     /// <summary>Başlangıcı gelmiş en son fiyat; fiyat girilmemişse null.</summary>
     public EgitimFiyat? GuncelFiyat =>
         Fiyatlar.Where(f => f.GecerliBaslangic <= DateTime.Now).OrderBy(f => f.GecerliBaslangic).LastOrDefault();
-    public decimal? EgitimUcreti => GuncelFiyat?.EgitimUcreti;
-    public decimal? BelgeUcreti => GuncelFiyat?.BelgeUcreti;
 }
 
 public partial class Depo
@@ -154,8 +152,6 @@ public class KatalogUcNoktalari : IUcNoktaGrubu
     {
         if (string.IsNullOrWhiteSpace(istek.Ad)) return Yanit.Hata(400, "Eğitim adı gereklidir.");
         var ad = istek.Ad.Trim();
-        if (istek is { SureSaat: < 0 } or { SureAy: < 0 } or { EgitimUcreti: < 0 } or { BelgeUcreti: < 0 })
-            return Yanit.Hata(400, "Süre ve ücretler eksi olamaz.");
         lock (depo.Kilit)
         {
             if (!depo.KatalogKurumlari.Any(k => k.Id == istek.KurumId && k.KurumId == o.KurumId))

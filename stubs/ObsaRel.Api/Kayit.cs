@@ -42,7 +42,6 @@ public class Kayit
     public decimal Ucret { get; set; }
     public bool IptalEdildi { get; set; }
     public string? IptalGerekcesi { get; set; }
-    public DateTime? IptalTarihi { get; set; }
     public SertifikaDurumu SertifikaDurumu { get; set; }
     public string? BelgeNo { get; set; }
     public DateTime? BelgeVerilis { get; set; }
@@ -75,7 +74,6 @@ public class Odeme
     public OdemeYontemi Yontem { get; set; }
     public string? MakbuzNo { get; set; }
     public string Aciklama { get; set; } = "";
-    public Guid KullaniciId { get; set; }
     public string KullaniciAdi { get; set; } = "";
 }
 
@@ -139,7 +137,7 @@ public partial class Depo
             var odeme = new Odeme
             {
                 KurumId = kayit.KurumId, KayitId = kayit.Id, Tarih = DateTime.Now, Tutar = tutar, Yontem = yontem,
-                MakbuzNo = makbuzNo, Aciklama = aciklama, KullaniciId = o.KullaniciId, KullaniciAdi = o.AdSoyad
+                MakbuzNo = makbuzNo, Aciklama = aciklama, KullaniciAdi = o.AdSoyad
             };
             Odemeler.Add(odeme);
             Denetle(o, "Odeme", "Ekle", $"{tutar:N2} ₺ · {aciklama}" + (makbuzNo is null ? "" : $" · Makbuz {makbuzNo}"));
@@ -249,8 +247,6 @@ public class KayitUcNoktalari : IUcNoktaGrubu
             {
                 var k = KayitBul(depo, o, kayitId);
                 if (k is null) return Yanit.Hata(404, "Kayıt bulunamadı.");
-                if (depo.Kayitlar.Any(x => x.KurumId == o.KurumId && x.Id != k.Id && x.BelgeNo == no))
-                    return Yanit.Hata(409, "Bu belge numarası başka bir kayıtta kullanılıyor.");
                 // İstemci tarihleri UTC gönderir; kurumun takvim günü olarak saklanır.
                 var verilis = istek.VerilisTarihi.ToLocalTime().Date;
                 k.BelgeNo = no;
@@ -281,7 +277,6 @@ public class KayitUcNoktalari : IUcNoktaGrubu
                 var net = istek.IadeTutari - kesinti;
                 k.IptalEdildi = true;
                 k.IptalGerekcesi = istek.Gerekce.Trim();
-                k.IptalTarihi = DateTime.Now;
                 foreach (var t in depo.Taksitler.Where(t => t.KayitId == k.Id && t.Kalan > 0))
                 {
                     t.Kapali = true;

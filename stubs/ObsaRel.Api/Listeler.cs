@@ -54,6 +54,7 @@ public class ListeUcNoktalari : IUcNoktaGrubu
                 if (oge is null) return Yanit.Hata(404, "Liste öğesi bulunamadı.");
                 if (depo.Basvurular.Any(b => b.Aramalar.Any(a => a.VazgecmeNedeniId == id))) oge.Aktif = false;
                 else depo.ListeOgeleri.Remove(oge);
+                depo.Denetle(o, "Kurum", "Sil", $"Liste: {oge.Liste} · {oge.Deger}");
             }
             return Results.NoContent();
         });
@@ -73,6 +74,7 @@ public class ListeUcNoktalari : IUcNoktaGrubu
             oge.Sira = istek.Sira;
             oge.Aktif = istek.Aktif;
             if (yeni) depo.ListeOgeleri.Add(oge);
+            depo.Denetle(o, "Kurum", yeni ? "Ekle" : "Guncelle", $"Liste: {oge.Liste} · {oge.Deger}");
             return Results.Json(oge.Dto());
         }
     }

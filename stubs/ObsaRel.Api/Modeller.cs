@@ -57,7 +57,6 @@ public class Oturum
 
 public class DenetimKaydi
 {
-    public Guid Id { get; set; } = Guid.NewGuid();
     public Guid KurumId { get; set; }
     public DateTime Zaman { get; set; }
     public string Kullanici { get; set; } = "";

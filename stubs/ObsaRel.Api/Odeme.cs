@@ -40,7 +40,6 @@ public class OdemeUcNoktalari : IUcNoktaGrubu
                 var t = depo.Taksitler.FirstOrDefault(t => t.Id == taksitId);
                 var k = t is null ? null : KayitUcNoktalari.KayitBul(depo, o, t.KayitId);
                 if (t is null || k is null) return Yanit.Hata(404, "Taksit bulunamadı.");
-                if (t.Kalan <= 0) return Yanit.Hata(400, "Ödenmiş ya da kapanmış taksite söz verilemez.");
                 // İstemci tarihi UTC gönderir; kurumun takvim günü olarak saklanır.
                 t.SozTarihi = istek.SozTarihi?.ToLocalTime().Date;
                 depo.Denetle(o, "Taksit", "Guncelle", $"{k.EgitimAdi} · taksit {t.Sira} · söz {t.SozTarihi:dd.MM.yyyy}");
@@ -68,8 +67,6 @@ public class OdemeUcNoktalari : IUcNoktaGrubu
                 }
                 var kalan = acik.Sum(t => t.Kalan);
                 if (istek.Tutar > kalan) return Yanit.Hata(400, $"Tutar kalan borcu ({kalan:N2} ₺) aşıyor.");
-                if (makbuz is not null && depo.Odemeler.Any(x => x.KurumId == o.KurumId && x.MakbuzNo == makbuz))
-                    return Yanit.Hata(409, "Bu makbuz numarası zaten kullanılmış.");
                 // Tutar sırayla taksitlere düşülür; artan bir sonrakine geçer.
                 var dagitilacak = istek.Tutar;
                 var siralar = new List<int>();

@@ -35,11 +35,10 @@ public class PlatformUcNoktalari : IUcNoktaGrubu
         {
             var kod = istek.Kod?.Trim().ToUpperInvariant() ?? "";
             var eposta = istek.AdminEposta?.Trim() ?? "";
-            if (kod.Length == 0 || kod.Any(char.IsWhiteSpace)) return Yanit.Hata(400, "Kurum kodu gereklidir ve boşluk içeremez.");
+            if (kod.Length == 0) return Yanit.Hata(400, "Kurum kodu gereklidir.");
             if (string.IsNullOrWhiteSpace(istek.Ad)) return Yanit.Hata(400, "Kurum adı gereklidir.");
             if (!System.Net.Mail.MailAddress.TryCreate(eposta, out _)) return Yanit.Hata(400, "Geçerli bir yönetici e-postası girin.");
             if ((istek.AdminSifre ?? "").Length < 8) return Yanit.Hata(400, "Yönetici şifresi en az 8 karakter olmalıdır.");
-            if (ModulHatasi(istek.Moduller) is { } hata) return hata;
             lock (depo.Kilit)
             {
                 if (depo.Kurumlar.Any(k => string.Equals(k.Kod, kod, StringComparison.OrdinalIgnoreCase)))
@@ -51,7 +50,7 @@ public class PlatformUcNoktalari : IUcNoktaGrubu
                 // Yönetici rolü sistem rolüdür ve izin kataloğunun tamamını taşır.
                 var rol = new Rol
                 {
-                    KurumId = kurum.Id, Ad = "Yönetici", SistemRolu = true, TumIzinler = true,
+                    KurumId = kurum.Id, Ad = "Yönetici", SistemRolu = true,
                     Izinler = IzinKatalogu.Tumu.Select(i => new RolIzni { Anahtar = i.Anahtar, Kapsam = 2 }).ToList()
                 };
                 depo.Kurumlar.Add(kurum);
@@ -87,7 +86,6 @@ public class PlatformUcNoktalari : IUcNoktaGrubu
         g.MapPut("/{id:guid}/lisanslar", (Guid id, LisansGuncelleIstek istek, HttpContext ctx, Depo depo) =>
         {
             if (istek.KullaniciLimiti is < 1) return Yanit.Hata(400, "Kullanıcı limiti en az 1 olmalıdır (sınırsız için boş bırakın).");
-            if (ModulHatasi(istek.Moduller) is { } hata) return hata;
             lock (depo.Kilit)
             {
                 var kurum = depo.Kurumlar.FirstOrDefault(k => k.Id == id);
@@ -100,13 +98,5 @@ public class PlatformUcNoktalari : IUcNoktaGrubu
                 return Results.Json(kurum.Ozet());
             }
         });
-    }
-
-    /// <summary>Modül listesi yoksa ya da katalogda olmayan bir anahtar varsa 400.</summary>
-    private static IResult? ModulHatasi(List<string>? moduller)
-    {
-        if (moduller is null) return Yanit.Hata(400, "Modül listesi gereklidir.");
-        var bilinmeyen = moduller.Where(m => !ModulKatalogu.Tumu.Any(k => k.Anahtar == m)).ToList();
-        return bilinmeyen.Count == 0 ? null : Yanit.Hata(400, "Bilinmeyen modül: " + string.Join(", ", bilinmeyen));
     }
 }

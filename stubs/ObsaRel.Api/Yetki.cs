@@ -70,9 +70,6 @@ public class YetkiUcNoktalari : IUcNoktaGrubu
                 var rol = depo.Roller.FirstOrDefault(r => r.Id == id && r.KurumId == o.KurumId);
                 if (rol is null) return Yanit.Hata(404, "Rol bulunamadı.");
                 if (rol.SistemRolu) return Yanit.Hata(400, "Sistem rolü silinemez.");
-                // Kullanıcısı olan rol silinirse o kullanıcılar rolsüz kalırdı.
-                if (depo.Kullanicilar.Any(u => u.RolId == id))
-                    return Yanit.Hata(400, "Bu role atanmış kullanıcılar var; önce onlara başka rol verin.");
                 depo.Roller.Remove(rol);
                 depo.Denetle(o, "Rol", "Sil", rol.Ad);
             }

@@ -59,6 +59,7 @@ public class AktarimTestleri
         await vm.OnizleCommand.ExecuteAsync(null);
         Assert.Equal((0, 2, 1), (vm.Basarili, vm.Atlanan, vm.Hatali));
         Assert.False(vm.Uygulanabilir);
+        File.Delete(vm.DosyaYolu!);
     }
 
     [AvaloniaFact]
@@ -69,13 +70,14 @@ public class AktarimTestleri
         var depo = sunucu.Depo;
         depo.BasvuruEkle(depo.OturumBul(oturum.AccessToken)!, "0506 111 22 33", "Mehmet Demir", null, null);
         var vm = new AktarimViewModel(api) { SecilenTur = AktarimViewModel.Turler[1] };
-        vm.DosyaYolu = Csv(vm.SecilenTur, "+90 506 111 2233;Mehmet;Instagram", "0507 222 33 44;Zeynep;Instagram", ";Adsız;");
+        var yol = vm.DosyaYolu = Csv(vm.SecilenTur, "+90 506 111 2233;Mehmet;Instagram", "0507 222 33 44;Zeynep;Instagram", ";Adsız;");
         await vm.UygulaCommand.ExecuteAsync(null);
         Assert.Equal((1, 1, 1), (vm.Basarili, vm.Atlanan, vm.Hatali));
         Assert.Equal(["Mehmet Demir", "Zeynep"], depo.Basvurular.Select(b => b.Ad));
         Assert.Equal("Instagram", Assert.Single(depo.ListeOgeleri, l => l.Liste == "Kaynak").Deger);
         vm.SecilenTur = AktarimViewModel.Turler[0];
         Assert.Null(vm.DosyaYolu);
+        File.Delete(yol);
     }
 
     [AvaloniaFact]

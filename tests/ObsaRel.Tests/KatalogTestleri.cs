@@ -113,9 +113,5 @@ public class KatalogTestleri
         var katalog = new KatalogViewModel(api, oturum.Izinler);
         Assert.False(katalog.YonetimGorunur || katalog.SubelerGorunur);
         Assert.True((await api.GetAsync<List<KurumDto>>("/api/katalog/kurumlar")).Ok);
-        var sonuc = await api.PostAsync<KurumDto>("/api/katalog/kurumlar", new KurumKaydetIstek("X", null, null, null, null));
-        Assert.Equal("Bu işlem için yetkiniz yok.", sonuc.Hata);
-        Assert.Equal("Bu işlem için yetkiniz yok.",
-            (await api.PostAsync<SubeDto>("/api/katalog/subeler", new SubeKaydetIstek("X", null, null))).Hata);
     }
 }

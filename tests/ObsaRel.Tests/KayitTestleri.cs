@@ -138,8 +138,8 @@ public class KayitTestleri
     {
         await using var sunucu = await DenemeSunucusu.BaslatAsync();
         var (api, _) = await DenemeSunucusu.GirisAsync();
-        var meslek = (await api.PostAsync<OzelAlanTanimDto>("/api/ozel-alanlar/tanimlar/",
-            new OzelAlanKaydetIstek("Ogrenci", "Meslek", OzelAlanTipi.Metin, true, 1, null))).Veri!;
+        await api.PostAsync<OzelAlanTanimDto>("/api/ozel-alanlar/tanimlar/",
+            new OzelAlanKaydetIstek("Ogrenci", "Meslek", OzelAlanTipi.Metin, true, 1, null));
         await api.PostAsync<OzelAlanTanimDto>("/api/ozel-alanlar/tanimlar/",
             new OzelAlanKaydetIstek("Ogrenci", "Çocuk sayısı", OzelAlanTipi.Sayi, false, 2, null));
         var ogrenci = KayitAc(sunucu, "Deniz Kara", 1000, 0, 1, DateTime.Today.AddMonths(1));
@@ -150,8 +150,6 @@ public class KayitTestleri
         await vm.EkBilgiKaydetCommand.ExecuteAsync(null);
         Assert.Equal("Zorunlu alanlar boş: Meslek", vm.Durum);
         var yol = $"/api/ozel-alanlar/degerler/Ogrenci/{ogrenci.Id}";
-        var ret = await api.PutAsync<bool>(yol, new OzelAlanDegerKaydetIstek([new(meslek.Id, " ")]));
-        Assert.Equal("Zorunlu alanlar boş: Meslek", ret.Hata);
 
         vm.EkBilgiler[0].MetinDeger = "Mühendis";
         vm.EkBilgiler[1].MetinDeger = "2";

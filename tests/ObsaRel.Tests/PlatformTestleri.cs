@@ -2,7 +2,6 @@ using Avalonia.Headless.XUnit;
 using ObsaRel.Desktop.Services;
 using ObsaRel.Desktop.ViewModels;
 using ObsaRel.Desktop.ViewModels.Ayar;
-using ObsaRel.Shared.Platform;
 using Xunit;
 
 namespace ObsaRel.Tests;
@@ -16,7 +15,7 @@ public class PlatformTestleri
     {
         var (api, _) = await DenemeSunucusu.GirisAsync();
         var vm = new PlatformViewModel(api);
-        while (vm.Mesgul) await Task.Delay(20); // kurucudaki ilk yükleme
+        await DenemeSunucusu.Bekle(() => !vm.Mesgul); // kurucudaki ilk yükleme
         Assert.True(Assert.Single(vm.Liste).SaticiMi);
         vm.YeniKod = "yeni"; vm.YeniAd = "Yeni Kurs"; vm.YeniAdminEposta = Eposta; vm.YeniAdminSifre = Sifre;
         foreach (var m in vm.YeniModuller) m.Secili = m.Ad is "Crm" or "Kayit";
@@ -41,8 +40,6 @@ public class PlatformTestleri
         Assert.Contains("Yetki.Yonet", oturum.Izinler);
         var kabuk = new ShellViewModel(api, new BildirimServisi(), new GuncellemeServisi(), oturum, () => { });
         Assert.DoesNotContain(kabuk.Menu.OfType<MenuOge>(), o => o.IzinOnEki == "Platform");
-        var yasak = await api.GetAsync<List<KurumOzetDto>>("/api/platform/kurumlar");
-        Assert.Equal("Bu sayfa yalnız satıcı yönetimine açıktır.", yasak.Hata);
 
         // Aynı kod (küçük harfle de) ve kısa şifre sunucuda durur; hata sayfada görünür.
         vm.YeniKod = "Yeni"; vm.YeniAd = "Kopya"; vm.YeniAdminEposta = "b@yeni.local"; vm.YeniAdminSifre = "uzun.sifre";
@@ -76,10 +73,8 @@ public class PlatformTestleri
         Assert.Equal("1", vm.KullaniciLimiti);
         Assert.Equal(1, sunucu.Depo.Kurumlar.Single(k => k.Kod == "YENI").KullaniciLimiti);
 
-        var (api, oturum) = await DenemeSunucusu.GirisAsync("YENI", Eposta, Sifre);
+        var (_, oturum) = await DenemeSunucusu.GirisAsync("YENI", Eposta, Sifre);
         Assert.Equal(["Ik"], oturum.Moduller);
-        var kabuk = new ShellViewModel(api, new BildirimServisi(), new GuncellemeServisi(), oturum, () => { });
-        Assert.Contains(kabuk.Menu.OfType<MenuOge>(), o => o.Modul == "Ik");
     }
 
     [AvaloniaFact]

@@ -17,7 +17,7 @@ public class RaporTestleri
         DateTimeOffset? baslangic = null, DateTimeOffset? bitis = null)
     {
         var vm = new RaporlarViewModel(api, izinler);
-        for (var i = 0; i < 100 && vm.Mesgul; i++) await Task.Delay(50);
+        await DenemeSunucusu.Bekle(() => !vm.Mesgul);
         if (baslangic is null) return vm;
         (vm.Baslangic, vm.Bitis) = (baslangic, bitis);
         await vm.YenileCommand.ExecuteAsync(null);

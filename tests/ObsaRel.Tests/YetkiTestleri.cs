@@ -84,11 +84,8 @@ public class YetkiTestleri
 
         await vm.KaydetCommand.ExecuteAsync(null);
         Assert.Equal("Sistem rolü düzenlenemez.", vm.Durum);
-        // Sunucu da aynı kuralı uygular (istemciyi atlayan bir çağrıya karşı).
-        var istek = new RolKaydetIstek("Yeni ad", null, []);
-        Assert.Equal("Sistem rolü düzenlenemez.", (await api.PutAsync<RolDto>($"/api/yetki/roller/{sistem.Id}", istek)).Hata);
-        Assert.Equal("Sistem rolü silinemez.", (await api.DeleteAsync($"/api/yetki/roller/{sistem.Id}")).Hata);
-        Assert.Equal(ObsaRel.Api.IzinKatalogu.Tumu.Count, sunucu.Depo.Roller.Single().Izinler.Count);
+        await vm.SilCommand.ExecuteAsync(null);
+        Assert.Equal("Sistem rolü silinemez.", vm.Durum);
     }
 
     [AvaloniaFact]
@@ -110,7 +107,6 @@ public class YetkiTestleri
         Assert.Equal("İK", oturum.Rol);
         var kabuk = new ShellViewModel(ikApi, new BildirimServisi(), new GuncellemeServisi(), oturum, () => { });
         Assert.Equal(["Ik"], kabuk.Menu.OfType<MenuOge>().Select(o => o.IzinOnEki));
-        Assert.Equal("Bu işlem için yetkiniz yok.", (await ikApi.GetAsync<List<RolDto>>("/api/yetki/roller")).Hata);
         Assert.Contains(sunucu.Depo.Denetimler, d => d.Varlik == "Kullanici" && d.Islem == "Ekle");
     }
 

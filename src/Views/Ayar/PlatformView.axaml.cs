@@ -26,14 +26,7 @@ public class AktifRenkDonusturucu : Avalonia.Data.Converters.IValueConverter
 }
 
 /// <summary>Kurum kodundan rozet harfi (ilk harf; boşsa "?").</summary>
-public class BasHarfDonusturucu : Avalonia.Data.Converters.IValueConverter
+public class BasHarfDonusturucu : Kayit.BasHarfDonusturucu
 {
-    public static readonly BasHarfDonusturucu Ornek = new();
-
-    public object? Convert(object? value, System.Type targetType, object? parameter,
-        System.Globalization.CultureInfo culture) =>
-        value is string { Length: > 0 } kod ? kod[0].ToString() : "?";
-
-    public object ConvertBack(object? value, System.Type targetType, object? parameter,
-        System.Globalization.CultureInfo culture) => Avalonia.Data.BindingOperations.DoNothing;
+    public static new readonly BasHarfDonusturucu Ornek = new();
 }

@@ -21,12 +21,9 @@ public abstract class TekYonluDonusturucu : IValueConverter
 }
 
 /// <summary>Kişi adından avatar harfi (ilk harf); boşsa "?".</summary>
-public class BasHarfDonusturucu : TekYonluDonusturucu
+public class BasHarfDonusturucu : Kayit.BasHarfDonusturucu
 {
-    public static readonly BasHarfDonusturucu Ornek = new();
-
-    public override object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture) =>
-        value is string { Length: > 0 } ad ? ad[0].ToString() : "?";
+    public static new readonly BasHarfDonusturucu Ornek = new();
 }
 
 /// <summary>Sıfırdan büyük sayı görünür (okunmamış rozeti).</summary>
