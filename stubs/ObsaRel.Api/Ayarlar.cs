@@ -51,7 +51,7 @@ public class AyarUcNoktalari : IUcNoktaGrubu
                 var degisen = new List<string>();
                 string? Yaz(string ad, string? eski, string? yeni)
                 {
-                    yeni = string.IsNullOrWhiteSpace(yeni) ? null : yeni.Trim();
+                    yeni = Yanit.Bosa(yeni);
                     if (eski != yeni) degisen.Add(ad);
                     return yeni;
                 }

@@ -155,7 +155,7 @@ public class CrmUcNoktalari : IUcNoktaGrubu
             Degistir(ctx, depo, hub, id, "Basvuru", b =>
             {
                 if (istek.EgitimId is { } e && depo.EgitimBul(b.KurumId, e) is null) return "Eğitim bulunamadı.";
-                b.Ad = Bosa(istek.Ad);
+                b.Ad = Yanit.Bosa(istek.Ad);
                 b.KvkkRiza = istek.KvkkRiza;
                 b.PazarlamaIzni = istek.PazarlamaIzni;
                 b.EgitimId = istek.EgitimId;
@@ -183,7 +183,7 @@ public class CrmUcNoktalari : IUcNoktaGrubu
                     return "Vazgeçme nedeni bulunamadı.";
                 var tekrar = istek.TekrarAramaTarihi?.ToLocalTime().Date
                              ?? (istek.YeniDurum == BasvuruDurumu.UlasilamadiSonrakiGun ? DateTime.Today.AddDays(1) : null);
-                var not = Bosa(istek.Not);
+                var not = Yanit.Bosa(istek.Not);
                 b.Aramalar.Add(new AramaKaydi
                 {
                     Tarih = DateTime.Now, Arayan = ctx.Oturum().AdSoyad, ArayanId = ctx.Oturum().KullaniciId, Durum = istek.YeniDurum, Not = not,
@@ -200,7 +200,7 @@ public class CrmUcNoktalari : IUcNoktaGrubu
         // (peşinat bugünün ödemesi, kalan taksitlere bölünür) ve başvuru "Kayıt Oldu" olur.
         app.MapPost("/api/kayit/donusum", (DonusumIstek istek, HttpContext ctx, Depo depo, IHubContext<BildirimHub> hub) =>
         {
-            var tc = Bosa(istek.TcNo);
+            var tc = Yanit.Bosa(istek.TcNo);
             if (string.IsNullOrWhiteSpace(istek.AdSoyad)) return Task.FromResult(Yanit.Hata(400, "Ad soyad gereklidir."));
             if (tc is not null && (tc.Length != 11 || !tc.All(char.IsDigit)))
                 return Task.FromResult(Yanit.Hata(400, "TC kimlik numarası 11 haneli olmalıdır."));
@@ -215,7 +215,7 @@ public class CrmUcNoktalari : IUcNoktaGrubu
                 var anahtar = Depo.TelefonAnahtari(b.Telefon);
                 var ogrenci = depo.Ogrenciler.Where(g => g.KurumId == b.KurumId && !g.Arsivde)
                                   .FirstOrDefault(g => (tc is not null && g.TcNo == tc) || Depo.TelefonAnahtari(g.Telefon) == anahtar)
-                              ?? new Ogrenci { AdSoyad = istek.AdSoyad.Trim(), Telefon = b.Telefon, TcNo = tc, Eposta = Bosa(istek.Eposta) };
+                              ?? new Ogrenci { AdSoyad = istek.AdSoyad.Trim(), Telefon = b.Telefon, TcNo = tc, Eposta = Yanit.Bosa(istek.Eposta) };
                 kayit = depo.KayitAc(b.KurumId, ogrenci, egitim.Id, egitim.Ad, null, istek.Ucret, istek.Pesinat,
                     istek.TaksitSayisi, istek.IlkVade ?? DateTime.Today.AddMonths(1), ctx.Oturum());
                 if (depo.Taksitler.Count(t => t.KayitId == kayit.Id) is > 0 and var taksit)
@@ -249,5 +249,4 @@ public class CrmUcNoktalari : IUcNoktaGrubu
         return yanit?.Invoke(dto) ?? Results.Json(dto);
     }
 
-    private static string? Bosa(string? metin) => string.IsNullOrWhiteSpace(metin) ? null : metin.Trim();
 }

@@ -45,11 +45,10 @@ public partial class Depo
     /// </summary>
     public Basvuru BasvuruEkle(Oturum o, string telefon, string? ad, string? kaynak, string? mesaj)
     {
-        static string? Bosa(string? m) => string.IsNullOrWhiteSpace(m) ? null : m.Trim();
         var simdi = DateTime.Now;
         var b = new Basvuru
         {
-            KurumId = o.KurumId, Telefon = telefon.Trim(), Ad = Bosa(ad), Kaynak = Bosa(kaynak), Notlar = Bosa(mesaj),
+            KurumId = o.KurumId, Telefon = telefon.Trim(), Ad = Yanit.Bosa(ad), Kaynak = Yanit.Bosa(kaynak), Notlar = Yanit.Bosa(mesaj),
             OlusturmaTarihi = simdi
         };
         if (b.Notlar is { } ilk) b.Mesajlar.Add(new MesajDto(ilk, simdi));

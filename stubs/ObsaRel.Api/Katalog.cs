@@ -161,7 +161,7 @@ public class KatalogUcNoktalari : IUcNoktaGrubu
                 return Yanit.Hata(400, "Bu adla bir eğitim zaten var.");
             egitim.Ad = ad;
             egitim.KatalogKurumuId = istek.KurumId;
-            egitim.Kategori = string.IsNullOrWhiteSpace(istek.Kategori) ? null : istek.Kategori.Trim();
+            egitim.Kategori = Yanit.Bosa(istek.Kategori);
             egitim.SureSaat = istek.SureSaat;
             egitim.SureAy = istek.SureAy;
             egitim.Aktif = istek.Aktif;

@@ -200,7 +200,7 @@ public class KayitUcNoktalari : IUcNoktaGrubu
                 g.AdSoyad = istek.AdSoyad.Trim();
                 g.Telefon = istek.Telefon?.Trim() ?? "";
                 g.TcNo = string.IsNullOrEmpty(tc) ? null : tc;
-                g.Eposta = string.IsNullOrWhiteSpace(istek.Eposta) ? null : istek.Eposta.Trim();
+                g.Eposta = Yanit.Bosa(istek.Eposta);
                 depo.Denetle(o, "Ogrenci", "Guncelle", g.AdSoyad);
             }
             return Yanit.Tamam();

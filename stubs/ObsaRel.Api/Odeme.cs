@@ -51,7 +51,7 @@ public class OdemeUcNoktalari : IUcNoktaGrubu
         {
             var o = ctx.Oturum();
             if (istek.Tutar <= 0) return Yanit.Hata(400, "Geçerli bir tutar girin.");
-            var makbuz = string.IsNullOrWhiteSpace(istek.MakbuzNo) ? null : istek.MakbuzNo.Trim();
+            var makbuz = Yanit.Bosa(istek.MakbuzNo);
             lock (depo.Kilit)
             {
                 var k = KayitUcNoktalari.KayitBul(depo, o, istek.KayitId);

@@ -77,7 +77,7 @@ public class PlatformUcNoktalari : IUcNoktaGrubu
                 if (kurum.Id == o.KurumId && !istek.Aktif) return Yanit.Hata(400, "Kendi kurumunuzu pasif yapamazsınız.");
                 kurum.Ad = istek.Ad.Trim();
                 kurum.Aktif = istek.Aktif;
-                kurum.WebhookSecret = string.IsNullOrWhiteSpace(istek.WebhookSecret) ? null : istek.WebhookSecret.Trim();
+                kurum.WebhookSecret = Yanit.Bosa(istek.WebhookSecret);
                 depo.Denetle(o, "Kurum", "Guncelle", $"{kurum.Kod} · {kurum.Ad} ({(kurum.Aktif ? "aktif" : "pasif")})");
                 return Results.Json(kurum.Ozet());
             }

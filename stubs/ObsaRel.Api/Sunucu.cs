@@ -72,6 +72,9 @@ public static class Yanit
     public static IResult Hata(int kod, string mesaj) => Results.Json(new { hata = mesaj }, statusCode: kod);
     public static IResult Tamam() => Results.Json(new { tamam = true });
 
+    /// <summary>Boş ya da yalnız boşluk olan metin null olur; dolu olan kırpılır.</summary>
+    public static string? Bosa(string? metin) => string.IsNullOrWhiteSpace(metin) ? null : metin.Trim();
+
     public static Oturum Oturum(this HttpContext ctx) => (Oturum)ctx.Items[nameof(Api.Oturum)]!;
 
     /// <summary>Oturumdaki izin anahtarlarından biri verilen anahtarla başlamıyorsa 403.</summary>

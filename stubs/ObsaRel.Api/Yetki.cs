@@ -147,7 +147,7 @@ public class YetkiUcNoktalari : IUcNoktaGrubu
     private static void RolYaz(Rol rol, RolKaydetIstek istek)
     {
         rol.Ad = istek.Ad.Trim();
-        rol.Aciklama = string.IsNullOrWhiteSpace(istek.Aciklama) ? null : istek.Aciklama.Trim();
+        rol.Aciklama = Yanit.Bosa(istek.Aciklama);
         rol.Izinler = (istek.Izinler ?? [])
             .Where(i => i.Kapsam != IzinKapsami.Yok && IzinKatalogu.Tumu.Any(k => k.Anahtar == i.IzinAnahtari))
             .DistinctBy(i => i.IzinAnahtari)
