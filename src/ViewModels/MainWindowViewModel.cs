@@ -104,6 +104,7 @@ public partial class MainWindowViewModel : ObservableObject
         var oturum = _api.Oturum;
         _api.CikisYap();
         KullaniciBilgisi = null;
+        Bildirimler = null;                      // zil giriş ekranında kalmasın
         // The store was just cleared, so the fresh login view model takes the institution code and
         // e-mail from the session that ended.
         Current = new LoginViewModel(_api, GirisBasarili)

@@ -115,6 +115,8 @@ public partial class ShellViewModel : ObservableObject
     {
         // Başvurular her ziyarette yeniden kurulur (listeler taze gelsin); bırakılan sayfanın açık kaydı kapatılır.
         if (AktifSayfa is BasvurularViewModel eski) eski.Secilen = null;
+        // Bırakılan Mesajlar'ın açık sohbeti de kapanır: açık sohbete gelen mesaj okundu sayılır.
+        if (AktifSayfa is MesajlarViewModel mesajlar) mesajlar.SecilenKisi = null;
         if (value is not null && _sayfalar.TryGetValue(value, out var sayfa)) AktifSayfa = sayfa();
     }
 
@@ -122,7 +124,11 @@ public partial class ShellViewModel : ObservableObject
     private void Sec(MenuOge oge) => SeciliOge = oge;
 
     [RelayCommand]
-    private void Cikis() => _cikis();
+    private void Cikis()
+    {
+        if (_mesajlar is not null) _mesajlar.SecilenKisi = null;   // çıkışta da açık sohbet kapanır
+        _cikis();
+    }
 
     private async Task LogoYukleAsync()
     {

@@ -66,7 +66,7 @@ public class AktarimUcNoktalari : IUcNoktaGrubu
                             AdSoyad = adSoyad, Telefon = h["Telefon"], TcNo = tc == "" ? null : tc,
                             Eposta = h["Eposta"] == "" ? null : h["Eposta"]
                         };
-                        depo.KayitAc(o.KurumId, ogrenci, egitim.Id, egitim.Ad, null, ucret!.Value, odenen!.Value,
+                        depo.KayitAc(o.KurumId, ogrenci, egitim.Id, egitim.Ad, egitim.SureAy, ucret!.Value, odenen!.Value,
                             taksit!.Value, vade ?? DateTime.Today, o);
                         if (kalan > 0) depo.Denetle(o, "Taksit", "Ekle", $"{adSoyad} · {egitim.Ad} · {taksit} taksit");
                     }

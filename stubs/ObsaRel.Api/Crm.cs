@@ -216,7 +216,7 @@ public class CrmUcNoktalari : IUcNoktaGrubu
                 var ogrenci = depo.Ogrenciler.Where(g => g.KurumId == b.KurumId && !g.Arsivde)
                                   .FirstOrDefault(g => (tc is not null && g.TcNo == tc) || Depo.TelefonAnahtari(g.Telefon) == anahtar)
                               ?? new Ogrenci { AdSoyad = istek.AdSoyad.Trim(), Telefon = b.Telefon, TcNo = tc, Eposta = Yanit.Bosa(istek.Eposta) };
-                kayit = depo.KayitAc(b.KurumId, ogrenci, egitim.Id, egitim.Ad, null, istek.Ucret, istek.Pesinat,
+                kayit = depo.KayitAc(b.KurumId, ogrenci, egitim.Id, egitim.Ad, egitim.SureAy, istek.Ucret, istek.Pesinat,
                     istek.TaksitSayisi, istek.IlkVade ?? DateTime.Today.AddMonths(1), ctx.Oturum());
                 if (depo.Taksitler.Count(t => t.KayitId == kayit.Id) is > 0 and var taksit)
                     depo.Denetle(ctx.Oturum(), "Taksit", "Ekle", $"{ogrenci.AdSoyad} · {egitim.Ad} · {taksit} taksit");

@@ -1,6 +1,7 @@
 using Avalonia.Headless.XUnit;
 using ObsaRel.Api;
 using ObsaRel.Desktop.ViewModels.Kayit;
+using ObsaRel.Shared.Crm;
 using ObsaRel.Shared.Kayit;
 using ObsaRel.Shared.OzelAlan;
 using Xunit;
@@ -61,8 +62,14 @@ public class KayitTestleri
     public async Task Soz_sertifika_ve_belge_kaydedilip_yeniden_yuklenir()
     {
         await using var sunucu = await DenemeSunucusu.BaslatAsync();
-        await DenemeSunucusu.GirisAsync();
-        KayitAc(sunucu, "Deniz Kara", 2000, 0, 2, DateTime.Today.AddMonths(1));
+        var (api, _) = await DenemeSunucusu.GirisAsync();
+        // Kayıt, programın yolu olan başvurudan dönüşümle açılır; eğitimin süresi 24 ay.
+        var egitim = new Egitim { KurumId = sunucu.Depo.Kurumlar.Single().Id, Ad = "İş Güvenliği Uzmanlığı", SureAy = 24 };
+        lock (sunucu.Depo.Kilit) sunucu.Depo.Egitimler.Add(egitim);
+        var basvuru = (await api.PostAsync<BasvuruDto>("/api/crm/basvurular",
+            new BasvuruOlusturIstek("0532 111 22 33", "Deniz Kara", null, null))).Veri!;
+        Assert.True((await api.PostAsync<object>("/api/kayit/donusum", new DonusumIstek(basvuru.Id, "Deniz Kara", null, null,
+            egitim.Id, 2000, 0, 2, DateTime.Today.AddMonths(1)))).Ok);
         var vm = await KartiAcAsync(1, 2);
 
         await vm.SozKaydetCommand.ExecuteAsync(null);

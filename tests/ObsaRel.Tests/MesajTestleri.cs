@@ -1,6 +1,7 @@
 using Avalonia.Headless.XUnit;
 using ObsaRel.Api;
 using ObsaRel.Desktop.Services;
+using ObsaRel.Desktop.ViewModels;
 using ObsaRel.Desktop.ViewModels.Mesaj;
 using Xunit;
 
@@ -82,5 +83,34 @@ public class MesajTestleri
         ayse.YeniMesaj = "Tamam";
         await ayse.GonderCommand.ExecuteAsync(null);
         await DenemeSunucusu.Bekle(() => yonetici.Mesajlar.Count == 2 && ayse.Mesajlar.Single(m => m.Icerik == "Tamam").Okundu);
+    }
+
+    [AvaloniaFact]
+    public async Task Mesajlar_sayfasi_ya_da_oturum_birakilinca_gelen_mesaj_okunmamis_kalir()
+    {
+        await using var sunucu = await DenemeSunucusu.BaslatAsync();
+        var (yonetici, _, _, _, _) = await IkiKullaniciAsync(sunucu);
+        var (api, oturum) = await DenemeSunucusu.GirisAsync(eposta: "ayse@merkez.local", sifre: "Ayse.2026");
+        var hub = new BildirimServisi();
+        await hub.BaslatAsync(api.SunucuAdresi, () => api.Oturum?.AccessToken);
+        var kabuk = new ShellViewModel(api, hub, new GuncellemeServisi(), oturum, () => { });
+        var mesajOgesi = kabuk.Menu.OfType<MenuOge>().Single(o => o.IzinOnEki == "Mesajlar");
+        kabuk.SeciliOge = mesajOgesi;
+        var ayse = (MesajlarViewModel)kabuk.AktifSayfa!;
+        await DenemeSunucusu.Bekle(() => ayse.Kisiler.Count == 1 && yonetici.Kisiler.Count == 1);
+        yonetici.SecilenKisi = yonetici.Kisiler[0];
+
+        // Açık sohbet bırakılan sayfada, sonra çıkışta kapanır; gelen mesaj okunmamış sayılır.
+        foreach (var birak in new Action[] { () => kabuk.SeciliOge = kabuk.Menu.OfType<MenuOge>().First(), () => kabuk.CikisCommand.Execute(null) })
+        {
+            kabuk.SeciliOge = mesajOgesi;
+            ayse.SecilenKisi = ayse.Kisiler[0];
+            await DenemeSunucusu.Bekle(() => ayse.Kisiler[0].OkunmamisSayisi == 0);
+            birak();
+            yonetici.YeniMesaj = "Gördün mü?";
+            await yonetici.GonderCommand.ExecuteAsync(null);
+            await DenemeSunucusu.Bekle(() => ayse.Kisiler[0].OkunmamisSayisi == 1);
+            Assert.False(yonetici.Mesajlar[^1].Okundu);
+        }
     }
 }
