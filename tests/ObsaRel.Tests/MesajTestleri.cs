@@ -3,15 +3,15 @@ using ObsaRel.Api;
 using ObsaRel.Desktop.Services;
 using ObsaRel.Desktop.ViewModels;
 using ObsaRel.Desktop.ViewModels.Mesaj;
+using ObsaRel.Shared.Dtos;
 using Xunit;
 
 namespace ObsaRel.Tests;
 
 public class MesajTestleri
 {
-    /// <summary>Tohum yöneticisi ve aynı kurumda (aynı rolle) ikinci bir kullanıcı; ikisi de hub'a bağlı.</summary>
-    private static async Task<(MesajlarViewModel Yonetici, Guid YoneticiId, MesajlarViewModel Ayse, Guid AyseId, BildirimServisi AyseHub)>
-        IkiKullaniciAsync(DenemeSunucusu sunucu)
+    /// <summary>Tohum yöneticisiyle aynı kurumda (aynı rolle) ikinci bir kullanıcı.</summary>
+    private static void AyseEkle(DenemeSunucusu sunucu)
     {
         var yonetici = sunucu.Depo.Kullanicilar.Single();
         lock (sunucu.Depo.Kilit)
@@ -20,16 +20,26 @@ public class MesajTestleri
                 KurumId = yonetici.KurumId, Eposta = "ayse@merkez.local", AdSoyad = "Ayşe Yılmaz",
                 SifreOzeti = Sifre.Ozetle("Ayse.2026"), RolId = yonetici.RolId
             });
-        async Task<(MesajlarViewModel, Guid, BildirimServisi)> Ac(string eposta, string sifre)
-        {
-            var (api, oturum) = await DenemeSunucusu.GirisAsync(eposta: eposta, sifre: sifre);
-            var hub = new BildirimServisi();
-            await hub.BaslatAsync(api.SunucuAdresi, () => api.Oturum?.AccessToken);
-            return (new MesajlarViewModel(api, hub, oturum.KullaniciId), oturum.KullaniciId, hub);
-        }
-        var (y, yId, _) = await Ac(DenemeSunucusu.Eposta, DenemeSunucusu.Sifre);
-        var (a, aId, aHub) = await Ac("ayse@merkez.local", "Ayse.2026");
-        return (y, yId, a, aId, aHub);
+    }
+
+    /// <summary>Giriş yapar ve hub'a bağlanır.</summary>
+    private static async Task<(ApiClient Api, GirisYanit Oturum, BildirimServisi Hub)> BaglanAsync(string eposta, string sifre)
+    {
+        var (api, oturum) = await DenemeSunucusu.GirisAsync(eposta: eposta, sifre: sifre);
+        var hub = new BildirimServisi();
+        await hub.BaslatAsync(api.SunucuAdresi, () => api.Oturum?.AccessToken);
+        return (api, oturum, hub);
+    }
+
+    /// <summary>Tohum yöneticisi ve Ayşe; ikisi de hub'a bağlı.</summary>
+    private static async Task<(MesajlarViewModel Yonetici, Guid YoneticiId, MesajlarViewModel Ayse, Guid AyseId, BildirimServisi AyseHub)>
+        IkiKullaniciAsync(DenemeSunucusu sunucu)
+    {
+        AyseEkle(sunucu);
+        var (yApi, y, yHub) = await BaglanAsync(DenemeSunucusu.Eposta, DenemeSunucusu.Sifre);
+        var (aApi, a, aHub) = await BaglanAsync("ayse@merkez.local", "Ayse.2026");
+        return (new MesajlarViewModel(yApi, yHub, y.KullaniciId), y.KullaniciId,
+            new MesajlarViewModel(aApi, aHub, a.KullaniciId), a.KullaniciId, aHub);
     }
 
     [AvaloniaFact]
@@ -89,10 +99,10 @@ public class MesajTestleri
     public async Task Mesajlar_sayfasi_ya_da_oturum_birakilinca_gelen_mesaj_okunmamis_kalir()
     {
         await using var sunucu = await DenemeSunucusu.BaslatAsync();
-        var (yonetici, _, _, _, _) = await IkiKullaniciAsync(sunucu);
-        var (api, oturum) = await DenemeSunucusu.GirisAsync(eposta: "ayse@merkez.local", sifre: "Ayse.2026");
-        var hub = new BildirimServisi();
-        await hub.BaslatAsync(api.SunucuAdresi, () => api.Oturum?.AccessToken);
+        AyseEkle(sunucu);
+        var (yApi, y, yHub) = await BaglanAsync(DenemeSunucusu.Eposta, DenemeSunucusu.Sifre);
+        var yonetici = new MesajlarViewModel(yApi, yHub, y.KullaniciId);
+        var (api, oturum, hub) = await BaglanAsync("ayse@merkez.local", "Ayse.2026");
         var kabuk = new ShellViewModel(api, hub, new GuncellemeServisi(), oturum, () => { });
         var mesajOgesi = kabuk.Menu.OfType<MenuOge>().Single(o => o.IzinOnEki == "Mesajlar");
         kabuk.SeciliOge = mesajOgesi;
