@@ -149,13 +149,14 @@ public class ApiClient
         try
         {
             // The factory builds fresh multipart content on every call, so the retry after a 401
-            // reopens the file instead of resending a consumed stream.
-            var cevap = await GonderAsync(() =>
+            // reopens the file instead of resending a consumed stream; each content closes its file
+            // once sent.
+            var cevap = await GonderAsync(async () =>
             {
-                var icerik = new MultipartFormDataContent();
+                using var icerik = new MultipartFormDataContent();
                 icerik.Add(new StreamContent(File.OpenRead(dosyaYolu)), "dosya", Path.GetFileName(dosyaYolu));
                 foreach (var (ad, deger) in alanlar) icerik.Add(new StringContent(deger), ad);
-                return _http.PostAsync(url, icerik);
+                return await _http.PostAsync(url, icerik);
             });
             return await SonucOku<T>(cevap);
         }

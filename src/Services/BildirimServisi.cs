@@ -37,9 +37,15 @@ public class BildirimServisi
         // Unlike the others, this message binds Guid values directly, so the server must send them
         // in a form that deserializes as Guid.
         _baglanti.On<Guid, List<Guid>>("MesajlarOkundu", (okuyan, idler) => MesajlarOkundu?.Invoke(okuyan, idler));
-        // If the first start fails the connection is left built but stopped; the invoke methods
-        // below then do nothing.
-        try { await _baglanti.StartAsync(); } catch { /* çevrimdışı: arka planda yeniden bağlanır */ }
+        // Automatic reconnect covers only a connection that once started, so a failed first start
+        // is tried again until it succeeds or the connection is stopped; meanwhile the invoke
+        // methods below do nothing.
+        var baglanti = _baglanti;
+        while (_baglanti == baglanti)
+        {
+            try { await baglanti.StartAsync(); return; }
+            catch { await Task.Delay(TimeSpan.FromSeconds(5)); } // çevrimdışı: arka planda yeniden dener
+        }
     }
 
     /// <summary>

@@ -76,20 +76,20 @@ public partial class MainWindowViewModel : ObservableObject
 
         // Bildirim bağlantısını (yeniden) başlat; erişim anahtarı canlı okunur
         _bildirim.BaslatAsync(_api.SunucuAdresi, () => _api.Oturum?.AccessToken);
-        // Yeni başvuru gelince tepsi bildirimi gösterilir; olay yalnız bir kez bağlanır ki her girişte çoğalmasın.
+        // Yeni başvuru gelince tepsi bildirimi gösterilir; olaylar yalnız bir kez bağlanır ki her girişte çoğalmasın.
         if (!_tepsiBagli)
         {
             // Falls back to the phone number when the applicant has no name.
             _bildirim.YeniBasvuru += (BasvuruDto dto) =>
                 TepsiServisi.YeniBasvuruBildir(dto.Ad ?? dto.Telefon);
+            // Sessiz güncelleme inince "Kapatın ve yenisi aktif olsun" haberi (UI iş parçacığında)
+            _guncelleme.GuncellemeHazir += surum =>
+                Avalonia.Threading.Dispatcher.UIThread.Post(() => Bildirimler?.GuncellemeGeldi(surum));
             _tepsiBagli = true;
         }
 
         KullaniciBilgisi = $"{oturum.AdSoyad}  ·  {oturum.Rol}";
         Bildirimler = new BildirimViewModel(_api, _guncelleme);
-        // Sessiz güncelleme inince "Kapatın ve yenisi aktif olsun" haberi (UI iş parçacığında)
-        _guncelleme.GuncellemeHazir += surum =>
-            Avalonia.Threading.Dispatcher.UIThread.Post(() => Bildirimler?.GuncellemeGeldi(surum));
         Current = new ShellViewModel(_api, _bildirim, _guncelleme, oturum, Cikis);
     }
 

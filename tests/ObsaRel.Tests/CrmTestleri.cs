@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using Avalonia.Headless.XUnit;
 using ObsaRel.Api;
 using ObsaRel.Desktop.Services;
@@ -130,6 +132,44 @@ public class CrmTestleri
 
         await hub.DurdurAsync();
         await DenemeSunucusu.Bekle(() => ayse.Liste[0].Gorusen is null);
+    }
+
+    [AvaloniaFact]
+    public async Task Canli_kanal_ilk_baslangicta_sunucu_kapaliysa_sunucu_acilinca_baglanir()
+    {
+        var dinleyici = new TcpListener(IPAddress.Loopback, 0);
+        dinleyici.Start();
+        var port = ((IPEndPoint)dinleyici.LocalEndpoint).Port;
+        dinleyici.Stop();
+        ApiClient? api = null;
+        var hub = new BildirimServisi();
+        var gelen = 0;
+        hub.YeniBasvuru += _ => Interlocked.Increment(ref gelen);
+        var baglanti = hub.BaslatAsync($"http://127.0.0.1:{port}", () => api?.Oturum?.AccessToken);
+
+        await using var sunucu = await DenemeSunucusu.BaslatAsync($"--urls=http://127.0.0.1:{port}");
+        (api, _) = await DenemeSunucusu.GirisAsync();
+        await baglanti.WaitAsync(TimeSpan.FromSeconds(15));
+        await api.PostAsync<BasvuruDto>("/api/crm/basvurular", new BasvuruOlusturIstek("0506 111 22 33", null, null, null));
+        await DenemeSunucusu.Bekle(() => gelen == 1);
+        await hub.DurdurAsync();
+    }
+
+    [AvaloniaFact]
+    public async Task Kaydedilen_bilgi_yanit_gelmeden_secilen_satira_degil_kaydedilen_satira_yazilir()
+    {
+        await using var sunucu = await DenemeSunucusu.BaslatAsync();
+        var (vm, _) = await ProgramAsync();
+        await EkleAsync(vm, "0506 111 22 33", "Ali Veli");
+        await EkleAsync(vm, "0532 000 00 00", "Ece Ak");
+        var (ali, ece) = (vm.Liste.Single(s => s.Dto.Ad == "Ali Veli"), vm.Liste.Single(s => s.Dto.Ad == "Ece Ak"));
+
+        vm.Secilen = ali;
+        vm.DuzenlenenAd = "Ali Veli Kaya";
+        var kayit = vm.BilgileriKaydetCommand.ExecuteAsync(null);
+        vm.Secilen = ece;
+        await kayit;
+        Assert.Equal(("Ali Veli Kaya", "Ece Ak"), (ali.Dto.Ad, ece.Dto.Ad));
     }
 
     [AvaloniaFact]

@@ -105,6 +105,13 @@ public class KayitTestleri
         await vm.IptalEtCommand.ExecuteAsync(null);
         Assert.Equal("İptal gerekçesi zorunludur.", vm.Durum);
         vm.IptalGerekce = "Şehir değiştirdi";
+        foreach (var (iade, kesinti, hata) in new[] { ("yüz", "", "Geçerli bir iade tutarı girin."), ("500", "yüz", "Geçerli bir kesinti girin.") })
+        {
+            (vm.IadeTutar, vm.Kesinti) = (iade, kesinti);
+            await vm.IptalEtCommand.ExecuteAsync(null);
+            Assert.Equal(hata, vm.Durum);
+        }
+        vm.Kesinti = "";
         vm.IadeTutar = "1500";
         await vm.IptalEtCommand.ExecuteAsync(null);
         Assert.Contains("ödenen tutarı", vm.Durum);
@@ -138,6 +145,11 @@ public class KayitTestleri
         Assert.Equal("Ali Velî bu karta birleştirildi; kayıtları taşındı.", vm.Durum);
         Assert.Equal(("Ali Veli", 2, 3000m), (vm.Liste.Single().AdSoyad, vm.Secilen!.KayitSayisi, vm.Secilen.BakiyeBorc));
         Assert.Equal(2, vm.Kayitlar.Count);
+
+        // Yenileme, ilk aktif kayda değil seçili ikinci kayda döner.
+        var ikinci = vm.SecilenKayit = vm.Kayitlar[1];
+        await vm.SertifikaGuncelleCommand.ExecuteAsync(null);
+        Assert.Equal(ikinci.Id, vm.SecilenKayit!.Id);
     }
 
     [AvaloniaFact]

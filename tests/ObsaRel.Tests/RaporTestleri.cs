@@ -1,7 +1,10 @@
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
 using ObsaRel.Api;
 using ObsaRel.Desktop.Services;
 using ObsaRel.Desktop.ViewModels.Rapor;
+using ObsaRel.Desktop.Views.Rapor;
 using ObsaRel.Shared.Crm;
 using ObsaRel.Shared.Kayit;
 using ObsaRel.Shared.Rapor;
@@ -113,5 +116,36 @@ public class RaporTestleri
         vm.SecilenListeDurum = "Teslim Edildi";
         await vm.KurumListesiCsvCommand.ExecuteAsync(null);
         Assert.Equal("Bu filtrelerle kayıt bulunamadı.", vm.Durum);
+        // Doğu saat diliminde seçilen bugün bugünün kayıtlarını bulur; kaydetme penceresi olmadan durum boş kalır.
+        var bugun = new DateTimeOffset(DateTime.Today.Ticks, TimeSpan.FromHours(3));
+        (vm.Baslangic, vm.Bitis, vm.SecilenListeDurum, vm.Durum) = (bugun, bugun, "Tümü", null);
+        await vm.KurumListesiCsvCommand.ExecuteAsync(null);
+        Assert.Null(vm.Durum);
+    }
+
+    [AvaloniaFact]
+    public async Task Yenileme_listesi_sigmayan_satirlari_kaydirarak_gosterir()
+    {
+        await using var sunucu = await DenemeSunucusu.BaslatAsync();
+        var depo = sunucu.Depo;
+        var egitim = EgitimEkle(depo, "MEB");
+        var (api, oturum) = await DenemeSunucusu.GirisAsync();
+        for (var gun = 1; gun <= 12; gun++)
+        {
+            var kayit = depo.KayitAc(depo.Kurumlar.Single().Id, new Ogrenci { AdSoyad = $"Kursiyer {gun}", Telefon = "0532" },
+                egitim.Id, egitim.Ad, null, 1000, 1000, 0, DateTime.Today, depo.Oturumlar.First());
+            await api.PostAsync<object>($"/api/kayit/kayitlar/{kayit.Id}/belge",
+                new SertifikaKaydetIstek($"B-{gun}", DateTime.UtcNow.AddYears(-1), DateTime.Today.AddDays(gun).ToUniversalTime()));
+        }
+        var vm = await RaporlaAsync(api, oturum.Izinler);
+        Assert.Equal(12, vm.Yenilemeler.Count);
+
+        var pencere = new Window { Width = 1400, Height = 900, Content = new RaporlarView { DataContext = vm } };
+        pencere.Show();
+        var sekmeler = pencere.GetVisualDescendants().OfType<TabControl>().Single();
+        sekmeler.SelectedItem = sekmeler.Items.OfType<TabItem>().Single(t => "Sertifikalar".Equals(t.Header));
+        pencere.UpdateLayout();
+        var liste = pencere.GetVisualDescendants().OfType<ItemsControl>().Single(i => i.ItemsSource == vm.Yenilemeler);
+        Assert.True(liste.FindAncestorOfType<ScrollViewer>() is { } kaydirici && kaydirici.Extent.Height > kaydirici.Viewport.Height);
     }
 }

@@ -46,6 +46,9 @@ public partial class AyarlarViewModel : ObservableObject
 
     partial void OnLogoChanged(Bitmap value) => OnPropertyChanged(nameof(LogoVar));
 
+    /// <summary>A replaced or removed logo releases its image memory.</summary>
+    partial void OnLogoChanged(Bitmap oldValue, Bitmap newValue) => oldValue?.Dispose();
+
     // ── Duyurular ──
     public static IReadOnlyList<DuyuruTurSecenek> DuyuruTurleri { get; } =
     [
@@ -173,7 +176,10 @@ public partial class AyarlarViewModel : ObservableObject
 
     private async Task ListeYukleAsync()
     {
-        var sonuc = await _api.GetAsync<List<ListeOgesiDto>>($"/api/listeler?liste={SecilenListe.Anahtar}&tumu=true");
+        var liste = SecilenListe;
+        var sonuc = await _api.GetAsync<List<ListeOgesiDto>>($"/api/listeler?liste={liste.Anahtar}&tumu=true");
+        // A late answer for a list that is no longer selected is dropped.
+        if (liste != SecilenListe) return;
         if (!sonuc.Ok) { Durum = sonuc.Hata; return; }
         ListeOgeleri.Clear();
         foreach (var o in sonuc.Veri) ListeOgeleri.Add(o);
@@ -214,14 +220,16 @@ public partial class AyarlarViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Picking another list reloads its items. A quick second pick can start a reload before the
-    /// first one has finished.
+    /// Picking another list reloads its items; only the answer for the list still selected is shown.
     /// </summary>
     partial void OnSecilenListeChanged(ListeSecenek value) => _ = ListeYukleAsync();
 
     private async Task OzelAlanlariYukleAsync()
     {
-        var sonuc = await _api.GetAsync<List<OzelAlanTanimDto>>($"/api/ozel-alanlar/tanimlar?varlik={SecilenVarlik.Varlik}");
+        var varlik = SecilenVarlik;
+        var sonuc = await _api.GetAsync<List<OzelAlanTanimDto>>($"/api/ozel-alanlar/tanimlar?varlik={varlik.Varlik}");
+        // A late answer for the other card is dropped.
+        if (varlik != SecilenVarlik) return;
         if (!sonuc.Ok) { Durum = sonuc.Hata; return; }
         OzelAlanlar.Clear();
         foreach (var t in sonuc.Veri) OzelAlanlar.Add(t);

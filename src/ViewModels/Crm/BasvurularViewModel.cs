@@ -271,7 +271,7 @@ public partial class BasvurularViewModel : ObservableObject
     [RelayCommand]
     private async Task AramayiKaydetAsync()
     {
-        if (Secilen is null) return;
+        if (Secilen is not { } satir) return;
         // A "gave up" result needs a reason because the server keeps it for loss analysis.
         if (YeniDurum.Durum == BasvuruDurumu.Vazgecti && SecilenNeden is null)
         {
@@ -280,7 +280,7 @@ public partial class BasvurularViewModel : ObservableObject
         }
         Mesgul = true;
         var sonuc = await _api.PostAsync<BasvuruDto>(
-            $"/api/crm/basvurular/{Secilen.Dto.Id}/arama",
+            $"/api/crm/basvurular/{satir.Dto.Id}/arama",
             new AramaEkleIstek(
                 string.IsNullOrWhiteSpace(AramaNotu) ? null : AramaNotu.Trim(),
                 YeniDurum.Durum,
@@ -289,37 +289,38 @@ public partial class BasvurularViewModel : ObservableObject
         Mesgul = false;
         if (!sonuc.Ok) { DurumMesaji = sonuc.Hata; return; }
         // The server returns the updated record; replacing Dto refreshes the row in the list.
-        Secilen.Dto = sonuc.Veri!;
+        satir.Dto = sonuc.Veri!;
         DurumMesaji = "Arama kaydedildi.";
         AramaNotu = "";
-        // Messages and calls are reloaded so the new call appears in the history.
-        await DetayYukleAsync(Secilen.Dto.Id);
+        // Messages and calls are reloaded so the new call appears in the history; a row selected
+        // meanwhile has loaded its own.
+        if (Secilen == satir) await DetayYukleAsync(satir.Dto.Id);
     }
 
     [RelayCommand]
     private async Task BilgileriKaydetAsync()
     {
-        if (Secilen is null) return;
+        if (Secilen is not { } satir) return;
         var sonuc = await _api.PutAsync<BasvuruDto>(
-            $"/api/crm/basvurular/{Secilen.Dto.Id}",
+            $"/api/crm/basvurular/{satir.Dto.Id}",
             new BasvuruGuncelleIstek(
                 string.IsNullOrWhiteSpace(DuzenlenenAd) ? null : DuzenlenenAd.Trim(),
                 KvkkRiza,
                 PazarlamaIzni,
                 IlgilenilenEgitim?.Id));
         DurumMesaji = sonuc.Ok ? "Bilgiler kaydedildi." : sonuc.Hata;
-        if (sonuc.Ok) Secilen.Dto = sonuc.Veri!;
+        if (sonuc.Ok) satir.Dto = sonuc.Veri!;
     }
 
     [RelayCommand]
     private async Task AtaAsync()
     {
-        if (Secilen is null) return;
+        if (Secilen is not { } satir) return;
         var sonuc = await _api.PostAsync<BasvuruDto>(
-            $"/api/crm/basvurular/{Secilen.Dto.Id}/ata",
+            $"/api/crm/basvurular/{satir.Dto.Id}/ata",
             new AtamaIstek(SecilenKullanici?.Id));
         DurumMesaji = sonuc.Ok ? "Atama güncellendi." : sonuc.Hata;
-        if (sonuc.Ok) Secilen.Dto = sonuc.Veri!;
+        if (sonuc.Ok) satir.Dto = sonuc.Veri!;
     }
 
     [RelayCommand]

@@ -327,15 +327,22 @@ public partial class OgrencilerViewModel : ObservableObject
             Durum = "İptal gerekçesi zorunludur.";
             return;
         }
-        // An amount that cannot be parsed becomes 0 without any message. For example, "abc" is
-        // sent as a 0 refund.
-        decimal.TryParse(string.IsNullOrWhiteSpace(IadeTutar) ? "0" : IadeTutar,
-            out var iade);
-        // A blank kesinti is sent as null, while text that cannot be parsed is sent as 0. The
-        // server receives these as two different values.
-        decimal? kesinti = string.IsNullOrWhiteSpace(Kesinti)
-            ? null
-            : (decimal.TryParse(Kesinti, out var k) ? k : 0);
+        // A blank refund counts as 0; an amount that cannot be parsed stops the cancellation,
+        // which cannot be undone.
+        if (!decimal.TryParse(string.IsNullOrWhiteSpace(IadeTutar) ? "0" : IadeTutar,
+            out var iade))
+        {
+            Durum = "Geçerli bir iade tutarı girin.";
+            return;
+        }
+        // A blank kesinti is sent as null (the institution's rate); text that cannot be parsed
+        // stops the cancellation as well.
+        decimal? kesinti = null;
+        if (!string.IsNullOrWhiteSpace(Kesinti))
+        {
+            if (!decimal.TryParse(Kesinti, out var k)) { Durum = "Geçerli bir kesinti girin."; return; }
+            kesinti = k;
+        }
         Mesgul = true;
         var sonuc = await _api.PostAsync<IptalSonucu>(
             $"/api/kayit/kayitlar/{SecilenKayit.Id}/iptal",

@@ -524,11 +524,15 @@ public partial class RaporlarView : UserControl
                             SutunBasligi("Durum", 4, HorizontalAlignment.Right)
                         }
                     },
-                    new ItemsControl
+                    // Rows beyond the capped height scroll inside the panel.
+                    new ScrollViewer
                     {
-                        [!ItemsControl.ItemsSourceProperty] = new Binding("Yenilemeler"),
                         MaxHeight = 320,
-                        ItemTemplate = new FuncDataTemplate<YenilemeFirsatiDto>(YenilemeFirsatiSablonu)
+                        Content = new ItemsControl
+                        {
+                            [!ItemsControl.ItemsSourceProperty] = new Binding("Yenilemeler"),
+                            ItemTemplate = new FuncDataTemplate<YenilemeFirsatiDto>(YenilemeFirsatiSablonu)
+                        }
                     }
                 }
             }
