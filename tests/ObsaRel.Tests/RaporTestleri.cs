@@ -36,6 +36,15 @@ public class RaporTestleri
         return egitim;
     }
 
+    /// <summary>Belgesinin geçerliliği bugünden <paramref name="gun"/> gün sonra dolan bir kayıt.</summary>
+    private static async Task BelgeliKayitAsync(Depo depo, ApiClient api, Egitim egitim, string ad, int gun)
+    {
+        var kayit = depo.KayitAc(depo.Kurumlar.Single().Id, new Ogrenci { AdSoyad = ad, Telefon = "0532" },
+            egitim.Id, egitim.Ad, null, 1000, 1000, 0, DateTime.Today, depo.Oturumlar.First());
+        Assert.True((await api.PostAsync<object>($"/api/kayit/kayitlar/{kayit.Id}/belge",
+            new SertifikaKaydetIstek($"B-{ad}", DateTime.UtcNow.AddYears(-1), DateTime.Today.AddDays(gun).ToUniversalTime()))).Ok);
+    }
+
     [AvaloniaFact]
     public async Task Huni_kaynak_kayip_performans_ve_gelir_secilen_donemden_hesaplanir()
     {
@@ -95,12 +104,7 @@ public class RaporTestleri
         var egitim = EgitimEkle(depo, "MEB");
         var (api, oturum) = await DenemeSunucusu.GirisAsync();
         foreach (var (ad, gun) in new[] { ("Ali Veli", -5), ("Ece Ak", 60), ("Can Er", 200) })
-        {
-            var kayit = depo.KayitAc(depo.Kurumlar.Single().Id, new Ogrenci { AdSoyad = ad, Telefon = "0532" },
-                egitim.Id, egitim.Ad, null, 1000, 1000, 0, DateTime.Today, depo.Oturumlar.First());
-            Assert.True((await api.PostAsync<object>($"/api/kayit/kayitlar/{kayit.Id}/belge",
-                new SertifikaKaydetIstek($"B-{ad}", DateTime.UtcNow.AddYears(-1), DateTime.Today.AddDays(gun).ToUniversalTime()))).Ok);
-        }
+            await BelgeliKayitAsync(depo, api, egitim, ad, gun);
 
         var vm = await RaporlaAsync(api, oturum.Izinler);
         Assert.Equal(["Ali Veli", "Ece Ak"], vm.Yenilemeler.Select(y => y.OgrenciAdi));
@@ -131,12 +135,7 @@ public class RaporTestleri
         var egitim = EgitimEkle(depo, "MEB");
         var (api, oturum) = await DenemeSunucusu.GirisAsync();
         for (var gun = 1; gun <= 12; gun++)
-        {
-            var kayit = depo.KayitAc(depo.Kurumlar.Single().Id, new Ogrenci { AdSoyad = $"Kursiyer {gun}", Telefon = "0532" },
-                egitim.Id, egitim.Ad, null, 1000, 1000, 0, DateTime.Today, depo.Oturumlar.First());
-            await api.PostAsync<object>($"/api/kayit/kayitlar/{kayit.Id}/belge",
-                new SertifikaKaydetIstek($"B-{gun}", DateTime.UtcNow.AddYears(-1), DateTime.Today.AddDays(gun).ToUniversalTime()));
-        }
+            await BelgeliKayitAsync(depo, api, egitim, $"Kursiyer {gun}", gun);
         var vm = await RaporlaAsync(api, oturum.Izinler);
         Assert.Equal(12, vm.Yenilemeler.Count);
 
