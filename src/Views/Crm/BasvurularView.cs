@@ -1,17 +1,16 @@
-namespace ObsaRel.Desktop.Views.Crm
+using Avalonia.Controls;
+using Avalonia.Data;
+
+namespace ObsaRel.Desktop.Views.Crm;
+
+public partial class BasvurularView : UserControl
 {
     /// <summary>
-    /// BasvurularView
+    /// Each call builds a new TextBlock with its own binding (the status filter's name).
     /// </summary>
-    public partial class BasvurularView : global::Avalonia.Controls.UserControl
-    {
-        /// <summary>
-        /// Each call builds a new TextBlock with its own binding (the status filter's name).
-        /// </summary>
-        private static global::Avalonia.Controls.Control DurumFiltreSablonu() =>
-            new global::Avalonia.Controls.TextBlock
-            {
-                [!global::Avalonia.Controls.TextBlock.TextProperty] = new global::Avalonia.Data.Binding("Ad")
-            };
-    }
+    private static Control DurumFiltreSablonu() =>
+        new TextBlock
+        {
+            [!TextBlock.TextProperty] = new Binding("Ad")
+        };
 }

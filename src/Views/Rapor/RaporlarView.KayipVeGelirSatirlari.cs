@@ -14,7 +14,7 @@ public partial class RaporlarView : UserControl
 {
     private partial class Sablonlar
     {
-        public static object Build_5(IServiceProvider _)
+        public static Control KayipSatiriOlustur()
         {
             // Only the bottom edge is drawn, giving a single separator line between stacked rows.
             var border = new Border
@@ -64,7 +64,7 @@ public partial class RaporlarView : UserControl
             return border;
         }
 
-        public static object Build_6(IServiceProvider _)
+        public static Control AylikGelirSatiriOlustur()
         {
             // Fixed outer column widths keep the bar column the same width and position in every
             // row, so bar lengths can be compared across months whatever the label length.

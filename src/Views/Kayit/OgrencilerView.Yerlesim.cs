@@ -82,7 +82,7 @@ public partial class OgrencilerView : UserControl
                         Background = new ImmutableSolidColorBrush(0x00FFFFFF),
                         BorderThickness = new Thickness(0),
                         Padding = new Thickness(0),
-                        ItemTemplate = Template(typeof(OgrenciDto), XamlClosure_12.Build_1)
+                        ItemTemplate = Template(typeof(OgrenciDto), Sablonlar.OgrenciSatiri)
                     },
                     new TextBlock
                     {
@@ -361,7 +361,7 @@ public partial class OgrencilerView : UserControl
                         BorderThickness = new Thickness(0),
                         Padding = new Thickness(0),
                         MaxHeight = 170,
-                        ItemTemplate = Template(typeof(KayitOzetDto), XamlClosure_12.Build_2)
+                        ItemTemplate = Template(typeof(KayitOzetDto), Sablonlar.KayitOzetSatiri)
                     }
                 }
             }
@@ -387,7 +387,7 @@ public partial class OgrencilerView : UserControl
                         BorderThickness = new Thickness(0),
                         Padding = new Thickness(0),
                         MaxHeight = 230,
-                        ItemTemplate = Template(typeof(TaksitDto), XamlClosure_12.Build_3)
+                        ItemTemplate = Template(typeof(TaksitDto), Sablonlar.TaksitSatiri)
                     },
                     new StackPanel
                     {
@@ -432,7 +432,7 @@ public partial class OgrencilerView : UserControl
                         Content = new ItemsControl
                         {
                             [!ItemsControl.ItemsSourceProperty] = new Binding("Odemeler"),
-                            ItemTemplate = Template(typeof(OdemeKaydiDto), XamlClosure_12.Build_4)
+                            ItemTemplate = Template(typeof(OdemeKaydiDto), Sablonlar.OdemeKaydiSatiri)
                         }
                     }
                 }
@@ -471,7 +471,7 @@ public partial class OgrencilerView : UserControl
                                 [!SelectingItemsControl.SelectedItemProperty] = new Binding("SecilenYontem"),
                                 HorizontalAlignment = HorizontalAlignment.Stretch,
                                 Margin = new Thickness(3, 0, 0, 0),
-                                ItemTemplate = Template(typeof(YontemSecenek), XamlClosure_12.Build_5)
+                                ItemTemplate = Template(typeof(YontemSecenek), Sablonlar.YontemSatiri)
                             }
                         }
                     },
@@ -553,7 +553,7 @@ public partial class OgrencilerView : UserControl
                                 ItemsSource = OgrencilerViewModel.SertifikaSecenekleri,
                                 [!SelectingItemsControl.SelectedItemProperty] = new Binding("SecilenSertifika"),
                                 HorizontalAlignment = HorizontalAlignment.Stretch,
-                                ItemTemplate = Template(typeof(SertifikaSecenek), XamlClosure_12.Build_6)
+                                ItemTemplate = Template(typeof(SertifikaSecenek), Sablonlar.SertifikaDurumSatiri)
                             },
                             new Button
                             {
@@ -693,7 +693,7 @@ public partial class OgrencilerView : UserControl
                             [!SelectingItemsControl.SelectedItemProperty] = new Binding("Birlestirilecek"),
                             PlaceholderText = "Birleştirilecek (çift) öğrenci",
                             HorizontalAlignment = HorizontalAlignment.Stretch,
-                            ItemTemplate = Template(typeof(OgrenciDto), XamlClosure_12.Build_7)
+                            ItemTemplate = Template(typeof(OgrenciDto), Sablonlar.BirlestirmeAdayiSatiri)
                         },
                         new Button
                         {

@@ -15,18 +15,18 @@ public partial class RaporlarView : UserControl
 {
     public RaporlarView()
     {
-        // Builds the code-built layout (RaporlarView.2.axaml.cs); child controls exist only after this call.
+        // Builds the code-built layout (RaporlarView.Yerlesim.cs); child controls exist only after this call.
         InitializeComponent();
     }
 
-    // Row templates the tabs name, each a fresh tree from the builders in the other pieces.
+    // Row templates the tabs name, each a fresh tree from the builders in the other files.
     private static Control SubeSablonu(SubeDto _, INameScope __) => BuildTextItem();
     private static Control KurumSablonu(KurumDto _, INameScope __) => BuildTextItem();
-    private static Control PerformansSatiriSablonu(PerformansSatiri _, INameScope __) => (Control)Sablonlar.Build_2(null!);
-    private static Control HuniSatiriSablonu(HuniSatiri _, INameScope __) => (Control)Sablonlar.Build_3(null!);
-    private static Control KaynakSatiriSablonu(KaynakSatiri _, INameScope __) => (Control)Sablonlar.Build_4(null!);
-    private static Control KayipSatiriSablonu(KayipSatiri _, INameScope __) => (Control)Sablonlar.Build_5(null!);
-    private static Control AylikGelirSablonu(AylikGelir _, INameScope __) => (Control)Sablonlar.Build_6(null!);
+    private static Control PerformansSatiriSablonu(PerformansSatiri _, INameScope __) => Sablonlar.PerformansKartiOlustur();
+    private static Control HuniSatiriSablonu(HuniSatiri _, INameScope __) => Sablonlar.HuniSatiriOlustur();
+    private static Control KaynakSatiriSablonu(KaynakSatiri _, INameScope __) => Sablonlar.KaynakSatiriOlustur();
+    private static Control KayipSatiriSablonu(KayipSatiri _, INameScope __) => Sablonlar.KayipSatiriOlustur();
+    private static Control AylikGelirSablonu(AylikGelir _, INameScope __) => Sablonlar.AylikGelirSatiriOlustur();
     private static Control YenilemeFirsatiSablonu(YenilemeFirsatiDto _, INameScope __) => VadeSatiriOlustur();
 
     /// <summary>

@@ -1,26 +1,23 @@
 namespace ObsaRel.Desktop.Views.Rapor {
-    using global::Avalonia;
-    using global::Avalonia.Controls;
-    using global::Avalonia.Markup.Xaml;
-    using global::Avalonia.Markup.Xaml.MarkupExtensions;
-    using global::Avalonia.Media;
-    using global::Avalonia.Media.Immutable;
-    using global::Avalonia.Data;
-    using global::Avalonia.Layout;
+    using Avalonia;
+    using Avalonia.Controls;
+    using Avalonia.Markup.Xaml;
+    using Avalonia.Markup.Xaml.MarkupExtensions;
+    using Avalonia.Media;
+    using Avalonia.Media.Immutable;
+    using Avalonia.Data;
+    using Avalonia.Layout;
     using Avalonia.Controls.Primitives;
     using Avalonia.Data.Converters;
     using ObsaRel.Shared.Rapor;
     using ObsaRel.Desktop.ViewModels.Rapor;
     
     
-    /// <summary>
-    /// RaporlarView
-    /// </summary>
-    public partial class RaporlarView : global::Avalonia.Controls.UserControl {
+    public partial class RaporlarView : UserControl {
         
         private partial class Sablonlar {
             
-            public static object Build_3(global::System.IServiceProvider p) {
+            public static Control HuniSatiriOlustur() {
                 var grid = new Grid {
                     ColumnDefinitions = new ColumnDefinitions {
                         new ColumnDefinition(new GridLength(90, GridUnitType.Pixel)),
@@ -73,7 +70,7 @@ namespace ObsaRel.Desktop.Views.Rapor {
                 return grid;
             }
             
-            public static object Build_4(global::System.IServiceProvider p) {
+            public static Control KaynakSatiriOlustur() {
                 var border = new Border {
                     [!Border.BorderBrushProperty] = new DynamicResourceExtension("KenarFirca"),
                     BorderThickness = new Thickness(0, 0, 0, 1),

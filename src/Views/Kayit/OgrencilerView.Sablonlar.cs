@@ -11,10 +11,10 @@ namespace ObsaRel.Desktop.Views.Kayit
 {
     public partial class OgrencilerView : UserControl
     {
-        private partial class XamlClosure_12
+        private partial class Sablonlar
         {
             /// <summary>Öğrenci listesi satırı.</summary>
-            public static Control Build_1()
+            public static Control OgrenciSatiri()
             {
                 var satir = new Grid();
                 var sutunlar = new ColumnDefinitions();
@@ -38,7 +38,7 @@ namespace ObsaRel.Desktop.Views.Kayit
                 rozet.Child = basHarf;
                 basHarf[!TextBlock.TextProperty] = new Binding("AdSoyad")
                 {
-                    Converter = (IValueConverter)BasHarfDonusturucu.Ornek
+                    Converter = BasHarfDonusturucu.Ornek
                 };
                 basHarf.FontWeight = FontWeight.Bold;
                 basHarf.FontSize = 15;
@@ -93,7 +93,7 @@ namespace ObsaRel.Desktop.Views.Kayit
                 borcRozeti.HorizontalAlignment = HorizontalAlignment.Right;
                 borcRozeti[!Visual.IsVisibleProperty] = new Binding("BakiyeBorc")
                 {
-                    Converter = (IValueConverter)PozitifDonusturucu.Ornek
+                    Converter = PozitifDonusturucu.Ornek
                 };
 
                 var borc = new TextBlock();
@@ -109,22 +109,22 @@ namespace ObsaRel.Desktop.Views.Kayit
             }
 
             /// <summary>Kayıt satırı (KayitSatiri.axaml).</summary>
-            public static Control Build_2() => new KayitSatiri();
+            public static Control KayitOzetSatiri() => new KayitSatiri();
 
             /// <summary>Taksit satırı: vade, söz, ödenen / tutar.</summary>
-            public static Control Build_3() =>
+            public static Control TaksitSatiri() =>
                 TaksitSatiriOlustur("VadeTarihi", "OdemeSozuTarihi", "OdenenTutar", "Tutar");
 
             /// <summary>Ödeme geçmişi satırı.</summary>
-            public static Control Build_4() => OdemeSatiriOlustur("Tarih", "Tutar", "Aciklama", "Kaynak");
+            public static Control OdemeKaydiSatiri() => OdemeSatiriOlustur("Tarih", "Tutar", "Aciklama", "Kaynak");
 
             /// <summary>Ödeme yöntemi ve sertifika durumu seçenekleri.</summary>
-            public static Control Build_5() => MetinSatiriOlustur("Baslik");
+            public static Control YontemSatiri() => MetinSatiriOlustur("Baslik");
 
-            public static Control Build_6() => MetinSatiriOlustur("Baslik");
+            public static Control SertifikaDurumSatiri() => MetinSatiriOlustur("Baslik");
 
             /// <summary>Birleştirilecek öğrenci seçeneği: ad ve telefon.</summary>
-            public static Control Build_7() => IkiSatirSablonu.Build(null)!;
+            public static Control BirlestirmeAdayiSatiri() => IkiSatirSablonu.Build(null)!;
         }
     }
 }

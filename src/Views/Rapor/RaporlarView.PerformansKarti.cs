@@ -21,7 +21,7 @@ namespace ObsaRel.Desktop.Views.Rapor
 			/// item's DataContext, so the item must expose AdSoyad, KayitHedefi, KayitSayisi,
 			/// AramaSayisi, UlasilanSayisi and Ciro.
 			/// </summary>
-			public static object Build_2(IServiceProvider parentServiceProvider)
+			public static Control PerformansKartiOlustur()
 			{
 				Border kart = new Border
 				{
