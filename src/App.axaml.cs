@@ -31,8 +31,7 @@ public class App : Application
         // Only a classic desktop lifetime gets a main window and tray icon.
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
-            MainWindow pencere = new MainWindow { DataContext = new MainWindowViewModel() };
-            desktop.MainWindow = pencere;
+            desktop.MainWindow = new MainWindow { DataContext = new MainWindowViewModel() };
             TepsiServisi.Kur();
         }
 

@@ -1,15 +1,12 @@
 namespace ObsaRel.Shared.OzelAlan;
 
-/// <summary>Aynı anlamdaki adlar aynı değerdir (Metin = SatirMetin, Evet_Hayir = Mantik).</summary>
 public enum OzelAlanTipi
 {
     Metin = 0,
-    SatirMetin = Metin,
     Sayi = 1,
     Tarih = 2,
     Secim = 3,
-    Evet_Hayir = 4,
-    Mantik = Evet_Hayir,
+    Mantik = 4,
     CokSatirMetin = 5
 }
 

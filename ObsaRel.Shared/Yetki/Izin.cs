@@ -1,7 +1,7 @@
 namespace ObsaRel.Shared.Yetki;
 
-/// <summary>Bir iznin kapsamı, erişimsizden tam erişime; Hicbiri ile Yok aynı değerdir.</summary>
-public enum IzinKapsami { Yok = 0, Hicbiri = Yok, Kendi = 1, Hepsi = 2 }
+/// <summary>Bir iznin kapsamı, erişimsizden tam erişime.</summary>
+public enum IzinKapsami { Yok = 0, Kendi = 1, Hepsi = 2 }
 
 /// <summary>İzin kataloğunun bir girişi; Modul matristeki grup başlığıdır.</summary>
 public record IzinTanimi(string Modul, string Anahtar, string Eylem);

@@ -26,7 +26,7 @@ public class ApiClient
     public GirisYanit? Oturum { get; private set; }
     public string SunucuAdresi => _http.BaseAddress!.ToString().TrimEnd('/');
 
-    /// <summary>Oturum başarıyla yenilendiğinde tetiklenir; başlığı/imzalı önbelleği güncel tutar.</summary>
+    /// <summary>Oturum başarıyla yenilendiğinde tetiklenir; başlığı/kayıtlı oturumu güncel tutar.</summary>
     public event Action<GirisYanit>? OturumYenilendi;
 
     /// <summary>
@@ -56,7 +56,7 @@ public class ApiClient
         }
     }
 
-    /// <summary>Refresh belirteciyle oturumu tazeler; güvenli depolanan belirtecin süresi dolunca yeniden giriş gerekmesin diye.</summary>
+    /// <summary>Refresh belirteciyle oturumu tazeler; kayıtlı belirtecin süresi dolunca yeniden giriş gerekmesin diye.</summary>
     public async Task<(GirisYanit? Yanit, string? Hata)> YenileAsync(string kurumKodu, string refreshToken)
     {
         try

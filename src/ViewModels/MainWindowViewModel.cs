@@ -13,7 +13,7 @@ public partial class MainWindowViewModel : ObservableObject
     private readonly ApiClient _api = new();
     private readonly BildirimServisi _bildirim = new();
     private readonly GuncellemeServisi _guncelleme = new();
-    private bool _tepsiBagli;
+    private bool _olaylarBagli;
 
     [ObservableProperty]
     private ObservableObject? _current;
@@ -49,9 +49,9 @@ public partial class MainWindowViewModel : ObservableObject
         };
 
         SaatiGuncelle();
-        var sayac = new Avalonia.Threading.DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
-        sayac.Tick += (_, _) => SaatiGuncelle();
-        sayac.Start();
+        var saatZamanlayicisi = new Avalonia.Threading.DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+        saatZamanlayicisi.Tick += (_, _) => SaatiGuncelle();
+        saatZamanlayicisi.Start();
     }
 
     private void SaatiGuncelle()
@@ -77,7 +77,7 @@ public partial class MainWindowViewModel : ObservableObject
         // Bildirim bağlantısını (yeniden) başlat; erişim anahtarı canlı okunur
         _bildirim.BaslatAsync(_api.SunucuAdresi, () => _api.Oturum?.AccessToken);
         // Yeni başvuru gelince tepsi bildirimi gösterilir; olaylar yalnız bir kez bağlanır ki her girişte çoğalmasın.
-        if (!_tepsiBagli)
+        if (!_olaylarBagli)
         {
             // Falls back to the phone number when the applicant has no name.
             _bildirim.YeniBasvuru += (BasvuruDto dto) =>
@@ -85,7 +85,7 @@ public partial class MainWindowViewModel : ObservableObject
             // Sessiz güncelleme inince "Kapatın ve yenisi aktif olsun" haberi (UI iş parçacığında)
             _guncelleme.GuncellemeHazir += surum =>
                 Avalonia.Threading.Dispatcher.UIThread.Post(() => Bildirimler?.GuncellemeGeldi(surum));
-            _tepsiBagli = true;
+            _olaylarBagli = true;
         }
 
         KullaniciBilgisi = $"{oturum.AdSoyad}  ·  {oturum.Rol}";

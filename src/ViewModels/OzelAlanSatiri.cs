@@ -51,7 +51,7 @@ public partial class OzelAlanSatiri : ObservableObject
     public ObservableCollection<string> Secenekler { get; }
 
     public string Baslik => Zorunlu ? Ad + " *" : Ad;
-    public bool MetinMi => Tip is OzelAlanTipi.SatirMetin or OzelAlanTipi.Sayi or OzelAlanTipi.CokSatirMetin;
+    public bool MetinMi => Tip is OzelAlanTipi.Metin or OzelAlanTipi.Sayi or OzelAlanTipi.CokSatirMetin;
     public bool TarihMi => Tip == OzelAlanTipi.Tarih;
     public bool SecimMi => Tip == OzelAlanTipi.Secim;
     public bool MantikMi => Tip == OzelAlanTipi.Mantik;

@@ -104,7 +104,7 @@ public class OzelAlanUcNoktalari : IUcNoktaGrubu
         degerler.MapGet("/", (string varlik, Guid id, HttpContext ctx, Depo depo) =>
         {
             var o = ctx.Oturum();
-            if (Denetim(depo, o, varlik, id, yaz: false) is { } hata) return hata;
+            if (ErisimHatasi(depo, o, varlik, id, yaz: false) is { } hata) return hata;
             lock (depo.Kilit)
                 return Results.Json(Aktifler(depo, o, varlik).Select(t => new OzelAlanDegerDto(t.Id, t.Ad, t.Tip, t.Zorunlu,
                     t.Secenekler, depo.OzelAlanDegerleri.FirstOrDefault(d => d.TanimId == t.Id && d.VarlikId == id)?.Deger)).ToList());
@@ -113,7 +113,7 @@ public class OzelAlanUcNoktalari : IUcNoktaGrubu
         degerler.MapPut("/", (string varlik, Guid id, OzelAlanDegerKaydetIstek istek, HttpContext ctx, Depo depo) =>
         {
             var o = ctx.Oturum();
-            if (Denetim(depo, o, varlik, id, yaz: true) is { } hata) return hata;
+            if (ErisimHatasi(depo, o, varlik, id, yaz: true) is { } hata) return hata;
             lock (depo.Kilit)
             {
                 var gelen = istek.Degerler.GroupBy(d => d.TanimId).ToDictionary(g => g.Key, g => g.Last().Deger?.Trim());
@@ -145,7 +145,7 @@ public class OzelAlanUcNoktalari : IUcNoktaGrubu
             .OrderBy(t => t.Sira).ThenBy(t => t.Ad);
 
     /// <summary>Varlık türü, izin ve kaydın bu kurumda olması; uygunsa null.</summary>
-    private static IResult? Denetim(Depo depo, Oturum o, string varlik, Guid id, bool yaz)
+    private static IResult? ErisimHatasi(Depo depo, Oturum o, string varlik, Guid id, bool yaz)
     {
         if (!Varliklar.TryGetValue(varlik, out var izin)) return Yanit.Hata(404, "Kayıt bulunamadı.");
         if (!o.Izinler.Any(i => i.StartsWith(yaz ? izin.Yaz : izin.Oku))) return Yanit.Hata(403, "Bu işlem için yetkiniz yok.");

@@ -77,7 +77,7 @@ public static class Yanit
 
     public static Oturum Oturum(this HttpContext ctx) => (Oturum)ctx.Items[nameof(Api.Oturum)]!;
 
-    /// <summary>Oturumdaki izin anahtarlarından biri verilen anahtarla başlamıyorsa 403.</summary>
+    /// <summary>Oturumdaki izin anahtarlarından hiçbiri verilen anahtarla başlamıyorsa 403.</summary>
     public static TBuilder Izin<TBuilder>(this TBuilder uc, string anahtar) where TBuilder : IEndpointConventionBuilder =>
         uc.AddEndpointFilter(async (baglam, sonraki) =>
             baglam.HttpContext.Oturum().Izinler.Any(i => i.StartsWith(anahtar))

@@ -227,7 +227,7 @@ public class CrmTestleri
             depo.OzelAlanTanimlari.AddRange(
             [
                 new OzelAlanTanimi { KurumId = depo.Kurumlar.Single().Id, Varlik = "Basvuru", Ad = "Meslek", Tip = OzelAlanTipi.Metin, Zorunlu = true },
-                new OzelAlanTanimi { KurumId = depo.Kurumlar.Single().Id, Varlik = "Basvuru", Ad = "Sınav istiyor", Tip = OzelAlanTipi.Evet_Hayir, Sira = 1 }
+                new OzelAlanTanimi { KurumId = depo.Kurumlar.Single().Id, Varlik = "Basvuru", Ad = "Sınav istiyor", Tip = OzelAlanTipi.Mantik, Sira = 1 }
             ]);
         var (vm, _) = await ProgramAsync();
         await EkleAsync(vm, "0506 111 22 33", "Ali Veli");

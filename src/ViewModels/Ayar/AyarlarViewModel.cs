@@ -95,7 +95,7 @@ public partial class AyarlarViewModel : ObservableObject
         new("Sayı", OzelAlanTipi.Sayi),
         new("Tarih", OzelAlanTipi.Tarih),
         new("Seçim listesi", OzelAlanTipi.Secim),
-        new("Evet / Hayır", OzelAlanTipi.Evet_Hayir)
+        new("Evet / Hayır", OzelAlanTipi.Mantik)
     ];
 
     public ObservableCollection<OzelAlanTanimDto> OzelAlanlar { get; } = [];

@@ -42,10 +42,10 @@ public partial class BasvurularViewModel : ObservableObject
     [ObservableProperty] private string _yeniMesaj = "";
 
     // İlgilenilen eğitim
-    [ObservableProperty] private ObsaRel.Shared.Dtos.EgitimDto? _ilgilenilenEgitim;
+    [ObservableProperty] private EgitimDto? _ilgilenilenEgitim;
 
     // Başvuru'dan Kayıt Oluştur — varolan kayıt akışı
-    [ObservableProperty] private ObsaRel.Shared.Dtos.EgitimDto? _donusumEgitim;
+    [ObservableProperty] private EgitimDto? _donusumEgitim;
     [ObservableProperty] private string _donusumUcret = "";
     [ObservableProperty] private string _donusumPesinat = "0";
     [ObservableProperty] private string _donusumTaksit = "1";
@@ -55,7 +55,7 @@ public partial class BasvurularViewModel : ObservableObject
     public ObservableCollection<MesajDto> Mesajlar { get; } = new();
     public ObservableCollection<AramaDto> Aramalar { get; } = new();
     public ObservableCollection<KullaniciOzetDto> Kullanicilar { get; } = new();
-    public ObservableCollection<ObsaRel.Shared.Dtos.EgitimDto> Egitimler { get; } = new();
+    public ObservableCollection<EgitimDto> Egitimler { get; } = new();
     public ObservableCollection<OzelAlanSatiri> EkBilgiler { get; } = new();
     public ObservableCollection<ListeOgesiDto> Nedenler { get; } = new();
 
@@ -117,7 +117,7 @@ public partial class BasvurularViewModel : ObservableObject
         if (kul.Ok) foreach (var k in kul.Veri!) Kullanicilar.Add(k);
         var neden = await _api.GetAsync<List<ListeOgesiDto>>("/api/listeler?liste=VazgecmeNedeni");
         if (neden.Ok) foreach (var n in neden.Veri!) Nedenler.Add(n);
-        var egt = await _api.GetAsync<List<ObsaRel.Shared.Dtos.EgitimDto>>("/api/katalog/egitimler?sadeceAktif=true");
+        var egt = await _api.GetAsync<List<EgitimDto>>("/api/katalog/egitimler?sadeceAktif=true");
         if (egt.Ok) foreach (var e in egt.Veri!) Egitimler.Add(e);
         await YenileAsync();
     }
@@ -148,7 +148,7 @@ public partial class BasvurularViewModel : ObservableObject
             ücret,
             pesinat,
             taksit,
-            default));
+            null));
         Mesgul = false;
         if (!sonuc.Ok) { DurumMesaji = sonuc.Hata; return; }
         // Yenileme durum satırını sıfırladığı için mesaj ondan sonra yazılır.
@@ -160,7 +160,7 @@ public partial class BasvurularViewModel : ObservableObject
     private async Task YenileAsync()
     {
         Mesgul = true;
-        var yol = $"/api/crm/basvurular?";
+        var yol = "/api/crm/basvurular?";
         if (SecilenFiltre.Durum is { } d) yol += $"durum={(int)d}&";
         if (!string.IsNullOrWhiteSpace(Arama)) yol += $"arama={Uri.EscapeDataString(Arama.Trim())}&";
         if (SadeceAranacaklar) yol += "aranacaklar=true";
@@ -218,7 +218,7 @@ public partial class BasvurularViewModel : ObservableObject
         NedenGorunur = value.Durum == BasvuruDurumu.Vazgecti;
     }
 
-    partial void OnDonusumEgitimChanged(ObsaRel.Shared.Dtos.EgitimDto? value)
+    partial void OnDonusumEgitimChanged(EgitimDto? value)
     {
         if (value?.GuncelFiyat is { } f)
             DonusumUcret = f.EgitimUcreti.ToString("0.##");

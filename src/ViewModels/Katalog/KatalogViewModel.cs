@@ -7,7 +7,7 @@ using ObsaRel.Desktop.Services;
 
 namespace ObsaRel.Desktop.ViewModels.Katalog;
 
-/// <summary>Katalog modülü — Fiyat listesi / Kurumlar / Eğitimler alt sekmeleri (M2).</summary>
+/// <summary>Katalog modülü — Fiyat listesi / Kurumlar / Eğitimler alt sekmeleri.</summary>
 public class KatalogViewModel : ObservableObject
 {
     public FiyatListesiViewModel FiyatListesi { get; }
@@ -21,7 +21,7 @@ public class KatalogViewModel : ObservableObject
     /// </summary>
     public bool YonetimGorunur => Egitimler != null;
 
-    /// <summary>Şubeler alt sekmesi (MO-1/M2-I) — Ayarlar.KurumOzellestir izniyle görünür.
+    /// <summary>Şubeler alt sekmesi — Ayarlar.KurumOzellestir izniyle görünür.
     /// Şube yönetimi Katalog'da: kurum bilgisi zaten orada.</summary>
     public bool SubelerGorunur => Subeler != null;
 
@@ -53,7 +53,7 @@ public class KatalogViewModel : ObservableObject
     /// Loads sequentially in a fixed order; institutions load before trainings, so the shared list
     /// is filled before Egitimler loads.
     /// </summary>
-    private async System.Threading.Tasks.Task YukleAsync()
+    private async Task YukleAsync()
     {
         await FiyatListesi.YukleAsync();
         if (Kurumlar != null) await Kurumlar.YukleAsync();

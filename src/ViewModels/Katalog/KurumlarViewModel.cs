@@ -8,7 +8,7 @@ using ObsaRel.Shared.Dtos;
 
 namespace ObsaRel.Desktop.ViewModels.Katalog;
 
-/// <summary>Katalog > Kurumlar (M2): liste + sağ taraf düzenleme formu (yeni / düzenle / sil).</summary>
+/// <summary>Katalog > Kurumlar: liste + sağ taraf düzenleme formu (yeni / düzenle / sil).</summary>
 public partial class KurumlarViewModel : ObservableObject
 {
     private readonly ApiClient _api;
@@ -101,7 +101,7 @@ public partial class KurumlarViewModel : ObservableObject
     }
 }
 
-/// <summary>Şubeler alt sekmesi (MO-1/M2-I): liste + düzenle + sil + ekle.
+/// <summary>Şubeler alt sekmesi: liste + düzenle + sil + ekle.
 /// Ayarlar.KurumOzellestir izni olan kullanıcı şubeleri buradan düzenler.</summary>
 public partial class SubelerViewModel : ObservableObject
 {

@@ -1,8 +1,8 @@
 namespace ObsaRel.Desktop.ViewModels.Rapor;
 
 /// <summary>
-/// Dashboard KPI kartlarýndaki tek bir kart  baþlýk, deðer, alt bilgi,
-/// ikon ve vurgu rengi tutan saf data kaydý (record).
+/// Dashboard KPI kartlarındaki tek bir kart — başlık, değer, alt bilgi,
+/// ikon ve vurgu rengi tutan saf data kaydı (record).
 /// </summary>
 public record KpiKart(
     string Baslik,

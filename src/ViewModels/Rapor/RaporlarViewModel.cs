@@ -118,13 +118,13 @@ public partial class RaporlarViewModel : ObservableObject
                 var d = h.Veri;
                 // The bar scale is kept at least 1 so an empty funnel never divides by zero. Oran
                 // still receives the real Toplam so it can show %0 when Toplam is 0.
-                var ad = Math.Max(1, d.Toplam);
-                Huni.Add(new HuniSatiri("Yeni", d.Yeni, ad, Oran(d.Yeni, d.Toplam), "#1FA855"));
-                Huni.Add(new HuniSatiri("Arandı", d.Arandi, ad, Oran(d.Arandi, d.Toplam), "#1D74D1"));
-                Huni.Add(new HuniSatiri("Ulaşılamadı", d.Ulasilamadi, ad, Oran(d.Ulasilamadi, d.Toplam), "#8A6D3B"));
-                Huni.Add(new HuniSatiri("İlgileniyor", d.Ilgileniyor, ad, Oran(d.Ilgileniyor, d.Toplam), "#D97706"));
-                Huni.Add(new HuniSatiri("Kayıt oldu", d.KayitOldu, ad, Oran(d.KayitOldu, d.Toplam), "#3B82F6"));
-                Huni.Add(new HuniSatiri("Vazgeçti", d.Vazgecti, ad, Oran(d.Vazgecti, d.Toplam), "#E5484D"));
+                var olcek = Math.Max(1, d.Toplam);
+                Huni.Add(new HuniSatiri("Yeni", d.Yeni, olcek, Oran(d.Yeni, d.Toplam), "#1FA855"));
+                Huni.Add(new HuniSatiri("Arandı", d.Arandi, olcek, Oran(d.Arandi, d.Toplam), "#1D74D1"));
+                Huni.Add(new HuniSatiri("Ulaşılamadı", d.Ulasilamadi, olcek, Oran(d.Ulasilamadi, d.Toplam), "#8A6D3B"));
+                Huni.Add(new HuniSatiri("İlgileniyor", d.Ilgileniyor, olcek, Oran(d.Ilgileniyor, d.Toplam), "#D97706"));
+                Huni.Add(new HuniSatiri("Kayıt oldu", d.KayitOldu, olcek, Oran(d.KayitOldu, d.Toplam), "#3B82F6"));
+                Huni.Add(new HuniSatiri("Vazgeçti", d.Vazgecti, olcek, Oran(d.Vazgecti, d.Toplam), "#E5484D"));
                 HuniToplam = d.Toplam;
             }
             var kn = await _api.GetAsync<List<KaynakSatiri>>($"/api/rapor/kaynak{tarih}");

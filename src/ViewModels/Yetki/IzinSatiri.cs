@@ -4,7 +4,7 @@ using ObsaRel.Shared.Yetki;
 
 namespace ObsaRel.Desktop.ViewModels.Yetki;
 
-/// <summary>Yetki/Roller DataGrid'inde bir izin doğrultusu satırı.</summary>
+/// <summary>Yetki/Roller izin matrisinde bir izin satırı.</summary>
 public partial class IzinSatiri : ObservableObject
 {
     public IzinSatiri(string anahtar, string eylem)
@@ -20,11 +20,11 @@ public partial class IzinSatiri : ObservableObject
     /// <summary>
     /// A new row grants no access until a scope is chosen.
     /// </summary>
-    [ObservableProperty] private IzinKapsami _kapsam = IzinKapsami.Hicbiri;
+    [ObservableProperty] private IzinKapsami _kapsam = IzinKapsami.Yok;
 
     /// <summary>
     /// Shared by all rows as the fixed choice list, in order from no access to full access.
     /// </summary>
     public static IReadOnlyList<IzinKapsami> KapsamSecenekleri { get; } =
-        [IzinKapsami.Hicbiri, IzinKapsami.Kendi, IzinKapsami.Hepsi];
+        [IzinKapsami.Yok, IzinKapsami.Kendi, IzinKapsami.Hepsi];
 }

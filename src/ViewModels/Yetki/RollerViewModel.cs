@@ -10,10 +10,7 @@ namespace ObsaRel.Desktop.ViewModels.Yetki;
 /// <summary>Roller: rol listesi + modül/izin matrisi üzerinden kapsam düzenleme.</summary>
 public partial class RollerViewModel : ObservableObject
 {
-    /// <summary>
-    /// Named oz in this file; every API call below goes through it.
-    /// </summary>
-    private readonly ApiClient oz;
+    private readonly ApiClient _api;
     private List<IzinTanimi> _katalog = new();
 
     public ObservableCollection<RolDto> Liste { get; } = new();
@@ -39,7 +36,7 @@ public partial class RollerViewModel : ObservableObject
 
     public RollerViewModel(ApiClient api)
     {
-        oz = api;
+        _api = api;
     }
 
     public async Task YukleAsync()
@@ -47,8 +44,8 @@ public partial class RollerViewModel : ObservableObject
         Mesgul = true;
         // The permission catalog and the role list are both needed before anything is shown; if
         // either fails, the list and matrix are left untouched.
-        var katalog = await oz.GetAsync<List<IzinTanimi>>("/api/yetki/izinler");
-        var roller = await oz.GetAsync<List<RolDto>>("/api/yetki/roller");
+        var katalog = await _api.GetAsync<List<IzinTanimi>>("/api/yetki/izinler");
+        var roller = await _api.GetAsync<List<RolDto>>("/api/yetki/roller");
         Mesgul = false;
 
         if (!katalog.Ok || !roller.Ok)
@@ -130,8 +127,8 @@ public partial class RollerViewModel : ObservableObject
 
         Mesgul = true;
         var sonuc = Secilen is null
-            ? await oz.PostAsync<RolDto>("/api/yetki/roller", istek)
-            : await oz.PutAsync<RolDto>($"/api/yetki/roller/{Secilen.Id}", istek);
+            ? await _api.PostAsync<RolDto>("/api/yetki/roller", istek)
+            : await _api.PutAsync<RolDto>($"/api/yetki/roller/{Secilen.Id}", istek);
         Mesgul = false;
 
         if (!sonuc.Ok)
@@ -157,7 +154,7 @@ public partial class RollerViewModel : ObservableObject
         }
 
         Mesgul = true;
-        var sonuc = await oz.DeleteAsync($"/api/yetki/roller/{Secilen.Id}");
+        var sonuc = await _api.DeleteAsync($"/api/yetki/roller/{Secilen.Id}");
         Mesgul = false;
 
         if (!sonuc.Ok)
@@ -172,7 +169,7 @@ public partial class RollerViewModel : ObservableObject
 
     private async Task YenileVeSecAsync(Guid? secilecekId)
     {
-        var roller = await oz.GetAsync<List<RolDto>>("/api/yetki/roller");
+        var roller = await _api.GetAsync<List<RolDto>>("/api/yetki/roller");
         if (!roller.Ok)
         {
             Durum = roller.Hata;

@@ -365,7 +365,7 @@ public partial class BasvurularView : UserControl
             FallbackValue = ""
         });
         SolukMetin(kaynak);
-        // The badge text uses a fallback of an empty string, so without this separate visibility
+        // The source text uses a fallback of an empty string, so without this separate visibility
         // binding a null source would still leave an empty "Kaynak:" slot taking space in the row;
         // an empty but non-null source still shows "Kaynak: " because IsNotNull only tests for
         // null.

@@ -17,11 +17,7 @@ namespace ObsaRel.Desktop.Views.Kayit
             public static Control OgrenciSatiri()
             {
                 var satir = new Grid();
-                var sutunlar = new ColumnDefinitions();
-                sutunlar.Add(new ColumnDefinition(GridLength.Auto));
-                sutunlar.Add(new ColumnDefinition(new GridLength(1, GridUnitType.Star)));
-                sutunlar.Add(new ColumnDefinition(GridLength.Auto));
-                satir.ColumnDefinitions = sutunlar;
+                satir.ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto");
                 satir.Margin = new Thickness(2, 3, 2, 3);
 
                 // Round badge with the initials
@@ -30,7 +26,7 @@ namespace ObsaRel.Desktop.Views.Kayit
                 Grid.SetColumn(rozet, 0);
                 rozet.Width = 38;
                 rozet.Height = 38;
-                rozet.CornerRadius = new CornerRadius(19, 19, 19, 19);
+                rozet.CornerRadius = new CornerRadius(19);
                 rozet[!Border.BackgroundProperty] = new DynamicResourceExtension("VurguFirca");
                 rozet.VerticalAlignment = VerticalAlignment.Center;
 
@@ -42,7 +38,7 @@ namespace ObsaRel.Desktop.Views.Kayit
                 };
                 basHarf.FontWeight = FontWeight.Bold;
                 basHarf.FontSize = 15;
-                basHarf.Foreground = new ImmutableSolidColorBrush(uint.MaxValue);
+                basHarf.Foreground = Brushes.White;
                 basHarf.HorizontalAlignment = HorizontalAlignment.Center;
                 basHarf.VerticalAlignment = VerticalAlignment.Center;
 
@@ -61,11 +57,11 @@ namespace ObsaRel.Desktop.Views.Kayit
                 ad.FontSize = 13.5;
                 ad.TextTrimming = TextTrimming.CharacterEllipsis;
 
-                var veli = new TextBlock();
-                bilgi.Children.Add(veli);
-                veli[!TextBlock.TextProperty] = new Binding("Telefon");
-                veli.FontSize = 11;
-                veli[!TextBlock.ForegroundProperty] = new DynamicResourceExtension("SolukMetinFirca");
+                var telefon = new TextBlock();
+                bilgi.Children.Add(telefon);
+                telefon[!TextBlock.TextProperty] = new Binding("Telefon");
+                telefon.FontSize = 11;
+                telefon[!TextBlock.ForegroundProperty] = new DynamicResourceExtension("SolukMetinFirca");
 
                 // Record count and debt badge
                 var sag = new StackPanel();
@@ -87,8 +83,8 @@ namespace ObsaRel.Desktop.Views.Kayit
 
                 var borcRozeti = new Border();
                 sag.Children.Add(borcRozeti);
-                borcRozeti.Background = new ImmutableSolidColorBrush(4292441862u);
-                borcRozeti.CornerRadius = new CornerRadius(8, 8, 8, 8);
+                borcRozeti.Background = new ImmutableSolidColorBrush(0xFFD97706);
+                borcRozeti.CornerRadius = new CornerRadius(8);
                 borcRozeti.Padding = new Thickness(7, 1, 7, 1);
                 borcRozeti.HorizontalAlignment = HorizontalAlignment.Right;
                 borcRozeti[!Visual.IsVisibleProperty] = new Binding("BakiyeBorc")
@@ -103,7 +99,7 @@ namespace ObsaRel.Desktop.Views.Kayit
                     StringFormat = "{0:N0} ₺"
                 };
                 borc.FontSize = 9.5;
-                borc.Foreground = new ImmutableSolidColorBrush(uint.MaxValue);
+                borc.Foreground = Brushes.White;
 
                 return satir;
             }
@@ -124,7 +120,7 @@ namespace ObsaRel.Desktop.Views.Kayit
             public static Control SertifikaDurumSatiri() => MetinSatiriOlustur("Baslik");
 
             /// <summary>Birleştirilecek öğrenci seçeneği: ad ve telefon.</summary>
-            public static Control BirlestirmeAdayiSatiri() => IkiSatirSablonu.Build(null)!;
+            public static Control BirlestirmeAdayiSatiri() => AdTelefonSablonu.Build(null)!;
         }
     }
 }

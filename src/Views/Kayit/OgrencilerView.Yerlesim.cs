@@ -79,7 +79,7 @@ public partial class OgrencilerView : UserControl
                         [Grid.RowProperty] = 1,
                         [!ItemsControl.ItemsSourceProperty] = new Binding("Liste"),
                         [!SelectingItemsControl.SelectedItemProperty] = new Binding("Secilen"),
-                        Background = new ImmutableSolidColorBrush(0x00FFFFFF),
+                        Background = Brushes.Transparent,
                         BorderThickness = new Thickness(0),
                         Padding = new Thickness(0),
                         ItemTemplate = Template(typeof(OgrenciDto), Sablonlar.OgrenciSatiri)
@@ -175,7 +175,7 @@ public partial class OgrencilerView : UserControl
                                     },
                                     FontWeight = FontWeight.Bold,
                                     FontSize = 21,
-                                    Foreground = new ImmutableSolidColorBrush(0xFFFFFFFF),
+                                    Foreground = Brushes.White,
                                     HorizontalAlignment = HorizontalAlignment.Center,
                                     VerticalAlignment = VerticalAlignment.Center
                                 }
@@ -357,7 +357,7 @@ public partial class OgrencilerView : UserControl
                     {
                         [!ItemsControl.ItemsSourceProperty] = new Binding("Kayitlar"),
                         [!SelectingItemsControl.SelectedItemProperty] = new Binding("SecilenKayit"),
-                        Background = new ImmutableSolidColorBrush(0x00FFFFFF),
+                        Background = Brushes.Transparent,
                         BorderThickness = new Thickness(0),
                         Padding = new Thickness(0),
                         MaxHeight = 170,
@@ -383,7 +383,7 @@ public partial class OgrencilerView : UserControl
                     {
                         [!ItemsControl.ItemsSourceProperty] = new Binding("Taksitler"),
                         [!SelectingItemsControl.SelectedItemProperty] = new Binding("SecilenTaksit"),
-                        Background = new ImmutableSolidColorBrush(0x00FFFFFF),
+                        Background = Brushes.Transparent,
                         BorderThickness = new Thickness(0),
                         Padding = new Thickness(0),
                         MaxHeight = 230,
@@ -546,9 +546,9 @@ public partial class OgrencilerView : UserControl
                         {
                             new ComboBox
                             {
-                                // Both the option lists and their templates are static members of
-                                // the view model, so they are shared by every instance of the
-                                // view.
+                                // The option list is a static member of the view model and its
+                                // template a static member of this view (Sablonlar), so both are
+                                // shared by every instance of the view.
                                 [Grid.ColumnProperty] = 0,
                                 ItemsSource = OgrencilerViewModel.SertifikaSecenekleri,
                                 [!SelectingItemsControl.SelectedItemProperty] = new Binding("SecilenSertifika"),
@@ -700,7 +700,7 @@ public partial class OgrencilerView : UserControl
                             Content = "Bu karta birleştir",
                             [!Button.CommandProperty] = new Binding("BirlestirCommand"),
                             Background = new ImmutableSolidColorBrush(0xFFD97706),
-                            Foreground = new ImmutableSolidColorBrush(0xFFFFFFFF),
+                            Foreground = Brushes.White,
                             HorizontalAlignment = HorizontalAlignment.Stretch,
                             HorizontalContentAlignment = HorizontalAlignment.Center
                         }
@@ -741,8 +741,6 @@ public partial class OgrencilerView : UserControl
                             {
                                 new TextBox
                                 {
-                                    // Per the hint, an empty deduction falls back to the
-                                    // institute's refund deduction rate.
                                     [Grid.ColumnProperty] = 0,
                                     Watermark = "İade tutarı",
                                     [!TextBox.TextProperty] = new Binding("IadeTutar"),
@@ -750,6 +748,8 @@ public partial class OgrencilerView : UserControl
                                 },
                                 new TextBox
                                 {
+                                    // Per the hint, an empty deduction falls back to the
+                                    // institute's refund deduction rate.
                                     [Grid.ColumnProperty] = 1,
                                     Watermark = "Kesinti (boşsa kurum oranı)",
                                     [!TextBox.TextProperty] = new Binding("Kesinti"),
@@ -762,7 +762,7 @@ public partial class OgrencilerView : UserControl
                             Content = "İptali onayla",
                             [!Button.CommandProperty] = new Binding("IptalEtCommand"),
                             Background = new ImmutableSolidColorBrush(0xFFE5484D),
-                            Foreground = new ImmutableSolidColorBrush(0xFFFFFFFF),
+                            Foreground = Brushes.White,
                             HorizontalAlignment = HorizontalAlignment.Stretch,
                             HorizontalContentAlignment = HorizontalAlignment.Center
                         },

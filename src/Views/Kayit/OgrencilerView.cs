@@ -14,7 +14,7 @@ public partial class OgrencilerView : UserControl
     /// The lambda runs once per item, so every list entry gets its own controls even though this
     /// template is a shared static field.
     /// </summary>
-    private static readonly FuncDataTemplate<object> IkiSatirSablonu = new((_, _) =>
+    private static readonly FuncDataTemplate<object> AdTelefonSablonu = new((_, _) =>
         new StackPanel
         {
             Orientation = Orientation.Horizontal,

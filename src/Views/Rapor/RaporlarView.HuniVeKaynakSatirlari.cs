@@ -103,7 +103,7 @@ namespace ObsaRel.Desktop.Views.Rapor {
 
                 var basvuruBorder = new Border {
                     [!Border.BorderBrushProperty] = new DynamicResourceExtension("KenarFirca"),
-                    BorderThickness = new Thickness(1, 1, 1, 1),
+                    BorderThickness = new Thickness(1),
                     CornerRadius = new CornerRadius(7),
                     Padding = new Thickness(7, 1),
                 };
@@ -115,14 +115,14 @@ namespace ObsaRel.Desktop.Views.Rapor {
                 stack.Children.Add(basvuruBorder);
 
                 var kayitBorder = new Border {
-                    Background = new ImmutableSolidColorBrush(4280264789),
+                    Background = new ImmutableSolidColorBrush(0xFF1FA855),
                     CornerRadius = new CornerRadius(7),
                     Padding = new Thickness(7, 1),
                 };
                 kayitBorder.Child = new TextBlock {
                     [!TextBlock.TextProperty] = new Binding(nameof(KaynakSatiri.Kayit)) { StringFormat = "{0} kayıt" },
                     FontSize = 10.5,
-                    Foreground = new ImmutableSolidColorBrush(4294967295),
+                    Foreground = Brushes.White,
                     FontWeight = FontWeight.DemiBold,
                 };
                 stack.Children.Add(kayitBorder);

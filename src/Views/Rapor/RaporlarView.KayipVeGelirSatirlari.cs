@@ -55,7 +55,7 @@ public partial class RaporlarView : UserControl
             var sayiText = new TextBlock
             {
                 FontSize = 11,
-                Foreground = new ImmutableSolidColorBrush(0xFFFFFFFF),
+                Foreground = Brushes.White,
                 FontWeight = FontWeight.Bold
             };
             sayiText.Bind(TextBlock.TextProperty, new Binding(nameof(KayipSatiri.Sayi)));
@@ -74,15 +74,15 @@ public partial class RaporlarView : UserControl
                 Margin = new Thickness(0, 5, 0, 5)
             };
 
-            var ogretmenText = new TextBlock
+            var ayText = new TextBlock
             {
                 FontSize = 12.5,
                 Opacity = 0.75,
                 VerticalAlignment = VerticalAlignment.Center
             };
-            Grid.SetColumn(ogretmenText, 0);
-            ogretmenText.Bind(TextBlock.TextProperty, new Binding(nameof(AylikGelir.Ay)));
-            grid.Children.Add(ogretmenText);
+            Grid.SetColumn(ayText, 0);
+            ayText.Bind(TextBlock.TextProperty, new Binding(nameof(AylikGelir.Ay)));
+            grid.Children.Add(ayText);
 
             var bar = new ProgressBar
             {

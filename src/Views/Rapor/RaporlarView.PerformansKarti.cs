@@ -62,7 +62,7 @@ namespace ObsaRel.Desktop.Views.Rapor
 				Grid.SetColumn(basHarfCercevesi, 0);
 				izgara.Children.Add(basHarfCercevesi);
 
-				// The badge text comes from the same Ad value as the name line, passed through
+				// The badge text comes from the same AdSoyad value as the name line, passed through
 				// BasHarfDonusturucu.
 				TextBlock basHarfMetni = new TextBlock
 				{
@@ -72,7 +72,7 @@ namespace ObsaRel.Desktop.Views.Rapor
 					},
 					FontWeight = FontWeight.Bold,
 					FontSize = 15,
-					Foreground = new ImmutableSolidColorBrush(0xFFFFFFFF),
+					Foreground = Brushes.White,
 					HorizontalAlignment = HorizontalAlignment.Center,
 					VerticalAlignment = VerticalAlignment.Center,
 				};
@@ -95,7 +95,7 @@ namespace ObsaRel.Desktop.Views.Rapor
 				};
 				bilgiPaneli.Children.Add(adMetni);
 
-				// The whole progress row is hidden when Hedef is null, so staff without a target
+				// The whole progress row is hidden when KayitHedefi is null, so staff without a target
 				// show only the name line.
 				StackPanel ilerlemePaneli = new StackPanel
 				{
@@ -108,8 +108,8 @@ namespace ObsaRel.Desktop.Views.Rapor
 				};
 				bilgiPaneli.Children.Add(ilerlemePaneli);
 
-				// Hidden when Hedef is null, but the bar still binds; the fallback maximum of 1
-				// keeps Maximum valid if the Hedef binding cannot resolve.
+				// Hidden when KayitHedefi is null, but the bar still binds; the fallback maximum of 1
+				// keeps Maximum valid if the KayitHedefi binding cannot resolve.
 				ProgressBar ilerlemeCubugu = new ProgressBar
 				{
 					Width = 150,

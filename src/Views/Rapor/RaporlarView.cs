@@ -27,7 +27,7 @@ public partial class RaporlarView : UserControl
     private static Control KaynakSatiriSablonu(KaynakSatiri _, INameScope __) => Sablonlar.KaynakSatiriOlustur();
     private static Control KayipSatiriSablonu(KayipSatiri _, INameScope __) => Sablonlar.KayipSatiriOlustur();
     private static Control AylikGelirSablonu(AylikGelir _, INameScope __) => Sablonlar.AylikGelirSatiriOlustur();
-    private static Control YenilemeFirsatiSablonu(YenilemeFirsatiDto _, INameScope __) => VadeSatiriOlustur();
+    private static Control YenilemeFirsatiSablonu(YenilemeFirsatiDto _, INameScope __) => YenilemeSatiriOlustur();
 
     /// <summary>
     /// One certificate row per certifying institution: the name takes the star column and the four

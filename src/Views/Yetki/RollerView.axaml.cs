@@ -14,7 +14,7 @@ public partial class RollerView : UserControl
     }
 }
 
-/// <summary>İzin kapsamının ekrandaki adı (Hicbiri ile Yok aynı değer olduğundan ToString'e bırakılmaz).</summary>
+/// <summary>İzin kapsamının ekrandaki adı.</summary>
 public class KapsamAdiDonusturucu : IValueConverter
 {
     public static readonly KapsamAdiDonusturucu Ornek = new();

@@ -13,16 +13,16 @@ namespace ObsaRel.Desktop.Views.Rapor;
 
 public partial class RaporlarView : UserControl
 {
-    // Vade satırı: ad, açıklama, iki satırlık durum, vade tarihi ve kalan gün rozeti
-    public static FuncDataTemplate<object> VadeSatiriSablonu { get; } =
-        new FuncDataTemplate<object>((_, _) => VadeSatiriOlustur());
+    // Yenileme satırı: ad, telefon, eğitim ve belge no, geçerlilik sonu ve kalan gün rozeti
+    public static FuncDataTemplate<object> YenilemeSatiriSablonu { get; } =
+        new FuncDataTemplate<object>((_, _) => YenilemeSatiriOlustur());
 
     /// <summary>
     /// Each call builds a fresh control tree, because a control can have only one parent and every
     /// row needs its own. The string-path bindings below resolve by reflection against the row
     /// item, so renaming an item property breaks them silently.
     /// </summary>
-    private static Control VadeSatiriOlustur()
+    private static Control YenilemeSatiriOlustur()
     {
         var satir = new Border
         {
@@ -49,49 +49,49 @@ public partial class RaporlarView : UserControl
         Grid.SetColumn(adSoyad, 0);
         grid.Children.Add(adSoyad);
 
-        var paket = new TextBlock
+        var telefon = new TextBlock
         {
             FontSize = 12.5,
             VerticalAlignment = VerticalAlignment.Center
         };
-        paket[!TextBlock.TextProperty] = new Binding("Telefon");
-        Grid.SetColumn(paket, 1);
-        grid.Children.Add(paket);
+        telefon[!TextBlock.TextProperty] = new Binding("Telefon");
+        Grid.SetColumn(telefon, 1);
+        grid.Children.Add(telefon);
 
-        var durumPaneli = new StackPanel
+        var egitimBelgePaneli = new StackPanel
         {
             Spacing = 1,
             VerticalAlignment = VerticalAlignment.Center
         };
-        Grid.SetColumn(durumPaneli, 2);
-        grid.Children.Add(durumPaneli);
+        Grid.SetColumn(egitimBelgePaneli, 2);
+        grid.Children.Add(egitimBelgePaneli);
 
-        var tutar = new TextBlock
+        var egitimAdi = new TextBlock
         {
             FontSize = 12.5,
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        tutar[!TextBlock.TextProperty] = new Binding("EgitimAdi");
-        durumPaneli.Children.Add(tutar);
+        egitimAdi[!TextBlock.TextProperty] = new Binding("EgitimAdi");
+        egitimBelgePaneli.Children.Add(egitimAdi);
 
-        var durum = new TextBlock
+        var belgeNo = new TextBlock
         {
             FontSize = 10.5,
             Opacity = 0.6
         };
-        durum[!TextBlock.TextProperty] = new Binding("BelgeNo");
-        durumPaneli.Children.Add(durum);
+        belgeNo[!TextBlock.TextProperty] = new Binding("BelgeNo");
+        egitimBelgePaneli.Children.Add(belgeNo);
 
-        var vadeTarihi = new TextBlock
+        var gecerlilikSonu = new TextBlock
         {
             FontSize = 12.5,
             VerticalAlignment = VerticalAlignment.Center,
             HorizontalAlignment = HorizontalAlignment.Right
         };
         // '.' is a literal separator in custom formats, so dates always read day.month.year.
-        vadeTarihi[!TextBlock.TextProperty] = new Binding("GecerlilikSonu") { StringFormat = "{0:dd.MM.yyyy}" };
-        Grid.SetColumn(vadeTarihi, 3);
-        grid.Children.Add(vadeTarihi);
+        gecerlilikSonu[!TextBlock.TextProperty] = new Binding("GecerlilikSonu") { StringFormat = "{0:dd.MM.yyyy}" };
+        Grid.SetColumn(gecerlilikSonu, 3);
+        grid.Children.Add(gecerlilikSonu);
 
         var rozet = new Border
         {
@@ -100,7 +100,8 @@ public partial class RaporlarView : UserControl
             HorizontalAlignment = HorizontalAlignment.Right,
             VerticalAlignment = VerticalAlignment.Center
         };
-        // Badge colour and its text both derive from KalanGun, so they stay in step.
+        // The badge text comes from KalanGun; VadeRenkDonusturucu reads only a true flag or a
+        // "Geciken" text, so for a day count the badge stays amber.
         rozet[!Border.BackgroundProperty] = new Binding("KalanGun") { Converter = VadeRenkDonusturucu.Ornek };
         Grid.SetColumn(rozet, 4);
         grid.Children.Add(rozet);
