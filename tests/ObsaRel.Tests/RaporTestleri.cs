@@ -1,3 +1,4 @@
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
@@ -139,12 +140,21 @@ public class RaporTestleri
         var vm = await RaporlaAsync(api, oturum.Izinler);
         Assert.Equal(12, vm.Yenilemeler.Count);
 
-        var pencere = new Window { Width = 1400, Height = 900, Content = new RaporlarView { DataContext = vm } };
+        // Sekmenin üç paneli 700 yüksekliğe sığmaz.
+        var pencere = new Window { Width = 1400, Height = 700, Content = new RaporlarView { DataContext = vm } };
         pencere.Show();
         var sekmeler = pencere.GetVisualDescendants().OfType<TabControl>().Single();
         sekmeler.SelectedItem = sekmeler.Items.OfType<TabItem>().Single(t => "Sertifikalar".Equals(t.Header));
         pencere.UpdateLayout();
         var liste = pencere.GetVisualDescendants().OfType<ItemsControl>().Single(i => i.ItemsSource == vm.Yenilemeler);
         Assert.True(liste.FindAncestorOfType<ScrollViewer>() is { } kaydirici && kaydirici.Extent.Height > kaydirici.Viewport.Height);
+        // Her kaydırıcı sonuna kaydırılınca son satır pencerenin içine girer.
+        var sonSatir = liste.ContainerFromIndex(11)!;
+        foreach (var k in sonSatir.GetVisualAncestors().OfType<ScrollViewer>())
+        {
+            k.ScrollToEnd();
+            pencere.UpdateLayout();
+        }
+        Assert.True(sonSatir.TranslatePoint(new Point(0, sonSatir.Bounds.Height), pencere)!.Value.Y <= pencere.ClientSize.Height);
     }
 }

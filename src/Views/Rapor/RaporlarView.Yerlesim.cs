@@ -345,11 +345,15 @@ public partial class RaporlarView : UserControl
         {
             Header = "Gelir",
             [!Visual.IsVisibleProperty] = new Binding("GelirGorunur"),
-            Content = new Grid
+            // A long date range gives more monthly rows than the page holds, so the tab scrolls.
+            Content = new ScrollViewer
             {
-                RowDefinitions = new RowDefinitions("Auto,*"),
-                Margin = new Thickness(0, 10, 0, 0),
-                Children = { kartlar, aylik }
+                Content = new Grid
+                {
+                    RowDefinitions = new RowDefinitions("Auto,*"),
+                    Margin = new Thickness(0, 10, 0, 0),
+                    Children = { kartlar, aylik }
+                }
             }
         };
     }
@@ -542,11 +546,16 @@ public partial class RaporlarView : UserControl
         {
             Header = "Sertifikalar",
             [!Visual.IsVisibleProperty] = new Binding("SertifikaGorunur"),
-            Content = new StackPanel
+            // The three panels can be taller than the page, so the tab scrolls as a whole and the
+            // renewal list's last rows can still be brought into view.
+            Content = new ScrollViewer
             {
-                Spacing = 14,
-                Margin = new Thickness(0, 10, 0, 0),
-                Children = { kurumaGore, donemListesi, yenileme }
+                Content = new StackPanel
+                {
+                    Spacing = 14,
+                    Margin = new Thickness(0, 10, 0, 0),
+                    Children = { kurumaGore, donemListesi, yenileme }
+                }
             }
         };
     }
